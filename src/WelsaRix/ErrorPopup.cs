@@ -1,0 +1,31 @@
+using UnityEngine;
+
+using WellFired.Shared;
+using Localization;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Spine.Unity;
+using Spine;
+
+namespace WelsaRix
+{
+    /// <summary>
+    /// Error popup exposing its message Text to callers.
+    /// </summary>
+    public class ErrorPopup : ControllerView
+    {
+        [Header("View")]
+
+        Text _errorTextMsg;
+        public Text ErrorTextMsg
+        {
+            get { return _errorTextMsg; }
+        }
+
+        protected override void _OnInitialize()
+        {
+            _id = ControllerViewID.ErrorPopup;
+            _type = ViewType.Popup;
+        }
+    }
+}
