@@ -3,13 +3,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security;
 using UnityEngine;
-using UnityEngine.Networking;
 using WelsaRix;
-using Opencoding.CommandHandlers;
-using com.ootii.Messages;
-using SimpleJSON;
-using QRCodes;
-using UI;
 
 namespace WelsaRix
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using WelsaRix.Extensions;
-using WelsaRix.MenuConfig;
 using System;
 
 

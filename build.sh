@@ -1,0 +1,28 @@
+#!/usr/bin/env bash
+# Installs what the build needs (Debian), builds the native stand-ins and the projects, and then:
+#   ./build.sh          build only
+#   ./build.sh test     build and run the tests under Mono
+#   ./build.sh start    build, start the game server stand-in and the app (examples/Player)
+set -euo pipefail
+cd "$(dirname "$0")"
+need=()
+command -v mono >/dev/null || need+=(mono-complete)
+command -v gcc >/dev/null || need+=(gcc)
+[ -e /usr/include/zlib.h ] || need+=(zlib1g-dev)
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}"
+fi
+mkdir -p build/native
+gcc -shared -fPIC -O2 -o build/native/libJDCZlibForUnity.so stubs/native/JDCZlibForUnity.c -lz
+export LD_LIBRARY_PATH="$PWD/build/native${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+dotnet build tests/Tests.csproj -c Release -o build/tests -nologo -v q
+case "${1:-}" in
+  test)
+    export WELSARIX_DATA_PATH="$(mktemp -d)"
+    runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+    status=0
+    mono "$runner" build/tests/Tests.dll -noappdomain -parallel none -xml build/results.xml || status=$?
+    python3 -c 'import sys,xml.etree.ElementTree as E; a=E.parse(sys.argv[1]).getroot().find("assembly").attrib; print("%s passed, %s failed, %s skipped" % (a["passed"], int(a["failed"]) + int(a["errors"]), a["skipped"]))' build/results.xml
+    exit $status
+    ;;
+esac

@@ -1,0 +1,39 @@
+using System;
+
+/// <summary>
+/// Small helpers shared by the app.
+/// </summary>
+public static class BasicFunc
+{
+	const string Digits = "0123456789abcdefghijklmnopqrstuvwxyz";
+
+	/// <summary>Writes num in the given radix (2 to 36), lower-case digits.</summary>
+	public static void numConvertToString(int num, ref string result, int radix)
+	{
+		long value = Math.Abs((long)num);
+		string digits = string.Empty;
+		do
+		{
+			digits = Digits[(int)(value % radix)] + digits;
+			value /= radix;
+		}
+		while (value > 0);
+		result = num < 0 ? "-" + digits : digits;
+	}
+
+	/// <summary>Reads a number written in the given radix, digits of either case.</summary>
+	public static int stringConvertToNumber(string str, int radix)
+	{
+		string text = str.Trim().ToLowerInvariant();
+		bool negative = text.StartsWith("-");
+		int value = 0;
+		foreach (char c in negative ? text.Substring(1) : text)
+		{
+			int digit = Digits.IndexOf(c);
+			if (digit < 0 || digit >= radix)
+				throw new FormatException("Not a base-" + radix + " number: " + str);
+			value = value * radix + digit;
+		}
+		return negative ? -value : value;
+	}
+}
