@@ -2,7 +2,7 @@
 # Installs what the build needs (Debian), builds the native stand-ins and the projects, and then:
 #   ./build.sh          build only
 #   ./build.sh test     build and run the tests under Mono
-#   ./build.sh start    build, start the game server stand-in and the app (examples/Player)
+#   ./build.sh start [SECONDS]   build and start the app (examples/Player), for SECONDS or until Ctrl-C
 set -euo pipefail
 cd "$(dirname "$0")"
 need=()
@@ -15,14 +15,19 @@ fi
 mkdir -p build/native
 gcc -shared -fPIC -O2 -o build/native/libJDCZlibForUnity.so stubs/native/JDCZlibForUnity.c -lz
 export LD_LIBRARY_PATH="$PWD/build/native${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
-dotnet build tests/Tests.csproj -c Release -o build/tests -nologo -v q
+dotnet build tests/Tests.csproj -c Release -o build/bin -nologo -v q
 case "${1:-}" in
   test)
     export WELSARIX_DATA_PATH="$(mktemp -d)"
     runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
     status=0
-    mono "$runner" build/tests/Tests.dll -noappdomain -parallel none -xml build/results.xml || status=$?
+    mono "$runner" build/bin/Tests.dll -noappdomain -parallel none -xml build/results.xml || status=$?
     python3 -c 'import sys,xml.etree.ElementTree as E; a=E.parse(sys.argv[1]).getroot().find("assembly").attrib; print("%s passed, %s failed, %s skipped" % (a["passed"], int(a["failed"]) + int(a["errors"]), a["skipped"]))' build/results.xml
     exit $status
+    ;;
+  start)
+    export WELSARIX_DATA_PATH="${WELSARIX_DATA_PATH:-$PWD/data}"
+    cd build/bin
+    exec mono Player.exe "${@:2}"
     ;;
 esac

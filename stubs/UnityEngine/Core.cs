@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    /// <summary>The frame clock: it moves by the time each frame is given (Engine.RunFrame).</summary>
+    /// <summary>The frame clock: it moves by the time each frame is given (EngineLoop.RunFrame).</summary>
     public static class Time
     {
         static readonly object gate = new object();
@@ -306,5 +306,40 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute
     {
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public class UnityEvent
+    {
+        readonly System.Collections.Generic.List<UnityAction> listeners = new System.Collections.Generic.List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            listeners.Remove(call);
+        }
+
+        public void RemoveAllListeners()
+        {
+            listeners.Clear();
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray())
+                call();
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float delay = 0f)
         {
             if (Alive(obj))
-                Engine.ScheduleDestroy(obj, Time.time + delay);
+                EngineLoop.ScheduleDestroy(obj, Time.time + delay);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -74,17 +74,17 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Engine.Clone(original, null);
+            return (T)EngineLoop.Clone(original, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Engine.Clone(original, parent);
+            return (T)EngineLoop.Clone(original, parent);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            return (T)Engine.Clone(original, parent);
+            return (T)EngineLoop.Clone(original, parent);
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -94,7 +94,7 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type)
         {
-            foreach (GameObject go in Engine.AllGameObjects())
+            foreach (GameObject go in EngineLoop.AllGameObjects())
             {
                 if (!go.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) return go;
@@ -130,7 +130,7 @@ namespace UnityEngine
             _transform = new RectTransform();
             _transform.Attach(this);
             this.components.Add(_transform);
-            Engine.AddRoot(this);
+            EngineLoop.AddRoot(this);
             foreach (Type t in components)
                 if (!typeof(Transform).IsAssignableFrom(t))
                     AddComponent(t);
@@ -165,7 +165,7 @@ namespace UnityEngine
         {
             if (destroyed || activeSelfValue == value) return;
             activeSelfValue = value;
-            Engine.ApplyActivation(this);
+            EngineLoop.ApplyActivation(this);
         }
 
         public bool CompareTag(string t)
@@ -189,7 +189,7 @@ namespace UnityEngine
             c.Attach(this);
             components.Add(c);
             Serialization.FillSerializedFields(c);
-            Engine.ApplyActivation(this);
+            EngineLoop.ApplyActivation(this);
             return c;
         }
 
@@ -252,7 +252,7 @@ namespace UnityEngine
         /// <summary>Finds an active object by name, or by a path of names.</summary>
         public static GameObject Find(string name)
         {
-            foreach (GameObject go in Engine.AllGameObjects())
+            foreach (GameObject go in EngineLoop.AllGameObjects())
             {
                 if (!go.activeInHierarchy) continue;
                 if (go.name == name) return go;
@@ -260,7 +260,7 @@ namespace UnityEngine
             if (name.Contains("/"))
             {
                 string[] parts = name.Trim('/').Split(new[] { '/' }, 2);
-                foreach (GameObject root in Engine.Roots())
+                foreach (GameObject root in EngineLoop.Roots())
                     if (root.name == parts[0] && root.activeInHierarchy)
                     {
                         Transform t = root.transform.Find(parts[1]);
@@ -272,14 +272,14 @@ namespace UnityEngine
 
         public static GameObject FindGameObjectWithTag(string tag)
         {
-            return Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
+            return EngineLoop.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         }
 
         public void SendMessage(string methodName, object value = null)
         {
             foreach (Component c in components.ToArray())
                 if (c is MonoBehaviour mb)
-                    Engine.Call(mb, methodName, value == null ? new object[0] : new[] { value });
+                    EngineLoop.Call(mb, methodName, value == null ? new object[0] : new[] { value });
         }
 
         internal void DestroyNow()
@@ -291,7 +291,7 @@ namespace UnityEngine
                 c.DestroyNow();
             destroyed = true;
             _transform.DetachFromParent();
-            Engine.RemoveRoot(this);
+            EngineLoop.RemoveRoot(this);
         }
     }
 
@@ -370,14 +370,14 @@ namespace UnityEngine
         {
             if (destroyed) return;
             if (this is Behaviour b && b.enableNotified)
-                Engine.Disable(b);
+                EngineLoop.Disable(b);
             if (this is MonoBehaviour mb && mb.awoken)
-                Engine.Call(mb, "OnDestroy");
+                EngineLoop.Call(mb, "OnDestroy");
             destroyed = true;
             if (!(this is Transform))
                 _gameObject.components.Remove(this);
             if (this is MonoBehaviour gone)
-                Engine.Forget(gone);
+                EngineLoop.Forget(gone);
         }
     }
 
@@ -417,14 +417,14 @@ namespace UnityEngine
             if (ReferenceEquals(newParent, _parent)) return;
             DetachFromParent();
             if (newParent == null)
-                Engine.AddRoot(gameObject);
+                EngineLoop.AddRoot(gameObject);
             else
             {
-                Engine.RemoveRoot(gameObject);
+                EngineLoop.RemoveRoot(gameObject);
                 _parent = newParent;
                 newParent.children.Add(this);
             }
-            Engine.ApplyActivation(gameObject);
+            EngineLoop.ApplyActivation(gameObject);
         }
 
         internal void DetachFromParent()
@@ -502,7 +502,7 @@ namespace UnityEngine
             set
             {
                 enabledValue = value;
-                Engine.Refresh(this);
+                EngineLoop.Refresh(this);
             }
         }
 

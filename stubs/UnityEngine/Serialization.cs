@@ -68,7 +68,7 @@ namespace UnityEngine
                 if (f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     go.asset = true;
-                    Engine.RemoveRoot(go);
+                    EngineLoop.RemoveRoot(go);
                 }
                 else
                     go.transform.SetParent(component.transform, false);

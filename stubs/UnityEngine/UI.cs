@@ -1,5 +1,13 @@
 // Stand-in for the Unity engine's UI module (not the engine itself): the controls as the app's
 // scripts call them, with no rendering. See the README.
+namespace UnityEngine
+{
+    /// <summary>The root of the UI: the stand-in draws nothing.</summary>
+    public class Canvas : Behaviour
+    {
+    }
+}
+
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -20,6 +28,20 @@ namespace UnityEngine.UI
         public void Clear()
         {
         }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEngine.Events.UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
     public abstract class Graphic : UIBehaviour

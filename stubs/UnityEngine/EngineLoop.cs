@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (not the engine itself): MonoBehaviour, coroutines and the player
 // loop. The engine finds its messages (Awake, OnEnable, Start, Update, OnDisable, OnDestroy,
 // OnApplicationPause, OnApplicationQuit) by reflection; so does this. One call to
-// Engine.RunFrame advances one frame. See the README.
+// EngineLoop.RunFrame advances one frame. See the README.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,12 +17,12 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            return Engine.StartCoroutine(this, routine);
+            return EngineLoop.StartCoroutine(this, routine);
         }
 
         public Coroutine StartCoroutine(string methodName)
         {
-            return StartCoroutine((IEnumerator)Engine.Call(this, methodName));
+            return StartCoroutine((IEnumerator)EngineLoop.Call(this, methodName));
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -32,42 +32,42 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine)
         {
-            Engine.StopCoroutines(this, c => c.Runs(routine));
+            EngineLoop.StopCoroutines(this, c => c.Runs(routine));
         }
 
         public void StopCoroutine(string methodName)
         {
-            Engine.StopCoroutines(this, c => c.method == methodName);
+            EngineLoop.StopCoroutines(this, c => c.method == methodName);
         }
 
         public void StopAllCoroutines()
         {
-            Engine.StopCoroutines(this, c => true);
+            EngineLoop.StopCoroutines(this, c => true);
         }
 
         public void Invoke(string methodName, float time)
         {
-            Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time });
+            EngineLoop.invokes.Add(new EngineLoop.Invocation { owner = this, method = methodName, at = Time.time + time });
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
-            Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
+            EngineLoop.invokes.Add(new EngineLoop.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
         }
 
         public void CancelInvoke()
         {
-            Engine.invokes.RemoveAll(i => i.owner == this);
+            EngineLoop.invokes.RemoveAll(i => i.owner == this);
         }
 
         public void CancelInvoke(string methodName)
         {
-            Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
+            EngineLoop.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
         }
 
         public bool IsInvoking(string methodName)
         {
-            return Engine.invokes.Any(i => i.owner == this && i.method == methodName);
+            return EngineLoop.invokes.Any(i => i.owner == this && i.method == methodName);
         }
 
         public static void print(object message)
@@ -179,7 +179,7 @@ namespace UnityEngine
     }
 
     /// <summary>The stand-in's player loop: what the engine does between the app's scripts.</summary>
-    public static class Engine
+    public static class EngineLoop
     {
         internal class Invocation
         {
