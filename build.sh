@@ -15,6 +15,7 @@ fi
 mkdir -p build/native
 gcc -shared -fPIC -O2 -o build/native/libJDCZlibForUnity.so stubs/native/JDCZlibForUnity.c -lz
 export LD_LIBRARY_PATH="$PWD/build/native${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+dotnet build stubs/GameServer/GameServer.csproj -c Release -o build/server -nologo -v q
 dotnet build tests/Tests.csproj -c Release -o build/bin -nologo -v q
 case "${1:-}" in
   test)
