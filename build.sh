@@ -2,7 +2,8 @@
 # Installs what the build needs (Debian), builds the native stand-ins and the projects, and then:
 #   ./build.sh          build only
 #   ./build.sh test     build and run the tests under Mono
-#   ./build.sh start [SECONDS]   build and start the app (examples/Player), for SECONDS or until Ctrl-C
+#   ./build.sh start [SECONDS]   build, start the game server stand-in (log in build/server.log)
+#                                and the app (examples/Player), for SECONDS or until Ctrl-C
 set -euo pipefail
 cd "$(dirname "$0")"
 need=()
@@ -14,6 +15,7 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 mkdir -p build/native
 gcc -shared -fPIC -O2 -o build/native/libJDCZlibForUnity.so stubs/native/JDCZlibForUnity.c -lz
+gcc -shared -fPIC -O2 -o build/native/libjdScoring.so stubs/native/jdScoring.c -lm
 export LD_LIBRARY_PATH="$PWD/build/native${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 dotnet build stubs/GameServer/GameServer.csproj -c Release -o build/server -nologo -v q
 dotnet build tests/Tests.csproj -c Release -o build/bin -nologo -v q
@@ -27,8 +29,15 @@ case "${1:-}" in
     exit $status
     ;;
   start)
+    # The game server stand-in on loopback, and the settings that point the app at it.
     export WELSARIX_DATA_PATH="${WELSARIX_DATA_PATH:-$PWD/data}"
+    export WELSARIX_GAME_SERVER="${WELSARIX_GAME_SERVER:-127.0.0.1:5001}"
+    export WELSARIX_GEO_URL="${WELSARIX_GEO_URL:-http://127.0.0.1:5002/geo}"
+    GAMESERVER_PORT=5001 GAMESERVER_HTTP_PORT=5002 mono build/server/GameServer.exe < /dev/null > build/server.log 2>&1 &
+    server=$!
+    trap 'kill $server 2>/dev/null' EXIT
+    sleep 1
     cd build/bin
-    exec mono Player.exe "${@:2}"
+    mono Player.exe "${@:2}"
     ;;
 esac

@@ -1,4 +1,7 @@
 using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 /// <summary>
 /// Small helpers shared by the app.
@@ -35,5 +38,35 @@ public static class BasicFunc
 			value = value * radix + digit;
 		}
 		return negative ? -value : value;
+	}
+
+	/// <summary>Milliseconds since 1970-01-01 UTC (the server's clock unit).</summary>
+	public static long getCurrentTime()
+	{
+		return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+	}
+
+	/// <summary>The game mode a quick join asks for; the app has one mode.</summary>
+	public static string GetGameModeToString()
+	{
+		return "classic";
+	}
+
+	/// <summary>The classifier file of a move, in the song's downloaded folder.</summary>
+	public static string getSongClassfierSource(string songName, string moveName)
+	{
+		return WelsaRix.SongData.songDataFolderPath + songName + "/" + moveName + ".msm";
+	}
+
+	/// <summary>Adds a click listener that is handed the button it was added to.</summary>
+	public static void AddButtonEvent(Button button, UnityAction<Button> action)
+	{
+		button.onClick.AddListener(() => action(button));
+	}
+
+	/// <summary>Moves child under parent, keeping its local position, rotation and scale.</summary>
+	public static void SetParent(GameObject child, GameObject parent)
+	{
+		child.transform.SetParent(parent.transform, false);
 	}
 }

@@ -77,7 +77,7 @@ public class COPPAPopup : ProtectRulePopup
 
                 AppCoreDatas.Instance.ManageCoppa();
 
-                _defered.Resolve(true);
+                _defered.Resolve();
 
                 uim.HideView(this);
             });

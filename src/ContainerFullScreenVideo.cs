@@ -32,7 +32,7 @@ public class ContainerFullScreenVideo : MonoBehaviour
 
     _SetBackgroundSize();
 
-    if (_containerRect == null)
+    if (_containerRect != null)
     {
       if (_containerRect.rect.width == 0)
       {

@@ -56,7 +56,7 @@ public class GDPRPopup : ProtectRulePopup
                 AppCoreDatas.Instance.DataProtectionRule = AppCoreDatas.DataProtectionRules.GDPR;
 
                 AppCoreDatas.Instance.ManageGdpr();
-                _defered.Resolve(true);
+                _defered.Resolve();
             });
         };
 

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using UnityEngine.UI.Extensions;
 using UnityEngine.EventSystems;
-using UnityEngine.UI.Extensions.Tweens;
 using Localization;
 
 /// <summary>

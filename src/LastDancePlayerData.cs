@@ -38,6 +38,13 @@ public class LastDancePlayerData : Manager
         s_instance = this;
     }
 
+    public override void OnDelete()
+    {
+        // The app's objects are gone; the next start makes its own.
+        if (s_instance == this)
+            s_instance = null;
+    }
+
 
     /// <summary>
     /// Records the score at the end of a song.

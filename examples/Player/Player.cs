@@ -1,9 +1,9 @@
 // The host's part, and no more: it does what the engine does to run the app. It makes the scene's
-// objects (the canvas with one object per view, the root object with AppCoreManager and
-// AppCoreDatas and its child "OpenIAB"), runs about 60 frames a second until stopped (Ctrl-C, the
-// end of its input with "quit", or the seconds given on the command line), and turns the lines
-// typed on its input into what a touch screen gives:
-//   tap VIEW BUTTON   a tap on the button named BUTTON of the view VIEW
+// objects (the canvas with one object per view, each with its Animator and CanvasGroup; the root
+// object with AppCoreDatas and AppCoreManager, and its child "OpenIAB" with the store), runs about
+// 60 frames a second until stopped (Ctrl-C, "quit", the app quitting, or the seconds given on the
+// command line), and turns the lines typed on its input into what a touch screen gives:
+//   tap VIEW NAME     a tap on the button or toggle of the view VIEW named NAME (or labelled NAME)
 //   back              the back key
 //   pause / resume    the app going to the background and back
 //   quit              closing the app
@@ -27,10 +27,11 @@ public static class Player
         Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop = true; };
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
 
+        EngineLoop.SceneLoaded = () => BuildScene();
         BuildScene();
         var clock = Stopwatch.StartNew();
         double last = 0;
-        while (!stop && clock.Elapsed.TotalSeconds < seconds)
+        while (!stop && !EngineLoop.QuitRequested && clock.Elapsed.TotalSeconds < seconds)
         {
             double now = clock.Elapsed.TotalSeconds;
             EngineLoop.RunFrame((float)(now - last));
@@ -53,17 +54,17 @@ public static class Player
         var canvas = new GameObject("Canvas", typeof(Canvas));
         foreach (Type view in typeof(ControllerView).Assembly.GetTypes().Where(t => typeof(ControllerView).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(ControllerView)))
         {
-            var go = new GameObject(view.Name);
+            var go = new GameObject(view.Name, typeof(Animator), typeof(CanvasGroup));
             go.SetActive(false);
             go.transform.SetParent(canvas.transform, false);
             go.AddComponent(view);
         }
         var root = new GameObject("AppCore");
         root.SetActive(false);
-        new GameObject("OpenIAB").transform.SetParent(root.transform, false);
-        Type datas = typeof(AppCoreManager).Assembly.GetType("WelsaRix.AppCoreDatas");
-        if (datas != null)
-            root.AddComponent(datas);
+        var store = new GameObject("OpenIAB");
+        store.transform.SetParent(root.transform, false);
+        store.AddComponent<OnePF.OpenIABManager>();
+        root.AddComponent<AppCoreDatas>();
         root.AddComponent<AppCoreManager>();
         root.SetActive(true);
         return root;
@@ -72,13 +73,26 @@ public static class Player
     /// <summary>One line of input; true to stop.</summary>
     public static bool Handle(string line)
     {
+        try
+        {
+            return Act(line);
+        }
+        catch (Exception e)
+        {
+            UnityEngine.Debug.LogException(e);
+            return false;
+        }
+    }
+
+    static bool Act(string line)
+    {
         string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return false;
         switch (words[0])
         {
             case "tap":
-                Button button = Tap(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
-                UnityEngine.Debug.Log("Player: tap " + line.Substring(3).Trim() + (button == null ? " (no such button shown)" : ""));
+                Selectable tapped = Tap(words.Length > 1 ? words[1] : "", words.Length > 2 ? string.Join(" ", words.Skip(2)) : "");
+                UnityEngine.Debug.Log("Player: tap " + line.Substring(3).Trim() + (tapped == null ? " (no such button shown)" : ""));
                 return false;
             case "back":
                 UIManager.Instance.ManageBack(true);
@@ -94,13 +108,21 @@ public static class Player
         return false;
     }
 
-    /// <summary>A tap reaches a shown, interactable button of a shown view.</summary>
-    public static Button Tap(string viewName, string buttonName)
+    /// <summary>
+    /// A tap reaches a shown, interactable button or toggle of a shown view, found by its object's
+    /// name or by the text of its label; a toggle flips.
+    /// </summary>
+    public static Selectable Tap(string viewName, string name)
     {
         GameObject view = GameObject.Find("Canvas/" + viewName);
-        Button button = view == null ? null : view.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == buttonName && b.interactable);
-        if (button != null)
+        Selectable target = view == null ? null : view.GetComponentsInChildren<Selectable>()
+            .Where(b => b.interactable && (b is Button || b is Toggle))
+            .OrderBy(b => b.name == name ? 0 : 1)
+            .FirstOrDefault(b => b.name == name || b.GetComponentsInChildren<Text>().Any(t => t.text == name));
+        if (target is Button button)
             button.onClick.Invoke();
-        return button;
+        else if (target is Toggle toggle)
+            toggle.isOn = !toggle.isOn;
+        return target;
     }
 }

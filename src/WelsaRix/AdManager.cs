@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Frankfort = Frankfort.Tools.Localization;
 using UnityEngine.Events;
 
 namespace WelsaRix
@@ -177,9 +176,11 @@ namespace WelsaRix
             _isAdLoaded = false;
 			Debug.Log ("onInterstitialFailedEvent: " + errorMsg);
             // A failed ad also runs the callback, so the caller continues as if the ad had
-            // finished.
-            if (_callbackAdFinished != null)
-                _callbackAdFinished();
+            // finished. It is cleared first, so a later failure cannot run it again.
+            UnityAction callbackAdFinished = _callbackAdFinished;
+            RemoveCallback();
+            if (callbackAdFinished != null)
+                callbackAdFinished();
 		}
 
 		private void onInterstitialShownEvent(string adUnitId)
@@ -204,8 +205,10 @@ namespace WelsaRix
 			DNAManager.Instance.SendGameAdFinished("provider", "Display_Video", duration, 0);
 			_adCounterTimer = null;
            
-            if (_callbackAdFinished != null)
-                _callbackAdFinished();
+            UnityAction callbackAdFinished = _callbackAdFinished;
+            RemoveCallback();
+            if (callbackAdFinished != null)
+                callbackAdFinished();
         }
 
 		private void onInterstitialExpiredEvent(string adUnitId)

@@ -1,17 +1,8 @@
-using GameBrain;
-using WelsaRix.Frames;
-using JetBrains.Annotations;
-using Json;
-using Msg;
-using Opencoding.Console;
-using Opencoding.Shared;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using static WelsaRix.RecapMgr;
 
 namespace WelsaRix
 {
@@ -111,6 +102,10 @@ namespace WelsaRix
 
         private CoinRegenParams _coinRegenParams;
         public int regenCoinGained = 0;
+
+        // Rewarded videos
+        private VideoReward _videoReward = new VideoReward();
+        private int _howMuchVideoLeft = 0;
 
         // GDPR
         private bool _autoCompensate = false;
@@ -472,6 +467,18 @@ namespace WelsaRix
             set { _autoCompensate = value; }
         }
 
+        public VideoReward VideoRewardValue
+        {
+            get { return _videoReward; }
+            set { _videoReward = value; }
+        }
+
+        public int HowMuchVideoLeft
+        {
+            get { return _howMuchVideoLeft; }
+            set { _howMuchVideoLeft = value; }
+        }
+
         /// <summary>
         /// This returns the first link whose url contains "faq", matched case-sensitively, or null
         /// if there is none. A link with a null urlLink throws.
@@ -774,6 +781,7 @@ namespace WelsaRix
             _masterAvatarID = controlChange.newController.avatar;
             _masterCountry = controlChange.newController.country;
             _masterLevel = controlChange.newController.globalLevel;
+            _playerIsMaster = controlChange.isController;
 
             EventManager.Instance.SendEvent(EventSignal.MasterChanged, controlChange);
         }
@@ -939,9 +947,7 @@ namespace WelsaRix
                     var newAvatarID = avatarID - 10000;
                     avatarID = newAvatarID;
 
-                    // avatarID has already been reduced by 10000 at this point, so both values in
-                    // this log line are the same reduced index (10005 logs "5 ... to 5").
-                    Debug.Log("AppcoreData: Player avatar index is " + avatarID + " (> 1000) we change it to " + newAvatarID);
+                    Debug.Log("AppcoreData: Player avatar index is " + dc.avatar + " (> 1000) we change it to " + newAvatarID);
                     avatarUpdated = true;
                 }
                 return avatarID;

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using uPromise;
+using Localization;
 
 namespace WelsaRix
 {
@@ -26,11 +27,37 @@ namespace WelsaRix
 		{
 			s_instance = this;
 			// EventManager before any part registers; JDCZlibWrapper before any frame is sent;
-			// UIManager last, as it shows the first view, which uses the others.
+			// DatasManager before the parts that read saved data; UIManager last, as it shows the
+			// first view, which uses the others.
 			_managers = new List<Manager>
 			{
 				new EventManager(),
 				new JDCZlibWrapper(),
+				new LocalizationManager(),
+				new AudioManagerScript(),
+				new FPSManager(),
+				new DatasManager(),
+				new LastDancePlayerData(),
+				new DownloadContentManager(),
+				new DownloadManager(),
+				new ResourceManager(),
+				new AvatarPlayerData(),
+				new SongData(),
+				new ConnectionManager(),
+				new WSManager(),
+				new DNAManager(),
+				new GameManager(),
+				new MasterNetManager(),
+				new RegenManager(),
+				new JDCScoringManager(),
+				new IAPManager(),
+				new ShopManager(),
+				new AdManager(),
+				new TrackingManager(),
+				new FirstPartyManager(),
+				new DeepLinkManager(),
+				new NotificationManager(),
+				new DynamicPopUpManager(),
 				new UIManager(),
 			};
 			foreach (Manager manager in _managers)

@@ -6,11 +6,7 @@ using UnityEngine;
 using uPromise;
 using UnityEngine.Events;
 using System.Net.Sockets;
-using QRCode.DataFormat.DataObject;
 using Localization;
-using ChromecastDefaultUI;
-using QRCode;
-using SampleClassLibrary;
 using Newtonsoft.Json;
 using System.Text;
 
@@ -413,6 +409,8 @@ namespace WelsaRix
 		public override void OnDelete()
 		{
 			Debug.Log("in connectionmanager OnDelete");
+			if (s_instance == this)
+				s_instance = null;
 			Disconnect();
 		}
 		#endregion
@@ -513,6 +511,13 @@ namespace WelsaRix
 							}
 
 							System.Threading.Thread.CurrentThread.Abort();
+							break;
+						}
+
+						// 0 bytes: the server closed the connection.
+						if (bytes == 0)
+						{
+							_QueueFunctionalEvent(MessageType.DISCONNECT_FROM_SERVER, string.Empty);
 							break;
 						}
 
@@ -796,7 +801,7 @@ namespace WelsaRix
 
 		public void StopCallingForAutoPairing()
 		{
-			MasterNetManager.Instance._callForAutoPairingCount = 0;
+			_callForAutoPairingCount = 0;
 		}
 
 		/// <summary>

@@ -50,7 +50,7 @@ namespace WelsaRix
 
         readonly ControllerViewID[] _modules = { ControllerViewID.HeaderView, ControllerViewID.MonetizationView };
 
-        bool _reloadData;
+        bool _reloadData = true;
 
         ChooseSongItem _curSongItem;
 
@@ -331,7 +331,7 @@ namespace WelsaRix
         {
             // While a tutorial is running, pending not-enough-coins and rate-us requests are
             // dropped rather than kept for later.
-            if(IsOneFTUEActivated)
+            if(_IsOneFTUEActivated)
             {
                 _RemoveCoverFlowState(CoverFlowState.NotEnoughtCoinPP | CoverFlowState.RateUsPP);
                 return;

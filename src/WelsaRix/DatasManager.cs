@@ -36,6 +36,13 @@ namespace WelsaRix
 			// Player info is loaded as soon as the singleton is set.
 			LoadPlayerInfo();
 		}
+
+		public override void OnDelete()
+		{
+			// The app's objects are gone; the next start loads the saves again.
+			if (s_instance == this)
+				s_instance = null;
+		}
 		
 		
 		#region Song datas

@@ -67,6 +67,7 @@ namespace WelsaRix
             Dictionary<string, Texture> imgDL = DynamicPopUpManager.Instance.imagesDownloaded;
             // If the image is missing, _loadingOk stays false and _OnIdle hides the popup again
             // right away.
+            _loadingOk = false;
             if (imgDL.ContainsKey(Data.id))
             {
                 _popUpImage.texture = imgDL[Data.id];

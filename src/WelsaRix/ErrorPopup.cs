@@ -1,11 +1,8 @@
 using UnityEngine;
 
-using WellFired.Shared;
 using Localization;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Spine.Unity;
-using Spine;
 
 namespace WelsaRix
 {

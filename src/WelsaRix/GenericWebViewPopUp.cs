@@ -179,6 +179,11 @@ namespace WelsaRix
 
 				Debug.Log("GenericWebViewPopUp: _OnLoadCompleted " + webview.currentUrl);
 			}
+			else
+			{
+				UIManager.Instance.HideView(ControllerViewID.LoadingView);
+				_closeViewbutton.SetActive(true);
+			}
 			
 		}
 

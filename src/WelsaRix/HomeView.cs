@@ -1,30 +1,14 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Opencoding.CommandHandlerSystem;
 
-using IconData = AppConstants.IconData;
-using CatchState = AppCoreDatas.CatchState;
-using UserStatus = AppCoreDatas.UserStatus;
-using PreRegStatus = AppCoreDatas.PreRegStatus;
-
-using TDirectIconValue = System.Collections.Generic.Dictionary<string, AppConstants.IconData>;
-using TicketData = AppCoreDatas.TicketData;
-using TIconDico = System.Collections.Generic.Dictionary<string, AppCoreDatas.TicketData>;
-using TIconsDico = System.Collections.Generic.Dictionary<System.DateTime, System.Collections.Generic.Dictionary<string, AppCoreDatas.TicketData>>;
-using GiftsInformations = AppCoreDatas.GiftsInformations;
-using DataProtectionRules = AppCoreDatas.DataProtectionRules;
-using TaxonomyBucketRules = AppCoreDatas.TaxonomyBucketRules;
+using DataProtectionRules = WelsaRix.AppCoreDatas.DataProtectionRules;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
 using uPromise;
-using DG.Tweening;
 using Localization;
-using Homepage;
-using MusicDatasManagement;
-using WelsaRix.UI;
 
 namespace WelsaRix
 {

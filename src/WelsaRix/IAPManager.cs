@@ -166,6 +166,13 @@ namespace WelsaRix
 			_openIAB = AppCoreManager.Instance.gameObject.FindGameObject("OpenIAB").GetComponent<OpenIABManager>();
 		}
 
+		public override void OnDelete()
+		{
+			// The app's objects are gone; the next start makes its own.
+			if (s_instance == this)
+				s_instance = null;
+		}
+
 		/// <summary>
 		/// The promise times out after 40 seconds. The OpenIAB init call is pushed back one frame,
 		/// so callers get the promise before _OnInit can run and use _onInitDefered.
@@ -205,6 +212,11 @@ namespace WelsaRix
 
 				_products = products;
 				_StoreFormatedPrices(products);
+				// The offers take the store's prices, in the order ShopManager.CheckIntroPriceTag needs.
+				SetShopItemsFormattedPrice();
+				ComputeIntroPriceEligibility();
+				ShopManager.Instance.ComputeVIPPassPriceInfos();
+				ShopManager.Instance.CheckIntroPriceTag();
 			}
 			else
 			{
@@ -290,9 +302,10 @@ namespace WelsaRix
 		// Callback launch after a purchase, it is a callback send by OpenIAB plugin to the IAPManager
 		private void _OnPurchase(OpenIABManager.IAPResult result, StoreProduct product, OnePF.Purchase purchase, bool isRestore, bool unFinished)
 		{
-			// when a product is bought or unfished the product returned by openIAB is always null
+			// when a product is bought or unfished the product returned by openIAB is always null;
+			// with no buy in progress (an unfinished purchase) it is the one the purchase names
 			if (product == null)
-				product = _buyingProduct;
+				product = _buyingProduct ?? _products.Find(p => p.id == purchase.Sku);
 
 			string productId				= product.id;
 			// Restore takes precedence over unfinished, and unfinished over buy.
@@ -571,10 +584,9 @@ namespace WelsaRix
 				return;
 			}
 
-			item.price 	   				= pricesInfo.price;
-			// euroPrice is taken from the item price after it has just been overwritten with the
-			// store price. With a store price of 9.99 it reads "9.99".
+			// euroPrice is the item's own (euro) price, taken before the store price replaces it.
 			pricesInfo.euroPrice		= item.price.ToString("0.00");
+			item.price 	   				= pricesInfo.price;
 			item.formatedPrice 			= pricesInfo.formatedPrice;
 			item.introPriceDatas		= pricesInfo.introPriceData;
 			Debug.Log("IAPManager: Set price " + item.price + ", formated price " + item.formatedPrice +" to shop item productId: " + productId);

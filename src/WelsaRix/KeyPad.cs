@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
+using UnityEngine.Events;
 
 namespace WelsaRix{
 	/// <summary>
@@ -27,6 +28,16 @@ namespace WelsaRix{
 
 	    Dictionary<Button, string> buttonNumber = new Dictionary<Button, string>();
 
+	    /// <summary>Called when the validation button is tapped; the typed code is Code.</summary>
+	    public UnityAction OnValidate;
+
+	    /// <summary>The code typed so far.</summary>
+	    public string Code
+	    {
+	        get { return _text.text; }
+	        set { _text.text = value; _CheckValidation(); }
+	    }
+
 	    #endregion
 
 	    #region Unity
@@ -47,6 +58,9 @@ namespace WelsaRix{
 
 	        //-BACK
 	        _backBtn.onClick.AddListener(() =>{_BackBtnValidation();});
+
+	        _validationBtn.onClick.AddListener(() => { if (OnValidate != null) OnValidate(); });
+	        _CheckValidation();
 	    }
 	    #endregion
 
@@ -61,6 +75,7 @@ namespace WelsaRix{
 	        {
 	            _text.text += buttonNumber[keyboardBtn];
 	            AudioManagerScript.Instance.Play(SoundIDEnum.KeyboardType, 1f);
+	            _CheckValidation();
 	        }
 	        else
 	        {
@@ -76,6 +91,7 @@ namespace WelsaRix{
 	        if(_text.text != string.Empty)
 	        {
 	            _text.text = _text.text.Substring(0, (_text.text.Length - 1) );
+	            _CheckValidation();
 	        }
 	        AudioManagerScript.Instance.Play(SoundIDEnum.KeyboardDel, 1f);
 	    }
@@ -83,7 +99,7 @@ namespace WelsaRix{
 
 	    void _CheckValidation()
 	    {
-	        _validationBtn.interactable = _text.text.Length >= 0;
+	        _validationBtn.interactable = _text.text.Length > 0;
 	    }
 	    #endregion
 	}

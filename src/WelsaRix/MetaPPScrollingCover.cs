@@ -56,7 +56,7 @@ namespace WelsaRix
             do
             {
                 randomSongId = songData.GetRandomSong();
-            } while (_alreadyContains.ContainsKey(randomSongId) && !DownloadManager.Instance.IsFileDownloaded(randomSongId) && ++tryCounter < 50);
+            } while ((_alreadyContains.ContainsKey(randomSongId) || !DownloadManager.Instance.IsFileDownloaded(randomSongId)) && ++tryCounter < 50);
 
             if (!_alreadyContains.ContainsKey(randomSongId))
             {

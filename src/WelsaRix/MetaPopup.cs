@@ -54,6 +54,7 @@ namespace WelsaRix
         [Header("Prefab of the button that'll we'll be instantiate")]
         private List<Button> _buttonList = new List<Button>();
         private Animator _animator;
+        [SerializeField]
         private GameObject _bottomContainer;
         private bool _closeTouchedScreen;
         private CoutdownTimer _coutdownTimerObj;
@@ -77,11 +78,9 @@ namespace WelsaRix
             _type = ControllerView.ViewType.Popup;
 
             // this is a template so we destroy the default one and we'll instantiate the ones that we'll need
-            for (int index = 0; index < _containerButton.childCount; index++)
+            for (int index = _containerButton.childCount - 1; index >= 0; index--)
             {
-                // DestroyImmediate while moving the index forward skips every other child, because
-                // the children shift down after each removal.
-                DestroyImmediate(_containerButton.GetChild(index));
+                DestroyImmediate(_containerButton.GetChild(index).gameObject);
             }
 
             // there are at most 3 btn at the moment so 3 instantiate is ok
@@ -537,7 +536,7 @@ namespace WelsaRix
                 Button button = _buttonList[index];
                 GenericButton buttonTemplate = buttonTemplateList[index];
                 button.gameObject.SetActive(true);
-                button.GetComponentInChildren<Localization.LocalizedText>().SetText(buttonTemplate.textLocalized);
+                button.GetComponentInChildren<Localization.LocalizedText>(true).SetText(buttonTemplate.textLocalized);
                 UnityAction actionButton = buttonTemplate.callbackClicked;
                 _HandleButtonState(buttonTemplate.buttonPopupType, button);
                 if (actionButton != null)

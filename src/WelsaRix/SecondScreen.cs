@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Localization;
-using MyInput;
 
 namespace WelsaRix
 {
@@ -151,11 +150,10 @@ namespace WelsaRix
 
         void _LoadWebview()
         {
-            // This rewrites the stored field, so every retry appends another lang parameter to the
-            // URL already edited. The "&" assumes the URL already has a query string, as the
-            // default one does.
-            _secondScreenURL = ConnectionManager.ReplaceAppVersionInGameServerURL(_secondScreenURL);
-            _secondScreenURL = _secondScreenURL + "&lang=" + LocalizationManager.Instance.ComputeLanguageCode();
+            // Built from the stored URL on each load, so a retry does not add the lang parameter
+            // twice. The "&" assumes the URL already has a query string, as the default one does.
+            string secondScreenURL = ConnectionManager.ReplaceAppVersionInGameServerURL(_secondScreenURL);
+            secondScreenURL = secondScreenURL + "&lang=" + LocalizationManager.Instance.ComputeLanguageCode();
 
             _loadingText.SetActive(true);
 
@@ -167,10 +165,10 @@ namespace WelsaRix
             UniWebView.SetWebContentsDebuggingEnabled(true);
 
             _webView = go.GetComponent<UniWebView>();
-            _webView.url        = _secondScreenURL;
+            _webView.url        = secondScreenURL;
             // The page address is trusted for permission requests so the page can ask for them
             // without being blocked.
-            _webView.AddPermissionRequestTrustSite(_secondScreenURL);
+            _webView.AddPermissionRequestTrustSite(secondScreenURL);
 
             
                 //open links in external browsers 

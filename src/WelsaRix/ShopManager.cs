@@ -24,6 +24,8 @@ namespace WelsaRix
             public Tag tag;
             public int promoPercent;
             public int order;
+            // The song id of a coin-paid song's item (GetShopItemFromSongID), sent as its trade.
+            public string id;
 
             public ShopItem(string productId, WSManager.IAPType iapType, double price,
                             Type type, Tag tag, int promoPercent, int order)
@@ -92,6 +94,13 @@ namespace WelsaRix
 
             s_instance = this;
             _CreateItems();
+        }
+
+        public override void OnDelete()
+        {
+            // The app's objects are gone; the next start makes its own.
+            if (s_instance == this)
+                s_instance = null;
         }
 
         private void _CreateItems()
@@ -352,6 +361,18 @@ namespace WelsaRix
             
             UnityEngine.Debug.Log("ShopManager: VIPPassSaving> currency: " + currency);
             return true;
+        }
+
+        /// <summary>Coin price of a song: the one price the server gives for all songs.</summary>
+        public double GetSongCost(string songId)
+        {
+            return SongData.Instance.Price;
+        }
+
+        /// <summary>A coin-paid song as a shop item (not a store product), priced by GetSongCost.</summary>
+        public ShopItem GetShopItemFromSongID(string songId)
+        {
+            return new ShopItem(songId, WSManager.IAPType.UNKNOWN, GetSongCost(songId), Type.Cons1Day, Tag.None, 0, 0) { id = songId };
         }
 
         public Promise<IAPManager.BuyState> BuyShopItem(ShopItem shopItem)

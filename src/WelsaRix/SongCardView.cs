@@ -136,7 +136,7 @@ public class SongCardView : ControllerView
         }
     }
 
-    protected override bool _OnBack()
+    protected override bool _OnBack(bool fromKey)
     {
         UIManager uim = UIManager.Instance;
         bool isShopViewShowed = uim.GetController<ShopView>(ControllerViewID.ShopView).IsShowed;
@@ -158,8 +158,7 @@ public class SongCardView : ControllerView
         // current page.
         if (isCoverFlowPage && AppCoreDatas.Instance.PlayerIsMaster)
         {
-            CoverFlowView coverFlowView = UIManager.Instance.GetController<CoverFlowView>(ControllerViewID.CoverFlowView);
-            coverFlowView.UnHandleCoachView(onComplete: null);
+            UIManager.Instance.HideView(ControllerViewID.CoverExpandView);
         }
 
         // Sent before hiding so other players also leave the song selection.
@@ -235,23 +234,20 @@ public class SongCardView : ControllerView
         SongData.SongType songType = songData.GetSongType(songID);
         switch (songType)
         {
-        case SongData.SongType.FREE:
+        case SongData.SongType.Free:
             _priceTag.SetActive(false);
             // _songSprite must hold at least two sprites: index 0 for free songs and index 1 for
             // VIP songs.
             _songTagObject.sprite = _songSprite[0];
             break;
-        case SongData.SongType.COINS_PAY:
+        case SongData.SongType.PayCoins:
             //Bug managment
             _HandleRoomVIPStatusChanged(AppCoreDatas.Instance.IsRoomVIP);
             _songTagObject.gameObject.SetActive(false);
             break;
-        case SongData.SongType.VIP:
+        case SongData.SongType.Vip:
             _priceTag.SetActive(false);
             _songTagObject.sprite = _songSprite[1];
-            break;
-        case SongData.SongType.NONE:
-            Debug.LogError("Error in the song type!");
             break;
         default:
             break;
@@ -269,14 +265,14 @@ public class SongCardView : ControllerView
             return;
         }
         SongData.SongType songType = SongData.Instance.GetSongType(songID);
-        if (songType == SongData.SongType.COINS_PAY)
+        if (songType == SongData.SongType.PayCoins)
         {
             bool isRoomVip = (bool)o;
             // In a VIP room coin songs are free to start, so the price is hidden.
             _priceTag.SetActive(!isRoomVip);
             if (!isRoomVip)
             {
-                double songCost = ShopManager.Instance.GetSongCost(GameManager.Instance.CurrentSongID);
+                double songCost = SongData.Instance.Price;
                 string priceString = StringProcessor.FormatCoinPrice(songCost);
                 _pppPriceText.SetText(priceString);                
             }
@@ -311,24 +307,19 @@ public class SongCardView : ControllerView
             SongData songData = SongData.Instance;
             SongData.SongType songType = songData.GetSongType(gameManager.CurrentSongID);
 
-            if (songType == SongData.SongType.VIP)
+            if (songType == SongData.SongType.Vip)
             {
                 MetaPopup meta = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
                 //Ask to be vip
                 _DisplayPPNotEnoughtCoinOrNotVIP((int)LocalizedTextID.triggerVIPInstruction);
             }
-            else if (songType == SongData.SongType.COINS_PAY)
+            else if (songType == SongData.SongType.PayCoins)
             {
                 _authorizeStartBtn = false;
-                ShopManager.ShopItem songShopItem = ShopManager.Instance.GetShopItemFromSongID(gameManager.CurrentSongID);
-                if (songShopItem == null)
-                {
-                    Debug.LogError("No shop item found for song" + gameManager.CurrentSongID);
-                    return;
-                }
+                int songPrice = SongData.Instance.Price;
                 // Short of coins: the start button is re-armed so the player can retry after
                 // buying coins.
-                if (AppCoreDatas.Instance.Coins < songShopItem.price)
+                if (AppCoreDatas.Instance.Coins < songPrice)
                 {
                     //Ask to be purchase coin
                     _DisplayPPNotEnoughtCoinOrNotVIP((int)LocalizedTextID.triggerCoinInstruction);
@@ -338,11 +329,11 @@ public class SongCardView : ControllerView
                 {
                     // The purchase is only sent once the coin particles have finished, and
                     // _SendSongLaunched runs right after the request is sent.
-                    _ParticlesAndCoinTween(songShopItem.price, delegate ()
+                    _ParticlesAndCoinTween(songPrice, delegate ()
                     {                        
                         _animationContButton.SetTrigger("OnlyBumpBtnStatic");
                         //Buy Song with coin
-                        string itemId = songShopItem.id.ToString();
+                        string itemId = gameManager.CurrentSongID;
                         DNAManager.Instance.storeCoinsAction = DNAManager.StoreCoinsAction.SongPurchase;
                         DNAManager.Instance.itemID = gameManager.CurrentSongID;
                         ConnectionManager.Instance.VirtualPayPerPlayPurchase(itemId);
@@ -352,7 +343,7 @@ public class SongCardView : ControllerView
                     });
                 }
             }
-            else if (songType == SongData.SongType.FREE)
+            else if (songType == SongData.SongType.Free)
             {
                 _authorizeStartBtn = false;
                 ConnectionManager.Instance.SendSongLaunched(gameManager.CurrentSongID);
@@ -549,8 +540,7 @@ public class SongCardView : ControllerView
                 }
                 GameObject currentCoach;
 
-                // Existing children are reused by overall index, so only the first line's children
-                // are ever picked up for reuse.
+                // Existing children are reused by their index in the line.
                 if (placedCoaches + 1 > instantiateCoachAmount || instantiateCoachAmount == 0)
                 {
                     currentCoach = Instantiate(_coachItemPrefab);
@@ -558,7 +548,7 @@ public class SongCardView : ControllerView
                 }
                 else
                 {
-                    currentCoach = currentLine.transform.GetChild(placedCoaches).gameObject;
+                    currentCoach = currentLine.transform.GetChild(coach).gameObject;
                     currentCoach.SetActive(true);
                     shouldUpdateCoach = false;
                 }

@@ -10,7 +10,12 @@ namespace WelsaRix
         {
             Free,
             PayCoins,
-            Vip
+            Vip,
+            // The names the song card uses for the same types.
+            FREE = Free,
+            COINS_PAY = PayCoins,
+            VIP = Vip,
+            NONE
         };
 
         private static SongData s_instance;
@@ -48,6 +53,13 @@ namespace WelsaRix
                 return;
 
             s_instance = this;
+        }
+
+        public override void OnDelete()
+        {
+            // The app's objects are gone; the next start makes its own.
+            if (s_instance == this)
+                s_instance = null;
         }
 
         public List<SongInfo> SortedSongInfo
@@ -198,6 +210,7 @@ namespace WelsaRix
             {
                 return string.Compare(s1.name, s2.name);
             });
+            Debug.Log("SongData: " + _sortedSongInfo.Count + " songs: " + string.Join(", ", _sortedSongInfo.ConvertAll(s => s.id + " (" + s.name + ")")));
 
             // Dead favourites are removed before categories are assigned to songs, so no warning
             // is logged for songs that no longer exist.
@@ -438,7 +451,7 @@ namespace WelsaRix
             if (downloadStateData.state != DownloadState.End)
             {
                 Debug.Log("SongData: " + downloadStateData.Id + " big cover dl retry");
-                _DownloadSongBigCover(downloadStateData.Id);
+                _DownloadSongBigCover(GetSongIdByBigCoverID(downloadStateData.Id));
             }
             else
             {

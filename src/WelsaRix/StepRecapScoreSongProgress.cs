@@ -125,8 +125,7 @@ namespace WelsaRix
             //show level actual user
             for (int i = 0; i < previousScore.level; i++)
             {
-                // This tests the saved level, not i, so every pass sets the same value.
-                if (previousScore.level == _maxLevel - 1)
+                if (i == _maxLevel - 1)
                 {
                     _handleLevelRecapScoreLastLevel.activateBaseTrigger = TRIGGER_LVL_UP_REACHED;
                 }
@@ -148,7 +147,7 @@ namespace WelsaRix
             string artistName = AvatarPlayerData.Instance.GetAvatarFromSongID(currentSongID).ToString();
             if (!string.IsNullOrEmpty(artistName))
             {
-                AvatarPlayerData.Instance.LoadAvatarAsync(artistName, _avatarReward);
+                _avatarPath = AvatarPlayerData.Instance.LoadAvatarAsync(artistName, _avatarReward);
             }
             else
             {

@@ -1,5 +1,4 @@
 using Localization;
-using Opencoding.Console;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

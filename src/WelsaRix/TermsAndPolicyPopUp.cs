@@ -38,10 +38,10 @@ namespace WelsaRix
       // UIManager's delayed click handler.
       _privacyPolicyBtn.onClick.AddListener(() => { AudioManagerScript.Instance.Play(SoundIDEnum.Snap); });
       // The URL is the base link with the culture language string appended.
-      UIManager.Instance.AddDelayedButtonClickAction(_privacyPolicyBtn, () => _OpenLink(_eulaLink + LocalizationManager.Instance.ComputeCultureInfoLang()));
+      UIManager.Instance.AddDelayedButtonClickAction(_privacyPolicyBtn, () => _OpenLink(_privacyPolicyLink + LocalizationManager.Instance.ComputeCultureInfoLang()));
 
       _eulaBtn.onClick.AddListener(() => { AudioManagerScript.Instance.Play(SoundIDEnum.Snap); });
-      UIManager.Instance.AddDelayedButtonClickAction(_eulaBtn, () => _OpenLink(_privacyPolicyLink + LocalizationManager.Instance.ComputeCultureInfoLang()));
+      UIManager.Instance.AddDelayedButtonClickAction(_eulaBtn, () => _OpenLink(_eulaLink + LocalizationManager.Instance.ComputeCultureInfoLang()));
 
       _iAcceptButton.onClick.AddListener(() => { AudioManagerScript.Instance.Play(SoundIDEnum.Snap); });
       UIManager.Instance.AddDelayedButtonClickAction(_iAcceptButton, () =>

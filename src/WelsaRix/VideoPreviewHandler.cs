@@ -4,10 +4,13 @@ using UnityEngine.Video;
 
 namespace WelsaRix
 {
+  using VideoPlayer = UnityEngine.Video.VideoPlayer;
+
   /// <summary>
   /// Plays a song preview inline or in the shared fullscreen container found by the
   /// "FullScreenVideoTag" tag. Visibility is driven by CanvasGroup fades.
   /// </summary>
+  [RequireComponent(typeof(VideoPlayer))]
   public class VideoPreviewHandler : MonoBehaviour
   {
     VideoPlayer _videoPlayer;

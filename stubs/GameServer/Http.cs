@@ -57,9 +57,9 @@ namespace GameServer
             foreach (var s in Songs)
                 list.Add(JObject.FromObject(new
                 {
-                    id = s.Id, duration = s.Duration, artist = s.Artist, avatars = new int[0],
+                    id = s.Id, duration = s.Duration, artist = s.Artist, avatars = Avatars(s),
                     credits = new[] { "Made up for the stand-in server" }, coaches = s.Coaches, version = 1L,
-                    name = s.Name, @base = apiBase + "songs/" + s.Id, app_avatars = "", catIds = s.CatIds,
+                    name = s.Name, @base = apiBase + "songs/" + s.Id, app_avatars = apiBase + "songs/" + s.Id + "/assets/app_avatars", catIds = s.CatIds,
                 }));
             return list;
         }
@@ -72,6 +72,30 @@ namespace GameServer
                 w.Write(Wire.ToJson(JObject.FromObject(new { id = s.Id, name = s.Name, artist = s.Artist, coaches = s.Coaches })));
             return ms.ToArray();
         }
+
+        // ---- data: the avatar each song gives and the blank images a song's bundle holds ----
+        static readonly int[] AvatarIds = { 67, 239, 371 };
+
+        /// <summary>The avatar a song gives (one of the app's base avatars), served under its app_avatars.</summary>
+        public static int[] Avatars(Song s) => new[] { AvatarIds[Array.IndexOf(Songs, s) % AvatarIds.Length] };
+
+        /// <summary>The bundle with the song's blank images: cover, thumbnail and one per coach.</summary>
+        public static byte[] BundleWithImages(Song s)
+        {
+            var ms = new MemoryStream();
+            byte[] bundle = Bundle(s);
+            ms.Write(bundle, 0, bundle.Length);
+            using (var zip = new ZipArchive(ms, ZipArchiveMode.Update, true))
+            {
+                var names = new List<string> { s.Id + "_cover.jpg", s.Id + "_thumb@2x.jpg" };
+                for (int i = 1; i <= s.Coaches; i++) names.Add(s.Id + "_coach_" + i + "@2x.png");
+                byte[] png = Png(s.R, s.G, s.B);
+                foreach (string name in names)
+                    using (var e = zip.CreateEntry(name).Open()) e.Write(png, 0, png.Length);
+            }
+            return ms.ToArray();
+        }
+        // ---- end of data block ----
 
         /// <summary>A 1x1 RGB PNG of one colour, built byte by byte.</summary>
         public static byte[] Png(byte r, byte g, byte b)
@@ -107,6 +131,34 @@ namespace GameServer
             }
             return ~crc;
         }
+    }
+
+    // ---- in-game messages (getInGameMessages) and their blank images under "images/" (services) ----
+    static class InGameMessages
+    {
+        static readonly string[][] Messages =
+        {
+            // id, name, weight, deep link, text; listed lightest first, the app shows the heaviest first
+            new[] { "vippass", "VIP pass", "10", "welsarix://ShopView", "Every song, every day: the VIP pass." },
+            new[] { "newsong", "New song", "20", "welsarix://CoverFlowView?categoryID=newsongs&songID=neonstep", "A new song to dance: Neon Step." },
+        };
+
+        public static JArray List(string apiBase)
+        {
+            var list = new JArray();
+            foreach (var m in Messages)
+            {
+                string image = apiBase + "images/" + m[0] + ".png";
+                list.Add(JObject.FromObject(new
+                {
+                    id = m[0], name = m[1], weight = int.Parse(m[2]), deepLink = m[3], messageType = "popup", text = m[4], forced = false,
+                    images = new[] { new { width = 1, height = 1, adminUrl = image, publicUrl = image } },
+                }));
+            }
+            return list;
+        }
+
+        public static bool IsImage(string file) => Messages.Any(m => file == m[0] + ".png");
     }
 
     /// <summary>A tiny HTTP/1.1 responder: GET (and HEAD) only, one request per connection.</summary>
@@ -189,12 +241,16 @@ namespace GameServer
             {
                 var song = Catalogue.Find(parts[1]);
                 if (song == null) return null;
-                if (parts.Length == 3 && parts[2] == "bundle.zip") { type = "application/zip"; return Catalogue.Bundle(song); }
+                if (parts.Length == 3 && parts[2] == "bundle.zip") { type = "application/zip"; return Catalogue.BundleWithImages(song); }
                 if (parts.Length == 5 && parts[2] == "assets" && parts[3] == "app" &&
                     string.Equals(parts[4], song.Id + "_cover.jpg", StringComparison.OrdinalIgnoreCase))
                 { type = "image/png"; return Catalogue.Png(song.R, song.G, song.B); }
+                if (parts.Length == 5 && parts[2] == "assets" && parts[3] == "app_avatars" &&
+                    Catalogue.Avatars(song).Any(a => parts[4] == a + ".png"))
+                { type = "image/png"; return Catalogue.Png(song.R, song.G, song.B); } // data block: avatars
                 return null;
             }
+            if (parts.Length == 2 && parts[0] == "images" && InGameMessages.IsImage(parts[1])) { type = "image/png"; return Catalogue.Png(255, 255, 255); }
             // The web pages named in the hello routes.
             if (new[] { "faq", "qualtrics", "credits", "legal", "licenses", "privacy" }.Contains(parts[0]))
             {

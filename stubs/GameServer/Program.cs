@@ -92,7 +92,37 @@ namespace GameServer
                 Log.Line("listening on " + ip + ":" + Port);
                 new Thread(() => AcceptLoop(listener)) { IsBackground = true }.Start();
             }
+            // The screen's part given on a redirected input (a terminal would stop a background
+            // job): "kick" (the newest player) or "close" (the room).
+            string line;
+            while (Console.IsInputRedirected && (line = Console.ReadLine()) != null)
+                lock (Gate) Command(line.Trim());
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        static void Command(string line)
+        {
+            Room room = TheRoom;
+            if (line == "kick" && room.Players.Count > 0)
+            {
+                var c = room.Players[room.Players.Count - 1];
+                Send(c, Msg("playerKicked"));
+                Leave(c, "otherPlayerKicked");
+            }
+            else if (line == "close")
+            {
+                var players = room.Players.ToList();
+                SendAll(players, Msg("roomClosed"));
+                foreach (var c in players) c.InRoom = false;
+                room.Players.Clear();
+                room.Playing = false;
+                room.SongTimer?.Dispose();
+                room.Song = "";
+            }
+            else if (line != "")
+            {
+                Log.Line("commands: kick, close");
+            }
         }
 
         static void AcceptLoop(TcpListener listener)
@@ -216,6 +246,8 @@ namespace GameServer
                     if (c.InRoom) StartSong(room, Str(m, "token"));
                     break;
                 case "virtualPayPerPlayPurchase": PayPerPlay(c, room, m); break;
+                case "getPreviewVideo": PreviewVideo(c, m); break; // songs block below
+                case "googleValidatePurchase": ValidatePurchase(c, m); break; // shop block below
                 case "playerScoredPhone":
                 case "playerEndScore":
                     if (room.Playing && Long(m, "songNr", room.SongNr) == room.SongNr) c.Score = (int)Long(m, "totalScore", c.Score);
@@ -240,7 +272,7 @@ namespace GameServer
                     Send(c, Msg("setCOPPAFields", new { err = "" }));
                     break;
                 case "registerDeviceToHouston": Send(c, Msg("registeredDeviceToHouston")); break;
-                case "getInGameMessages": Send(c, Msg("getInGameMessages", new { data = new object[0] })); break;
+                case "getInGameMessages": Send(c, Msg("getInGameMessages", new { data = InGameMessages.List(ApiBase) })); break;
 
                 case "pong": case "keepalive": case "authenticate": case "notifyData": case "updateDnaData":
                 case "PassToDRS": case "popupDisplayedOnClient": case "adViewed": case "discardGhosts": case "getPromos":
@@ -349,6 +381,59 @@ namespace GameServer
 
         static int NextRegenMs(Card card) => (int)(RegenFrequency - (Now() - card.LastRegenTick));
 
+        // ---- shop: purchase validation ----
+
+        /// <summary>
+        /// googleValidatePurchase: valid when the receipt is the store's JSON for the product named,
+        /// purchased (state 0), with the token sent, and the request is signed; the VIP pass then
+        /// runs for the length the product id ends with (24.h, 30.d, 3.m, 1.y; a trial's 7.d).
+        /// </summary>
+        static void ValidatePurchase(Client c, JObject m)
+        {
+            string product = Str(m, "productId") ?? "", status = Str(m, "status") ?? "buy", token = Str(m, "token") ?? "";
+            Log.Line("[" + c.Num + "] validate " + product + " (" + status + "): price_local " + Str(m, "price_local") + " "
+                     + Str(m, "currency_local") + ", customer_price_euro " + Str(m, "customer_price_euro"));
+            JObject receipt = null;
+            try { receipt = JObject.Parse(Str(m, "receipt") ?? ""); } catch (Exception) { }
+            var period = System.Text.RegularExpressions.Regex.Matches(product, @"\.(\d+)\.([hdmy])(?=\.|$)").Cast<System.Text.RegularExpressions.Match>().LastOrDefault();
+            string err = receipt == null ? "unreadable receipt"
+                       : Str(receipt, "productId") != product ? "receipt for another product"
+                       : Long(receipt, "purchaseState", -1) != 0 ? "not purchased"
+                       : token == "" || Str(receipt, "purchaseToken") != token ? "token does not match the receipt"
+                       : string.IsNullOrEmpty(Str(m, "signature")) ? "unsigned"
+                       : period == null ? "unknown product" : "";
+            if (err != "")
+            {
+                Send(c, Msg("purchaseInvalid", new { product, err, status }));
+                return;
+            }
+            var d = c.Card.Data;
+            int n = int.Parse(period.Groups[1].Value);
+            DateTime from = DateTimeOffset.FromUnixTimeMilliseconds(Math.Max(Now(), (long)(double)d["expiration"])).UtcDateTime;
+            DateTime until = period.Groups[2].Value == "h" ? from.AddHours(n) : period.Groups[2].Value == "d" ? from.AddDays(n)
+                           : period.Groups[2].Value == "m" ? from.AddMonths(n) : from.AddYears(n);
+            long expiration = new DateTimeOffset(until).ToUnixTimeMilliseconds();
+            long renewalDate = product.Contains(".sub") ? expiration : 0;
+            d["expiration"] = expiration;
+            d["renewalDate"] = renewalDate;
+            d["isPlayerVip"] = true;
+            d["payedForGame"] = true;
+            Send(c, Msg("purchaseValid", new
+            {
+                product, expiration, renewalDate, balance = (int)d["wallet"]["balance"], status, error = "", renewalData = d["renewalData"],
+            }));
+        }
+
+        // ---- songs: preview video ----
+
+        /// <summary>getPreviewVideo: the address of the song's preview (the stand-in serves no video).</summary>
+        static void PreviewVideo(Client c, JObject m)
+        {
+            var song = Catalogue.Find(Str(m, "song"));
+            if (song != null)
+                Send(c, Msg("previewVideo", new { url = ApiBase + "songs/" + song.Id + "/preview.mp4", cookie = "", song = song.Id }));
+        }
+
         // ---- room ----
 
         static void Join(Client c, JObject m)
@@ -384,14 +469,14 @@ namespace GameServer
                 SendAll(room.Players.Where(p => p != c), Msg("otherPlayerJoined", new { isRoomVip = false, otherPlayerVip = (bool)c.Card.Data["isPlayerVip"] }));
         }
 
-        static void Leave(Client c)
+        static void Leave(Client c, string notice = "otherPlayerLeft")
         {
             Room room = TheRoom;
             if (!c.InRoom) return;
             bool wasController = room.Players[0] == c;
             room.Players.Remove(c);
             c.InRoom = false;
-            SendAll(room.Players, Msg("otherPlayerLeft", new { isRoomVip = false }));
+            SendAll(room.Players, Msg(notice, new { isRoomVip = false }));
             if (room.Players.Count == 0)
             {
                 room.Playing = false;

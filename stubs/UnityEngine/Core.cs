@@ -254,6 +254,45 @@ namespace UnityEngine
             get { return true; }
         }
 
+        /// <summary>The "cache" folder in the data folder.</summary>
+        public static string temporaryCachePath
+        {
+            get
+            {
+                string path = Path.Combine(persistentDataPath, "cache");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        public static string version
+        {
+            get { return "1.0.0"; }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get { return RuntimePlatform.Android; }
+        }
+
+        public static NetworkReachability internetReachability
+        {
+            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
+        }
+
+        public static int targetFrameRate = -1;
+
+        /// <summary>The app closes at the end of the frame (EngineLoop.Quit).</summary>
+        public static void Quit()
+        {
+            Debug.Log("Application.Quit");
+            EngineLoop.AtEndOfFrame(() =>
+            {
+                EngineLoop.Quit();
+                EngineLoop.QuitRequested = true;
+            });
+        }
+
         /// <summary>No browser here: the URL is printed.</summary>
         public static void OpenURL(string url)
         {
@@ -266,7 +305,7 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class HideInInspector : Attribute
     {
     }
@@ -317,6 +356,7 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    [System.Serializable]
     public class UnityEvent
     {
         readonly System.Collections.Generic.List<UnityAction> listeners = new System.Collections.Generic.List<UnityAction>();
@@ -340,6 +380,33 @@ namespace UnityEngine.Events
         {
             foreach (UnityAction call in listeners.ToArray())
                 call();
+        }
+    }
+
+    [System.Serializable]
+    public class UnityEvent<T0>
+    {
+        readonly System.Collections.Generic.List<UnityAction<T0>> listeners = new System.Collections.Generic.List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            listeners.Remove(call);
+        }
+
+        public void RemoveAllListeners()
+        {
+            listeners.Clear();
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in listeners.ToArray())
+                call(arg0);
         }
     }
 }

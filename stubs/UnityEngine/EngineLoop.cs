@@ -107,10 +107,22 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
+        volatile bool _isDone;
+
+        /// <summary>May be set from a background thread (a web request's).</summary>
+        public bool isDone
+        {
+            get { return _isDone; }
+            internal set { _isDone = value; }
+        }
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    /// <summary>No physics step here: resumes on the next frame.</summary>
+    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -197,10 +209,53 @@ namespace UnityEngine
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         static int suspended;
 
+        static readonly List<Action> posted = new List<Action>();
+        static readonly List<Action> endOfFrame = new List<Action>();
+
+        /// <summary>Set once Application.Quit has closed the app: the host stops running frames.</summary>
+        public static bool QuitRequested;
+
+        /// <summary>The host's hook, called after SceneManager.LoadScene has emptied the scene: it builds the scene again.</summary>
+        public static Action SceneLoaded;
+
+        /// <summary>Runs an action on the frame loop's thread at the start of the next frame (any thread may post).</summary>
+        public static void Post(Action action)
+        {
+            lock (posted) posted.Add(action);
+        }
+
+        /// <summary>Runs an action at the end of this frame, after the coroutines waiting for it.</summary>
+        internal static void AtEndOfFrame(Action action)
+        {
+            lock (endOfFrame) endOfFrame.Add(action);
+        }
+
+        static void RunAll(List<Action> list)
+        {
+            Action[] actions;
+            lock (list)
+            {
+                actions = list.ToArray();
+                list.Clear();
+            }
+            foreach (Action a in actions)
+            {
+                try
+                {
+                    a();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
         /// <summary>Advances one frame: Start, Update, coroutines, Invoke, end of frame, Destroy.</summary>
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
+            RunAll(posted);
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
                 if (mb.started || !mb.isActiveAndEnabled) continue;
@@ -220,6 +275,7 @@ namespace UnityEngine
                 if (i.owner) Call(i.owner, i.method);
             }
             StepCoroutines(true);
+            RunAll(endOfFrame);
             foreach (var d in pendingDestroys.ToArray())
             {
                 if (d.Value > Time.time) continue;
@@ -253,6 +309,8 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             pendingDestroys.Clear();
+            lock (posted) posted.Clear();
+            lock (endOfFrame) endOfFrame.Clear();
         }
 
         internal static IEnumerable<GameObject> Roots()
@@ -455,10 +513,11 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name) { tag = source.tag, layer = source.layer };
+            var copy = new GameObject(source.name) { tag = source.tag, layer = source.layer, placeholder = source.placeholder };
             copy.activeSelfValue = source.activeSelfValue;
             map[source] = copy;
             map[source.transform] = copy.transform;
+            copy.transform.CopyValues(source.transform);
             foreach (Component c in source.components)
             {
                 if (c is Transform) continue;

@@ -98,7 +98,7 @@ namespace UnityEngine
             {
                 if (!go.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) return go;
-                Component c = go.GetComponent(type);
+                Component c = go.Lookup(type);
                 if (c != null) return c;
             }
             return null;
@@ -115,6 +115,8 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         // A blank prefab placeholder: outside the scene, so never active in it.
         internal bool asset;
+        // A blank placeholder for a serialized reference: it carries whatever component is asked of it.
+        internal bool placeholder;
         readonly Transform _transform;
 
         public string tag = "Untagged";
@@ -184,7 +186,7 @@ namespace UnityEngine
                 return _transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type required in r.types)
-                    if (GetComponent(required) == null && !required.IsAbstract) AddComponent(required);
+                    if (Lookup(required) == null && !required.IsAbstract) AddComponent(required);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
@@ -199,6 +201,15 @@ namespace UnityEngine
         }
 
         public Component GetComponent(Type type)
+        {
+            Component found = Lookup(type);
+            // The scene would have given the object this component; the blank placeholder gets a blank one.
+            if (found == null && placeholder && !destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                return AddComponent(type);
+            return found;
+        }
+
+        internal Component Lookup(Type type)
         {
             foreach (Component c in components)
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
@@ -234,7 +245,7 @@ namespace UnityEngine
         {
             for (Transform t = _transform; t != null; t = t.parent)
             {
-                T c = t.gameObject.GetComponent<T>();
+                T c = (T)(object)t.gameObject.Lookup(typeof(T));
                 if (c != null) return c;
             }
             return default(T);
@@ -287,7 +298,8 @@ namespace UnityEngine
             if (destroyed) return;
             foreach (Transform child in _transform.children.ToArray())
                 child.gameObject.DestroyNow();
-            foreach (Component c in components.ToArray())
+            // The last component added goes first: the scene's start script before what it reads.
+            foreach (Component c in components.ToArray().Reverse())
                 c.DestroyNow();
             destroyed = true;
             _transform.DetachFromParent();
@@ -385,6 +397,36 @@ namespace UnityEngine
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform _parent;
+
+        // Plain stored values: a world value is the parent's plus the local one (no rotation or scale is applied).
+        public Vector3 localPosition;
+        public Vector3 localScale = Vector3.one;
+        public Quaternion localRotation = Quaternion.identity;
+
+        public Vector3 position
+        {
+            get { return _parent == null ? localPosition : _parent.position + localPosition; }
+            set { localPosition = _parent == null ? value : value - _parent.position; }
+        }
+
+        public Quaternion rotation
+        {
+            get { return localRotation; }
+            set { localRotation = value; }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return localRotation.eulerAngles; }
+            set { localRotation = Quaternion.Euler(value); }
+        }
+
+        internal virtual void CopyValues(Transform from)
+        {
+            localPosition = from.localPosition;
+            localScale = from.localScale;
+            localRotation = from.localRotation;
+        }
 
         public Transform parent
         {
@@ -486,9 +528,92 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Every object of the stand-in carries one, so UI code finds its RectTransform anywhere.</summary>
+    /// <summary>
+    /// Every object of the stand-in carries one, so UI code finds its RectTransform anywhere. Plain
+    /// stored values: anchoredPosition is the local position's x and y; the rect's size is the
+    /// parent's size between the anchors plus sizeDelta (a root canvas is the screen).
+    /// </summary>
     public class RectTransform : Transform
     {
+        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta = new Vector2(100f, 100f);
+
+        public Vector2 anchoredPosition
+        {
+            get { return new Vector2(localPosition.x, localPosition.y); }
+            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        }
+
+        public Vector2 offsetMin
+        {
+            get { return anchoredPosition - Scale(sizeDelta, pivot); }
+            set
+            {
+                Vector2 offset = value - offsetMin;
+                sizeDelta -= offset;
+                anchoredPosition += Scale(offset, Vector2.one - pivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get { return anchoredPosition + Scale(sizeDelta, Vector2.one - pivot); }
+            set
+            {
+                Vector2 offset = value - offsetMax;
+                sizeDelta += offset;
+                anchoredPosition += Scale(offset, pivot);
+            }
+        }
+
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size;
+                if (parent is RectTransform p)
+                    size = Scale(p.rect.size, anchorMax - anchorMin) + sizeDelta;
+                else if (gameObject.Lookup(typeof(Canvas)) != null)
+                    size = new Vector2(Screen.width, Screen.height);
+                else
+                    size = sizeDelta;
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+
+        /// <summary>Bottom-left, top-left, top-right, bottom-right, in the rect's local space.</summary>
+        public void GetLocalCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
+            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
+            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
+            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
+        }
+
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            GetLocalCorners(fourCornersArray);
+            Vector3 at = position;
+            for (int i = 0; i < 4; i++) fourCornersArray[i] = fourCornersArray[i] + at;
+        }
+
+        internal override void CopyValues(Transform from)
+        {
+            base.CopyValues(from);
+            if (!(from is RectTransform r)) return;
+            anchorMin = r.anchorMin;
+            anchorMax = r.anchorMax;
+            pivot = r.pivot;
+            sizeDelta = r.sizeDelta;
+        }
+
+        static Vector2 Scale(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.x * b.x, a.y * b.y);
+        }
     }
 
     public class Behaviour : Component

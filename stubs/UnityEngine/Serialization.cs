@@ -64,7 +64,7 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(t))
             {
                 if (component == null || (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract))) return null;
-                var go = new GameObject(f.Name.TrimStart('_'));
+                var go = new GameObject(f.Name.TrimStart('_')) { placeholder = true };
                 if (f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     go.asset = true;
@@ -103,7 +103,22 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(Remap(item, map));
                 return copy;
             }
+            if (value != null && !(value is Object) && SerializableClass(value.GetType()))
+            {
+                // The engine copies a serialized class by value (an event's runtime listeners stay behind).
+                object copy = Activator.CreateInstance(value.GetType(), true);
+                foreach (FieldInfo f in SerializedFields(value.GetType()))
+                    f.SetValue(copy, Remap(f.GetValue(value), map));
+                return copy;
+            }
             return value;
+        }
+
+        static bool SerializableClass(Type type)
+        {
+            for (Type t = type; t != null && t.IsClass && t != typeof(object) && t != typeof(string); t = t.BaseType)
+                if (t.IsDefined(typeof(SerializableAttribute), false)) return true;
+            return false;
         }
     }
 }

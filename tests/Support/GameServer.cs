@@ -26,7 +26,7 @@ namespace Tests
 
         public GameServer(params string[] settings)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "server", "GameServer.exe");
+            string exe = Path.Combine(Path.GetDirectoryName(typeof(GameServer).Assembly.Location), "..", "server", "GameServer.exe");
             var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(exe) + "\"")
             {
                 UseShellExecute = false,
@@ -40,11 +40,18 @@ namespace Tests
             process = Process.Start(info);
             process.OutputDataReceived += (o, e) => { if (e.Data != null) lock (log) log.Add(e.Data); };
             process.BeginOutputReadLine();
-            if (!WaitFor("room ", 20))
+            if (!WaitFor("listening on 127.0.0.1:" + Port, 20))
                 throw new InvalidOperationException("the game server stand-in did not start");
             lock (log) Room = log.First(l => l.StartsWith("room ")).Substring(5).Trim();
             Environment.SetEnvironmentVariable(ServerSetting, "127.0.0.1:" + Port);
             Environment.SetEnvironmentVariable(GeoSetting, "http://127.0.0.1:" + HttpPort + "/geo");
+        }
+
+        /// <summary>A line on the stand-in's input (kick, close).</summary>
+        public void Command(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
         }
 
         public string[] Log

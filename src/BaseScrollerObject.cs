@@ -1,0 +1,4 @@
+/// <summary>Base of the data of one scroller row (shop rows, shop items).</summary>
+public class BaseScrollerObject
+{
+}

@@ -1,0 +1,9 @@
+namespace WelsaRix
+{
+	/// <summary>How a download ended.</summary>
+	public enum DownloadState
+	{
+		End,
+		Error
+	}
+}

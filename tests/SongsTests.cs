@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using WelsaRix;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Pairing, song choice, launch, song end, dancer card and scoring, as the app joins them.</summary>
+    public class SongsTests : IDisposable
+    {
+        GameServer server;
+
+        void Start(params string[] settings)
+        {
+            server = new GameServer(settings);
+            App.Start();
+            Assert.True(App.RunUntil(() => ConnectionManager.Instance.HelloDone && SongData.Instance.SortedSongInfo.Count > 0, 30), "no catalogue");
+            Assert.True(server.WaitFor("-> clientSyncCompleted"));
+        }
+
+        public void Dispose()
+        {
+            App.Stop();
+            if (server != null)
+                server.Dispose();
+        }
+
+        static T View<T>(ControllerViewID id) where T : ControllerView
+        {
+            return UIManager.Instance.GetController<T>(id);
+        }
+
+        static void Tap(string view, string button)
+        {
+            Assert.NotNull(Player.Tap(view, button));
+        }
+
+        void Pair()
+        {
+            ConnectionManager.Instance.SendCheckRoomController(long.Parse(server.Room));
+            Assert.True(App.RunUntil(() => AppCoreDatas.Instance.IsPaired), "not paired");
+        }
+
+        /// <summary>The cover flow shown with its rows, the song tapped once (centred) and again (chosen).</summary>
+        void ChooseOnCoverFlow(string songId)
+        {
+            UIManager.Instance.ShowView(ControllerViewID.CoverFlowView);
+            Assert.True(App.RunUntil(() => Player.Tap("CoverFlowView", songId) != null), "no cover for " + songId);
+            Assert.True(App.RunUntil(() => GameManager.Instance.CurrentSongID == songId && View<CoverExpandView>(ControllerViewID.CoverExpandView).IsShowed), "not centred");
+            Tap("CoverFlowView", songId);
+        }
+
+        [Fact]
+        public void RoomNumberTypedOnKeyPadAndValidatedJoinsTheRoom()
+        {
+            Start();
+            var onBoarding = View<OnBoardingView>(ControllerViewID.OnBoardingView);
+            bool onBoarded = false;
+            onBoarding.CallbackOnBoarded = () => onBoarded = true;
+            UIManager.Instance.ShowView(onBoarding);
+            App.RunUntil(() => false, 0.2);
+
+            onBoarding.GetComponentInChildren<KeyPad>().Code = server.Room;
+            Tap("OnBoardingView", "validationBtn");
+
+            Assert.True(App.RunUntil(() => onBoarded), "not on-boarded");
+            Assert.True(server.WaitFor("<- checkRoomController"));
+            Assert.True(AppCoreDatas.Instance.IsPaired);
+            Assert.Equal(long.Parse(server.Room), AppCoreDatas.Instance.roomNumber);
+            Assert.False(onBoarding.IsShowed);
+        }
+
+        [Fact]
+        public void QRCodeOfAnotherRoomIsToldWrong()
+        {
+            Start();
+            var onBoarding = View<OnBoardingView>(ControllerViewID.OnBoardingView);
+            UIManager.Instance.ShowView(onBoarding);
+            App.RunUntil(() => false, 0.2);
+
+            onBoarding.GetComponentInChildren<QRCodeDecodeController>().Scan("http://screen.example/room/" + (long.Parse(server.Room) + 1));
+
+            Assert.True(App.RunUntil(() => View<WrongRoomPopup>(ControllerViewID.WrongRoomPopup).IsShowed), "no wrong room popup");
+            Assert.False(AppCoreDatas.Instance.IsPaired);
+            Assert.True(onBoarding.IsShowed);
+        }
+
+        [Fact]
+        public void SelectingASongSendsSelectSongAndSongSelectedSetsTheCurrentSong()
+        {
+            Start();
+            Pair();
+
+            ChooseOnCoverFlow("neonstep");
+
+            Assert.True(server.WaitFor("<- selectSong"));
+            Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.LobbyView), "no lobby");
+            Assert.Equal("neonstep", GameManager.Instance.CurrentSongID);
+        }
+
+        [Fact]
+        public void SongLoadingViewGoesBackToTheCoverFlowWhenNoSongStartComes()
+        {
+            App.Start();
+            EngineLoop.RunFrame(0.1f);
+            UIManager.Instance.ShowView(ControllerViewID.SongLoadingView);
+            EngineLoop.RunFrame(0.1f);
+
+            for (int i = 0; i < 19; i++)
+                EngineLoop.RunFrame(1f);
+            Assert.Equal(ControllerViewID.SongLoadingView, UIManager.Instance.CurrentPage);
+            EngineLoop.RunFrame(1f);
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal(ControllerViewID.CoverFlowView, UIManager.Instance.CurrentPage);
+        }
+
+        [Fact]
+        public void SongEndStoresTheLevelAndTheLastDance()
+        {
+            Start("GAMESERVER_SONG_SECONDS=1");
+            Pair();
+            GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
+            var ended = new List<object>();
+            EventManager.Instance.RegisterEvent(this, EventSignal.SongEnd, ended.Add);
+
+            ConnectionManager.Instance.SendSongLaunched("sunnyloop");
+
+            Assert.True(App.RunUntil(() => ended.Count > 0, 10), "no song end");
+            SongEnd end = (SongEnd)ended[0];
+            AppCoreDatas datas = AppCoreDatas.Instance;
+            Assert.Equal(end.xpDetails.end.level, datas.PlayerLevel);
+            Assert.Equal(end.xpDetails.end.xp, datas.XPInfoValue.globalXP);
+            Assert.Equal(1, datas.PlayerRank);
+            LastDancePlayed last = DatasManager.Instance.playerSaveJson.lastDancesPlayed[0];
+            Assert.Equal("Sunny Loop", last.songTitle);
+            Assert.Equal(end.scaledScore, last.score);
+            Assert.Equal(1, last.ranking);
+        }
+
+        [Fact]
+        public void BlankNicknameIsRefusedAndAnotherIsSent()
+        {
+            Start();
+            Assert.True(server.WaitFor("<- updateDancercard"));
+            int sent = server.Log.Count(l => l.Contains("<- updateDancercard"));
+            string name = AppCoreDatas.Instance.PlayerName;
+            var popup = View<EditDancerCardPopupView>(ControllerViewID.EditDancerCardPopup);
+            UIManager.Instance.ShowView(popup);
+            App.RunUntil(() => false, 0.2);
+            InputField nameField = popup.GetComponentsInChildren<InputField>().First(f => f.name == "playerEditName");
+
+            nameField.text = "   ";
+            Tap("EditDancerCardPopupView", "saveBtn");
+            App.RunUntil(() => false, 0.5);
+            Assert.True(popup.IsShowed);
+            Assert.Equal(name, AppCoreDatas.Instance.PlayerName);
+
+            nameField.text = "Dancer";
+            Tap("EditDancerCardPopupView", "saveBtn");
+            Assert.True(App.RunUntil(() => !popup.IsShowed), "popup still shown");
+            Assert.Equal("Dancer", AppCoreDatas.Instance.PlayerName);
+            Assert.True(App.RunUntil(() => server.Log.Count(l => l.Contains("<- updateDancercard")) > sent), "not sent");
+            Assert.Equal(sent + 1, server.Log.Count(l => l.Contains("<- updateDancercard")));
+        }
+
+        [Fact]
+        public void ScoringManagerScoresAMoveAfterLoadAndCloseReportsForASongNeverLoaded()
+        {
+            App.Start();
+            string song = "song" + Guid.NewGuid().ToString("N");
+            string classifier = DownloadContentManager.Instance.GetFullPath(BasicFunc.getSongClassfierSource(song, "move1"));
+            Directory.CreateDirectory(Path.GetDirectoryName(classifier));
+            File.WriteAllBytes(classifier, new byte[] { 1, 2, 3 });
+            JDCScoringManager scoring = JDCScoringManager.Instance;
+            var still = Enumerable.Range(0, 20).Select(i => new BufferedMove { time = i * 0.05, x = 0, y = -1, z = 0 }).ToList();
+            var dancing = Enumerable.Range(0, 20).Select(i => new BufferedMove { time = i * 0.05, x = i % 2, y = -1, z = 0 }).ToList();
+
+            Assert.True(scoring.Load(song, "move1"));
+            ScoreResult moved = scoring.ScoreMove(song, "move1", 0, 1000, dancing);
+            ScoreResult stood = scoring.ScoreMove(song, "move1", 0, 1000, still);
+
+            Assert.Equal(4, moved.rating);
+            Assert.Equal(1f, moved.energyFactor);
+            Assert.Equal(0, stood.rating);
+            Assert.Equal(0f, stood.rawScore);
+            Assert.True(scoring.Close("never" + song));
+            Assert.True(scoring.Close(song));
+        }
+    }
+}
