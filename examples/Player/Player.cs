@@ -1,5 +1,5 @@
 // The host's part, and no more: it does what the engine does to run the app. It makes the scene's
-// objects (the canvas with one object per view, each with its Animator and CanvasGroup; the root
+// objects (the canvas with the full-screen video container and one blank object per view; the root
 // object with AppCoreDatas and AppCoreManager, and its child "OpenIAB" with the store), runs about
 // 60 frames a second until stopped (Ctrl-C, "quit", the app quitting, or the seconds given on the
 // command line), and turns the lines typed on its input into what a touch screen gives:
@@ -51,10 +51,14 @@ public static class Player
     /// <summary>The scene: the canvas and its views first (hidden), then the root object, whose AppCoreManager starts the app.</summary>
     public static GameObject BuildScene()
     {
-        var canvas = new GameObject("Canvas", typeof(Canvas));
+        var canvas = EngineLoop.Blank(new GameObject("Canvas", typeof(Canvas)));
+        var video = new GameObject("FullScreenVideo") { tag = "FullScreenVideoTag" };
+        video.transform.SetParent(canvas.transform, false);
+        new GameObject("Container").transform.SetParent(video.transform, false);
+        video.AddComponent<ContainerFullScreenVideo>();
         foreach (Type view in typeof(ControllerView).Assembly.GetTypes().Where(t => typeof(ControllerView).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(ControllerView)))
         {
-            var go = new GameObject(view.Name, typeof(Animator), typeof(CanvasGroup));
+            var go = EngineLoop.Blank(new GameObject(view.Name));
             go.SetActive(false);
             go.transform.SetParent(canvas.transform, false);
             go.AddComponent(view);

@@ -218,6 +218,16 @@ namespace UnityEngine
         /// <summary>The host's hook, called after SceneManager.LoadScene has emptied the scene: it builds the scene again.</summary>
         public static Action SceneLoaded;
 
+        /// <summary>
+        /// Marks a scene object as blank, with no art: like a serialized reference's placeholder, it
+        /// carries whatever component is asked of it and whatever named child is looked for.
+        /// </summary>
+        public static GameObject Blank(GameObject go)
+        {
+            go.placeholder = true;
+            return go;
+        }
+
         /// <summary>Runs an action on the frame loop's thread at the start of the next frame (any thread may post).</summary>
         public static void Post(Action action)
         {

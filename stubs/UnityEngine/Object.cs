@@ -482,8 +482,13 @@ namespace UnityEngine
             Transform current = this;
             foreach (string part in path.Split('/'))
             {
+                Transform parent = current;
                 current = current.children.FirstOrDefault(c => c.name == part);
+                // A blank object stands for art the scene would hold: its named parts are blank too.
+                if (current == null && parent.gameObject.placeholder)
+                    current = EngineLoop.Blank(new GameObject(part)).transform;
                 if (current == null) return null;
+                current.SetParent(parent, false);
             }
             return current;
         }

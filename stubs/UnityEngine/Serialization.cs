@@ -61,6 +61,8 @@ namespace UnityEngine
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType) return Activator.CreateInstance(t);
             Component component = owner as Component;
+            if (t == typeof(Sprite))
+                return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             if (typeof(Object).IsAssignableFrom(t))
             {
                 if (component == null || (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract))) return null;
