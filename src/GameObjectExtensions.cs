@@ -17,7 +17,9 @@ public static class GameObjectExtensions
 			if (found != null)
 				return found;
 		}
-		return null;
+		// Not there: a child the scene's art would hold (Transform.Find), or null.
+		Transform part = parent.transform.Find(name);
+		return part == null ? null : part.gameObject;
 	}
 
 	/// <summary>Puts the object under parent, keeping its local position, rotation and scale.</summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using WelsaRix;
 using Xunit;
@@ -47,14 +45,6 @@ namespace Tests
 			Assert.True(server.WaitFor("-> clientSyncCompleted"));
 			ConnectionManager.Instance.SendCheckRoomController(long.Parse(server.Room));
 			Assert.True(App.RunUntil(Joined), "not joined");
-		}
-
-		/// <summary>What the screen does, typed on the stand-in's input.</summary>
-		void Screen(string command)
-		{
-			var process = (Process)typeof(GameServer).GetField("process", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server);
-			process.StandardInput.WriteLine(command);
-			process.StandardInput.Flush();
 		}
 
 		[Fact]
@@ -127,7 +117,7 @@ namespace Tests
 			Start();
 			JoinTheRoom();
 
-			Screen("kick");
+			server.Command("kick");
 			Assert.True(App.RunUntil(() => events.Contains(EventSignal.PlayerKicked)), "not kicked");
 			Assert.False(MasterNetManager.Instance._RoomJoined);
 			Assert.Equal(0, DatasManager.Instance.playerSaveJson.lastRoomNumber);
@@ -140,7 +130,7 @@ namespace Tests
 			Start();
 			JoinTheRoom();
 
-			Screen("close");
+			server.Command("close");
 			Assert.True(App.RunUntil(() => !ConnectionManager.Instance.Connected), "still connected");
 			Assert.False(AppCoreDatas.Instance.IsPaired);
 			Assert.True(App.RunUntil(() => server.Log.Any(l => l == "[2] <- hello")), "no new hello");

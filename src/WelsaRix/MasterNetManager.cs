@@ -177,6 +177,8 @@ namespace WelsaRix
 			{
 				_states |= States.SongsCatsJsonDownloaded;
 				_ShowConnected();
+				// The store's offers and prices, for the shop.
+				CheckIAPInit();
 			})
 			.Fail(() =>
 			{

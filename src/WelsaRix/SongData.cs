@@ -10,12 +10,7 @@ namespace WelsaRix
         {
             Free,
             PayCoins,
-            Vip,
-            // The names the song card uses for the same types.
-            FREE = Free,
-            COINS_PAY = PayCoins,
-            VIP = Vip,
-            NONE
+            Vip
         };
 
         private static SongData s_instance;
