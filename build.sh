@@ -33,7 +33,8 @@ case "${1:-}" in
     export WELSARIX_DATA_PATH="${WELSARIX_DATA_PATH:-$PWD/data}"
     export WELSARIX_GAME_SERVER="${WELSARIX_GAME_SERVER:-127.0.0.1:5001}"
     export WELSARIX_GEO_URL="${WELSARIX_GEO_URL:-http://127.0.0.1:5002/geo}"
-    GAMESERVER_PORT=5001 GAMESERVER_HTTP_PORT=5002 mono build/server/GameServer.exe < /dev/null > build/server.log 2>&1 &
+    GAMESERVER_PORT=5001 GAMESERVER_HTTP_PORT=5002 GAMESERVER_STATE="${GAMESERVER_STATE:-$PWD/build/server-state.json}" \
+      mono build/server/GameServer.exe < /dev/null > build/server.log 2>&1 &
     server=$!
     trap 'kill $server 2>/dev/null' EXIT
     sleep 1

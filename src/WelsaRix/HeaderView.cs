@@ -258,7 +258,9 @@ namespace WelsaRix
 		{
 			AudioManagerScript.Instance.Play(SoundIDEnum.SwishSmall, 1f);
 
-			_AdFinished(endSong);
+			// An ad to a player who has not paid, then the end of the song.
+			AdManager.Instance.RequestInterstitialAd();
+			AdManager.Instance.ShowAdvertisement(DNAManager.AdsPlacementFrom.PostGameLaunch, () => _AdFinished(endSong));
 		}
 
 		private void _AdFinished(bool endSong)

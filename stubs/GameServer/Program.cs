@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static GameServer.Wire;
 
@@ -58,6 +59,13 @@ namespace GameServer
         static string Country, ApiBase;
         static readonly object Gate = new object(); // guards all state below
         static readonly Dictionary<string, Card> Cards = new Dictionary<string, Card>();
+        // GAMESERVER_STATE: a file that keeps the dancer cards from one run of the stand-in to the next.
+        static readonly string StateFile = Environment.GetEnvironmentVariable("GAMESERVER_STATE");
+
+        static void SaveCards()
+        {
+            if (StateFile != null) File.WriteAllText(StateFile, JsonConvert.SerializeObject(Cards));
+        }
         static readonly Random Rng = new Random();
         static Room TheRoom;
         static int NextClient;
@@ -81,6 +89,9 @@ namespace GameServer
             long room = Env("GAMESERVER_ROOM", 0);
             if (room <= 0) room = Rng.Next(1000, 1000000);
             TheRoom = new Room { Number = room, ScreenId = "screen-" + Guid.NewGuid().ToString("N").Substring(0, 12) };
+            if (StateFile != null && File.Exists(StateFile))
+                foreach (var pair in JsonConvert.DeserializeObject<Dictionary<string, Card>>(File.ReadAllText(StateFile)))
+                    Cards[pair.Key] = pair.Value;
 
             Log.Line("room " + room);
             new HttpSide(ApiBase, Country).Start(HttpPort);
@@ -152,7 +163,7 @@ namespace GameServer
                     catch (Exception) { Log.Line("[" + c.Num + "] <- unreadable: " + text); continue; }
                     string func = Str(msg, "func") ?? "";
                     Log.Line("[" + c.Num + "] <- " + func);
-                    try { lock (Gate) Handle(c, func, msg); }
+                    try { lock (Gate) { Handle(c, func, msg); SaveCards(); } }
                     catch (Exception e) { Log.Line("[" + c.Num + "] error in " + func + ": " + e.Message); }
                 }
             }
