@@ -525,6 +525,7 @@ namespace UnityEngine
         {
             var copy = new GameObject(source.name) { tag = source.tag, layer = source.layer, placeholder = source.placeholder };
             copy.activeSelfValue = source.activeSelfValue;
+            copy.placeholder = source.placeholder;
             map[source] = copy;
             map[source.transform] = copy.transform;
             copy.transform.CopyValues(source.transform);

@@ -223,7 +223,9 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            T found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            // A blank object stands for art the scene would hold: it carries the part itself.
+            return found == null && placeholder ? GetComponent<T>() : found;
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
