@@ -190,5 +190,27 @@ namespace Tests
             Assert.True(scoring.Close("never" + song));
             Assert.True(scoring.Close(song));
         }
+
+        [Fact]
+        public void TheDanceReportsItsMovesAndTheRecapGoesBackToTheCoverFlow()
+        {
+            Start("GAMESERVER_SONG_SECONDS=3");
+            Pair();
+            string moves = DownloadContentManager.Instance.GetFullPath(SongData.songDataFolderPath + "sunnyloop/sunnyloop.json");
+            Assert.True(App.RunUntil(() => File.Exists(moves), 20), "no bundle");
+            GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
+            UIManager.Instance.ShowView(ControllerViewID.SongLoadingView);
+            ConnectionManager.Instance.SendSongLaunched("sunnyloop");
+
+            // The phone shaken: the accelerometer swings from frame to frame.
+            Assert.True(App.RunUntil(() => { Input.acceleration = new Vector3(Time.frameCount % 2, 0f, -1f); return server.Log.Any(l => l.Contains("-> songEnd")); }), "no song end");
+            Input.acceleration = new Vector3(0f, 0f, -1f);
+            Assert.True(App.RunUntil(() => server.Log.Any(l => l.Contains("<- playerEndScore"))), "no end score");
+            Assert.Contains(server.Log, l => l.Contains("<- playerScoredPhone"));
+            Assert.True(GameManager.Instance.TotalScore > 0);
+            Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.RecapScoreView), "no recap");
+            Assert.True(GameManager.Instance.ScoreFromServer > 0);
+            Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.CoverFlowView, 40), "recap not over");
+        }
     }
 }

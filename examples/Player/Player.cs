@@ -4,6 +4,8 @@
 // 60 frames a second until stopped (Ctrl-C, "quit", the app quitting, or the seconds given on the
 // command line), and turns the lines typed on its input into what a touch screen gives:
 //   tap VIEW NAME     a tap on the button or toggle of the view VIEW named NAME (or labelled NAME)
+//   scan TEXT         the text the QR camera of the shown view sees
+//   type VIEW FIELD TEXT  the keyboard's text in the text field FIELD of the view VIEW, the edit ended
 //   back              the back key
 //   pause / resume    the app going to the background and back
 //   quit              closing the app
@@ -98,6 +100,21 @@ public static class Player
                 Selectable tapped = Tap(words.Length > 1 ? words[1] : "", words.Length > 2 ? string.Join(" ", words.Skip(2)) : "");
                 UnityEngine.Debug.Log("Player: tap " + line.Substring(3).Trim() + (tapped == null ? " (no such button shown)" : ""));
                 return false;
+            case "scan":
+                foreach (QRCodeDecodeController camera in GameObject.Find("Canvas").GetComponentsInChildren<QRCodeDecodeController>())
+                    camera.Scan(words.Length > 1 ? words[1] : "");
+                UnityEngine.Debug.Log("Player: " + line);
+                return false;
+            case "type":
+                GameObject shown = GameObject.Find("Canvas/" + (words.Length > 1 ? words[1] : ""));
+                InputField field = shown == null ? null : shown.GetComponentsInChildren<InputField>().FirstOrDefault(f => f.interactable && words.Length > 2 && f.name == words[2]);
+                if (field != null)
+                {
+                    field.text = words.Length > 3 ? string.Join(" ", words.Skip(3)) : "";
+                    field.onEndEdit.Invoke(field.text);
+                }
+                UnityEngine.Debug.Log("Player: type " + line.Substring(4).Trim() + (field == null ? " (no such field shown)" : ""));
+                return false;
             case "back":
                 UIManager.Instance.ManageBack(true);
                 return false;
@@ -108,7 +125,7 @@ public static class Player
             case "quit":
                 return true;
         }
-        UnityEngine.Debug.Log("Player: say tap VIEW BUTTON, back, pause, resume or quit");
+        UnityEngine.Debug.Log("Player: say tap VIEW BUTTON, scan TEXT, type VIEW FIELD TEXT, back, pause, resume or quit");
         return false;
     }
 

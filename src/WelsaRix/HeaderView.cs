@@ -106,6 +106,9 @@ namespace WelsaRix
 			_walletShopButton.onClick.AddListener(()=>{
 				_ShowShop();
 			});
+			_dancerCardButton.GetComponent<Button>().onClick.AddListener(()=>{
+				UIManager.Instance.ShowView(ControllerViewID.DancerCardPopup);
+			});
 
 			_backAnimation = _backButtonAnim.GetComponent<Animator>();
 			_shopButtonAnimator = _shopButtonAnim.GetComponent<Animator>();

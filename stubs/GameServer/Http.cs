@@ -68,8 +68,14 @@ namespace GameServer
         {
             var ms = new MemoryStream();
             using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-            using (var w = new StreamWriter(zip.CreateEntry(s.Id + ".json").Open(), new UTF8Encoding(false)))
-                w.Write(Wire.ToJson(JObject.FromObject(new { id = s.Id, name = s.Name, artist = s.Artist, coaches = s.Coaches })));
+            {
+                // The moves: one every two seconds from the first, four named moves in turn, each with its classifier file.
+                var moves = Enumerable.Range(0, s.Duration / 2).Select(i => new { name = "move" + i % 4, time = 1000 + i * 2000, duration = 1500 }).ToArray();
+                using (var w = new StreamWriter(zip.CreateEntry(s.Id + ".json").Open(), new UTF8Encoding(false)))
+                    w.Write(Wire.ToJson(JObject.FromObject(new { id = s.Id, name = s.Name, artist = s.Artist, coaches = s.Coaches, moves })));
+                foreach (string move in moves.Select(m => m.name).Distinct())
+                    using (var w = new StreamWriter(zip.CreateEntry(move + ".msm").Open())) w.Write("stand-in classifier " + move);
+            }
             return ms.ToArray();
         }
 

@@ -70,7 +70,7 @@ namespace GameServer
         static Room TheRoom;
         static int NextClient;
 
-        const int RegenCap = 20, RegenAmount = 1;
+        const int RegenCap = 20, RegenAmount = 1, SongCoins = 2; // a song danced to its end gives SongCoins
         const long RegenFrequency = 3600000; // one tick an hour
 
         static int Env(string name, int fallback) =>
@@ -572,6 +572,8 @@ namespace GameServer
                 d["globalLevel"] = levelAfter;
                 float completed = (xpAfter % 1000) / 1000f;
                 d["xpInfo"] = JObject.FromObject(new { globalXP = xpAfter, preXPlevel = (levelAfter - 1) * 1000, nextXPlevel = levelAfter * 1000, completed });
+                d["wallet"]["balance"] = (int)d["wallet"]["balance"] + SongCoins;
+                d["wallet"]["offeredBalance"] = (int)d["wallet"]["offeredBalance"] + SongCoins;
                 var highs = (JArray)d["highscores"];
                 var best = highs.FirstOrDefault(h => (string)h["song"] == room.Song);
                 if (best == null) highs.Add(JObject.FromObject(new { score, song = room.Song, level = 1, prevXPLevel = 0, nextXPLevel = 0, completed = 0.0, xp = 0 }));
@@ -585,7 +587,7 @@ namespace GameServer
                         end = new { level = levelAfter, xp = xpAfter, startBracket = (levelAfter - 1) * 1000, endBracket = levelAfter * 1000 },
                         completed,
                     },
-                    rewards = new object[0],
+                    rewards = new[] { new { reason = "songCompleted", type = "coins", value = SongCoins, songLevel = 0 } },
                 }));
             }
         }

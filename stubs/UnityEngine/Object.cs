@@ -224,8 +224,11 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             T found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-            // A blank object stands for art the scene would hold: it carries the part itself.
-            return found == null && placeholder ? GetComponent<T>() : found;
+            if (found != null || !placeholder || destroyed || !typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract) return found;
+            // A blank object stands for art the scene would hold: a blank child of its carries the part.
+            var child = EngineLoop.Blank(new GameObject(typeof(T).Name));
+            child.transform.SetParent(_transform, false);
+            return (T)(object)child.AddComponent(typeof(T));
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

@@ -117,6 +117,8 @@ namespace UnityEngine
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
         public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Portrait; } }
+        /// <summary>The accelerometer, in g: a phone at rest reads gravity; a test or host may move it.</summary>
+        public static Vector3 acceleration { get; set; } = new Vector3(0f, 0f, -1f);
 
         public static bool GetKeyDown(KeyCode key) { return false; }
     }

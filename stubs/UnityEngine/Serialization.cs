@@ -58,15 +58,30 @@ namespace UnityEngine
         {
             Type t = f.FieldType;
             if (t == typeof(string)) return string.Empty;
-            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsArray) return BlankArray(owner, f);
             if (t.IsGenericType) return Activator.CreateInstance(t);
+            return Placeholder(owner, f, t, f.Name);
+        }
+
+        /// <summary>An array of scene art gets ten blank placeholders (NAME0 ... NAME9); any other array is empty.</summary>
+        static Array BlankArray(object owner, FieldInfo f)
+        {
+            Type e = f.FieldType.GetElementType();
+            bool art = e == typeof(Sprite) || e == typeof(GameObject) || (typeof(Component).IsAssignableFrom(e) && !e.IsAbstract);
+            Array array = Array.CreateInstance(e, art && owner is Component ? 10 : 0);
+            for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(owner, f, e, f.Name + i), i);
+            return array;
+        }
+
+        static object Placeholder(object owner, FieldInfo f, Type t, string name)
+        {
             Component component = owner as Component;
             if (t == typeof(Sprite))
                 return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             if (typeof(Object).IsAssignableFrom(t))
             {
                 if (component == null || (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract))) return null;
-                var go = new GameObject(f.Name.TrimStart('_')) { placeholder = true };
+                var go = new GameObject(name.TrimStart('_')) { placeholder = true };
                 if (f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     go.asset = true;
