@@ -6,6 +6,14 @@ namespace WelsaRix
     /// </summary>
     public class DanceView : ControllerView
     {
+        // The header stays over the dance: its back button asks whether to stop the song or leave the room.
+        private readonly ControllerViewID[] _modules = { ControllerViewID.HeaderView };
+
+        public override ControllerViewID[] GetModulesToShow()
+        {
+            return _modules;
+        }
+
         protected override void _OnInitialize()
         {
             _id = ControllerViewID.DanceView;

@@ -251,7 +251,15 @@ namespace WelsaRix
 				return;
 			}
 			if (view.IsShowed)
+			{
+				// A shown popup set up again (MetaPopup's next question) shows its new content.
+				if (view.Type == ControllerView.ViewType.Popup && view.State == ControllerState.Idle)
+				{
+					EventManager.Instance.UnregisterEvent(view);
+					view.Show(contrViewToHide);
+				}
 				return;
+			}
 			if (view.Type == ControllerView.ViewType.Popup && _blockPopups)
 			{
 				Debug.Log("UIManager: " + view.Id + " waits, popups are blocked");
