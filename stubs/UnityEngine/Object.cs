@@ -491,9 +491,11 @@ namespace UnityEngine
                 current = current.children.FirstOrDefault(c => c.name == part);
                 // A blank object stands for art the scene would hold: its named parts are blank too.
                 if (current == null && parent.gameObject.placeholder)
+                {
                     current = EngineLoop.Blank(new GameObject(part)).transform;
+                    current.SetParent(parent, false);
+                }
                 if (current == null) return null;
-                current.SetParent(parent, false);
             }
             return current;
         }
