@@ -30,10 +30,11 @@ case "${1:-}" in
     ;;
   start)
     # The game server stand-in on loopback, and the settings that point the app at it.
+    export GAMESERVER_PORT="${GAMESERVER_PORT:-5001}" GAMESERVER_HTTP_PORT="${GAMESERVER_HTTP_PORT:-5002}"
     export WELSARIX_DATA_PATH="${WELSARIX_DATA_PATH:-$PWD/data}"
-    export WELSARIX_GAME_SERVER="${WELSARIX_GAME_SERVER:-127.0.0.1:5001}"
-    export WELSARIX_GEO_URL="${WELSARIX_GEO_URL:-http://127.0.0.1:5002/geo}"
-    GAMESERVER_PORT=5001 GAMESERVER_HTTP_PORT=5002 GAMESERVER_STATE="${GAMESERVER_STATE:-$PWD/build/server-state.json}" \
+    export WELSARIX_GAME_SERVER="${WELSARIX_GAME_SERVER:-127.0.0.1:$GAMESERVER_PORT}"
+    export WELSARIX_GEO_URL="${WELSARIX_GEO_URL:-http://127.0.0.1:$GAMESERVER_HTTP_PORT/geo}"
+    GAMESERVER_STATE="${GAMESERVER_STATE:-$PWD/build/server-state.json}" \
       mono build/server/GameServer.exe < /dev/null > build/server.log 2>&1 &
     server=$!
     trap 'kill $server 2>/dev/null' EXIT
