@@ -44,6 +44,7 @@ public class FlagItem : EnhancedScrollerCellView
         {
             _flagImage.texture = flagDCData.flagTexture;
             _flagName = flagDCData.name;
+            name = _flagName;
             _callbackClick = flagDCData.callbackClicked;
         }
     }

@@ -167,6 +167,51 @@ namespace Tests
             Assert.Equal(sent + 1, server.Log.Count(l => l.Contains("<- updateDancercard")));
         }
 
+        /// <summary>The edit popup shown, an avatar of its grid tapped, then the flag tab and a flag.</summary>
+        static EditDancerCardPopupView PickOnEditPopup(string avatar, string flag)
+        {
+            var popup = View<EditDancerCardPopupView>(ControllerViewID.EditDancerCardPopup);
+            UIManager.Instance.ShowView(popup);
+            App.RunUntil(() => false, 0.2);
+            Tap("EditDancerCardPopupView", avatar);
+            Tap("EditDancerCardPopupView", "flagToggle");
+            App.RunUntil(() => false, 0.2);
+            Tap("EditDancerCardPopupView", flag);
+            return popup;
+        }
+
+        [Fact]
+        public void AvatarAndFlagPickedAreSavedOnTheServer()
+        {
+            Start();
+            Assert.True(server.WaitFor("<- updateDancercard"));
+            PickOnEditPopup("239", "DE_c");
+            Tap("EditDancerCardPopupView", "saveBtn");
+
+            // The server's card comes back with what it was sent: the avatar and the country ("DE").
+            Assert.True(App.RunUntil(() => AppCoreDatas.Instance.FlagID == "DE"), "country not saved");
+            Assert.Equal(239, AppCoreDatas.Instance.AvatarID);
+        }
+
+        [Fact]
+        public void BackFromTheEditPopupRestoresTheAvatarAndFlag()
+        {
+            Start();
+            Assert.True(server.WaitFor("<- updateDancercard"));
+            // A player who has danced a song to its end: before that, back is refused.
+            UIManager.Instance.SetFTUESavedData("{\"states\":[{\"state\":\"SongCompleteDone\",\"val\":\"1\"}]}");
+            int avatar = AppCoreDatas.Instance.AvatarID;
+            string flag = AppCoreDatas.Instance.FlagID;
+            var popup = PickOnEditPopup("380", "IT_c");
+            Assert.Equal(380, AppCoreDatas.Instance.AvatarID);
+            Assert.Equal("IT_c", AppCoreDatas.Instance.FlagID);
+
+            UIManager.Instance.ManageBack(true);
+            Assert.True(App.RunUntil(() => !popup.IsShowed), "popup still shown");
+            Assert.Equal(avatar, AppCoreDatas.Instance.AvatarID);
+            Assert.Equal(flag, AppCoreDatas.Instance.FlagID);
+        }
+
         [Fact]
         public void ScoringManagerScoresAMoveAfterLoadAndCloseReportsForASongNeverLoaded()
         {
@@ -211,6 +256,13 @@ namespace Tests
             Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.RecapScoreView), "no recap");
             Assert.True(GameManager.Instance.ScoreFromServer > 0);
             Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.CoverFlowView, 40), "recap not over");
+
+            // The dancer card shows the dance's figures from the player's data.
+            Assert.True(App.RunUntil(() => AppCoreDatas.Instance.TotalDances == 1), "no dancer card after the dance");
+            UIManager.Instance.ShowView(ControllerViewID.DancerCardPopup);
+            Text[] figures = View<DancerCardPopupView>(ControllerViewID.DancerCardPopup).GetComponentsInChildren<Text>();
+            Assert.Contains(figures, t => t.text == "Sunny Loop");
+            Assert.Equal("1", figures.First(t => t.name == "totalDances").text);
         }
     }
 }

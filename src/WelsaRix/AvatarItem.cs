@@ -100,6 +100,7 @@ namespace WelsaRix
             if (avatarDCData != null)
             {
                 _IDAvatar = avatarDCData.ID;
+                name = _IDAvatar.ToString();
                 _callbackClick = avatarDCData.callbackClicked;
 
                 _avatarPath = AvatarPlayerData.Instance.LoadAvatarAsync(_IDAvatar.ToString(), _avatarImage);

@@ -11,6 +11,12 @@ namespace WelsaRix
     {
         [SerializeField] Button _editButton;
 
+        // The profile figures; each loads the player's data when the card is shown.
+        [SerializeField] HighScoreDancerCard _highScoreDancerCard;
+        [SerializeField] AverageScoreDancerCard _averageScoreDancerCard;
+        [SerializeField] BiggestGroupDancerCard _biggestGroupDancerCard;
+        [SerializeField] kCalBurnedDancerCard _kCalBurnedDancerCard;
+
         protected override void _OnInitialize()
         {
             _id = ControllerViewID.DancerCardPopup;

@@ -1,5 +1,8 @@
+using EnhancedUI.EnhancedScroller;
 using Localization;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -10,7 +13,7 @@ namespace WelsaRix
     /// Popup that edits nickname, avatar and flag. Before the song-complete FTUE is done it also
     /// runs the nickname, then avatar/flag guidance steps.
     /// </summary>
-    public class EditDancerCardPopupView : ControllerView
+    public class EditDancerCardPopupView : ControllerView, IEnhancedScrollerDelegate
     {
         #region INPUT VARIABLES
 
@@ -41,6 +44,9 @@ namespace WelsaRix
 
         [SerializeField]
         private GameObject _flagGrid;
+
+        [SerializeField]
+        private GridContainerEditDC _gridContainerPrefab;
 
         [Header("Input validation")]
         [SerializeField]
@@ -74,6 +80,11 @@ namespace WelsaRix
         /// </summary>
         private bool _destroyNoRef = false;
         private float _dragTime;
+        private EnhancedScroller _avatarScroller;
+        private EnhancedScroller _flagScroller;
+        private List<AvatarDCData> _avatarDatas = new List<AvatarDCData>();
+        private List<FlagDCData> _flagDatas;
+        private const int MAX_OBJECT_IN_GRID = 4;
 
         // Animator trigger names [Edit Dancer Card Animator]
         private const string EDIT_DC = "EditDancerCard";
@@ -131,6 +142,12 @@ namespace WelsaRix
             });
 
             _previousRectTransformGrid = _avatarGrid.GetComponent<RectTransform>();
+            _flagArray = Resources.LoadAll<Texture>(AppCoreDatas.Instance.downloadRessourceFolderPathFlags);
+            _flagDatas = _flagArray.Select(flag => new FlagDCData { flagTexture = flag, name = flag.name, callbackClicked = flagName => AppCoreDatas.Instance.FlagID = flagName }).ToList();
+            _avatarScroller = _avatarGrid.GetComponent<EnhancedScroller>();
+            _flagScroller = _flagGrid.GetComponent<EnhancedScroller>();
+            _avatarScroller.Delegate = this;
+            _flagScroller.Delegate = this;
             _EventInitialize();
         }
 
@@ -199,6 +216,11 @@ namespace WelsaRix
             _previousFlag = AppCoreDatas.Instance.FlagID;
             _previousPlayerName = playerName;
 
+            // The avatars the player may pick: the unlocked ones, which hold the base avatars.
+            _avatarDatas = AppCoreDatas.Instance.UnlockedAvatars.Select(id => new AvatarDCData { ID = id, callbackClicked = avatarID => AppCoreDatas.Instance.AvatarID = avatarID }).ToList();
+            _avatarScroller.ReloadData();
+            _flagScroller.ReloadData();
+
             _playerLevel.text = AppCoreDatas.Instance.PlayerLevel.ToString();
         }
 
@@ -265,6 +287,32 @@ namespace WelsaRix
         }
 
         #endregion UI LOGIC
+
+        #region GRIDS DELEGATE
+
+        /// <summary>One GridContainerEditDC row for each MAX_OBJECT_IN_GRID avatars or flags.</summary>
+        public int GetNumberOfCells(EnhancedScroller scroller)
+        {
+            int count = scroller == _avatarScroller ? _avatarDatas.Count : _flagDatas.Count;
+            return (count + MAX_OBJECT_IN_GRID - 1) / MAX_OBJECT_IN_GRID;
+        }
+
+        public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
+        {
+            return _gridContainerPrefab.GetComponent<RectTransform>().rect.size.y;
+        }
+
+        public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
+        {
+            var row = (GridContainerEditDC)scroller.GetCellView(_gridContainerPrefab);
+            if (scroller == _avatarScroller)
+                row.SetData(ref _avatarDatas, dataIndex * MAX_OBJECT_IN_GRID, MAX_OBJECT_IN_GRID);
+            else
+                row.SetData(ref _flagDatas, dataIndex * MAX_OBJECT_IN_GRID, MAX_OBJECT_IN_GRID);
+            return row;
+        }
+
+        #endregion GRIDS DELEGATE
 
         #region VIEW OVERRIDE
 

@@ -132,12 +132,21 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>No packaged resources here: Load finds nothing; unloading is done at once.</summary>
+    /// <summary>No packaged resources here: Load finds nothing, LoadAll only blank flags; unloading is done at once.</summary>
     public static class Resources
     {
+        /// <summary>The flags' folder ("Flags/flags") holds no art here, only these blank textures named like a dancer card's country.</summary>
+        static readonly string[] BlankFlags = { "FR_c", "DE_c", "ES_c", "GB_c", "IT_c", "US_c" };
+
         public static T Load<T>(string path) where T : Object
         {
             return null;
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            bool flags = path == "Flags/flags" && typeof(T).IsAssignableFrom(typeof(Texture2D));
+            return Array.ConvertAll(flags ? BlankFlags : new string[0], flag => (T)(Object)new Texture2D(1, 1) { name = flag });
         }
 
         public static AsyncOperation UnloadUnusedAssets()
