@@ -34,8 +34,11 @@ case "${1:-}" in
     export WELSARIX_DATA_PATH="${WELSARIX_DATA_PATH:-$PWD/data}"
     export WELSARIX_GAME_SERVER="${WELSARIX_GAME_SERVER:-127.0.0.1:$GAMESERVER_PORT}"
     export WELSARIX_GEO_URL="${WELSARIX_GEO_URL:-http://127.0.0.1:$GAMESERVER_HTTP_PORT/geo}"
+    # The server reads the screen's lines (kick, close) from the fifo build/screen, opened read-write
+    # so that it neither waits for a writer nor ends with one: echo kick > build/screen.
+    rm -f build/screen && mkfifo build/screen
     GAMESERVER_STATE="${GAMESERVER_STATE:-$PWD/build/server-state.json}" \
-      mono build/server/GameServer.exe < /dev/null > build/server.log 2>&1 &
+      mono build/server/GameServer.exe <> build/screen > build/server.log 2>&1 &
     server=$!
     trap 'kill $server 2>/dev/null' EXIT
     sleep 1

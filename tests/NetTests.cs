@@ -122,6 +122,11 @@ namespace Tests
 			Assert.False(MasterNetManager.Instance._RoomJoined);
 			Assert.Equal(0, DatasManager.Instance.playerSaveJson.lastRoomNumber);
 			Assert.False(ConnectionManager.Instance.AutoPairing);
+			// The player is told, back on the unpaired screens.
+			var popup = UIManager.Instance.GetController(ControllerViewID.MetaPopup);
+			Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.HomeView && popup.IsShowed), "not told");
+			Assert.Contains(popup.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.text == "You were removed from the room.");
+			Assert.False(AppCoreDatas.Instance.IsPaired);
 		}
 
 		[Fact]

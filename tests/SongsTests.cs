@@ -87,6 +87,11 @@ namespace Tests
             Assert.True(App.RunUntil(() => View<WrongRoomPopup>(ControllerViewID.WrongRoomPopup).IsShowed), "no wrong room popup");
             Assert.False(AppCoreDatas.Instance.IsPaired);
             Assert.True(onBoarding.IsShowed);
+
+            // OK, and the right room scanned next on the same screen joins it.
+            Tap("WrongRoomPopup", "okButton");
+            onBoarding.GetComponentInChildren<QRCodeDecodeController>().Scan("http://screen.example/room/" + server.Room);
+            Assert.True(App.RunUntil(() => AppCoreDatas.Instance.IsPaired), "not paired");
         }
 
         [Fact]

@@ -186,5 +186,21 @@ namespace Tests
 			Assert.True(App.RunUntil(() => loading.State == ControllerState.Hidden));
 			Assert.True(Time.time - shownAt >= 2f);
 		}
+
+		[Fact]
+		public void MaintenanceAnnouncedCountsDownOnTheCoverFlowThenShowsOnTheHomeScreen()
+		{
+			server = new GameServer("GAMESERVER_MAINTENANCE=10,600");
+			App.Start(dataFolder);
+			Assert.True(App.RunUntil(() => ConnectionManager.Instance.HelloDone, 30), "no hello");
+			UI.ShowView(ControllerViewID.CoverFlowView);
+			Text timer = Child<Text>(UI.GetController(ControllerViewID.CoverFlowView), "maintenanceTimer");
+			Assert.True(App.RunUntil(() => timer.gameObject.activeSelf && timer.text.StartsWith("Maintenance in 00:00:")), "no countdown");
+
+			var popup = UI.GetController(ControllerViewID.MetaPopup);
+			Assert.True(App.RunUntil(() => UI.CurrentPage == ControllerViewID.HomeView && popup.IsShowed, 15), "no maintenance popup");
+			Assert.Contains(popup.GetComponentsInChildren<Text>(true), t => t.text.Contains("under maintenance"));
+			Assert.False(timer.gameObject.activeSelf);
+		}
 	}
 }

@@ -1137,6 +1137,7 @@ namespace WelsaRix
                 appDatas.regenCoinGained = hello.dancercard.regenCoinsGained;
                 appDatas.AutoCompensate = hello.dancercard.autoCompensate;
                 appDatas.ProcessSubRenewwalSpecialState(hello.dancercard.renewalData);
+                MasterNetManager.Instance.SetMaintenance(hello.maintenance);
 
                 RegenManager.Instance.SetCurrentTimeSpan(hello.dancercard.nextRegenInMillisecond);
 

@@ -245,6 +245,15 @@ namespace WelsaRix
 		public string _id;
 		public List<string> routes;
 		public string authToken;
+		public Maintenance maintenance;
+	}
+
+	/// <summary>The next maintenance window of the game server (milliseconds since 1970, UTC; end 0: none).</summary>
+	[Serializable]
+	public class Maintenance
+	{
+		public double start;
+		public double end;
 	}
 
 	[Serializable]

@@ -65,6 +65,7 @@ namespace WelsaRix
 			events.RegisterEvent(this, EventSignal.Connected, _OnConnected);
 			events.RegisterEvent(this, EventSignal.Disconnected, _OnDisconnected);
 			events.RegisterEvent(this, EventSignal.RoomWrong, _OnRoomWrong);
+			events.RegisterEvent(this, EventSignal.PlayerKicked, _OnPlayerKicked);
 		}
 
 		public override void Run()
@@ -321,29 +322,88 @@ namespace WelsaRix
 			return defer.Promise;
 		}
 
+		/// <summary>Kicked out of the room, or the room closed: back to the unpaired screens, and the player is told.</summary>
+		private void _OnPlayerKicked(object data)
+		{
+			UIManager uim = UIManager.Instance;
+			uim.ResetPlayerLeaveRoom();
+			MetaPopup popup = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
+			popup.SetOneButtonPopup(LocalizationManager.Instance.GetLocalizedString(((PlayerKicked)data).roomClosed ? 9209 : 9208));
+			uim.ShowView(popup);
+		}
+
 		#region Maintenance
-		// No message of the game server announces a maintenance, so none is ever known here.
+		// The next maintenance window, as the game server announces it in hello (null: none).
+		private Maintenance _maintenance;
+		private bool _maintenanceTimerOn;
+
+		/// <summary>Keeps the maintenance window announced; the cover flow checks it when next shown.</summary>
+		public void SetMaintenance(Maintenance maintenance)
+		{
+			_maintenance = maintenance != null && maintenance.end > 0 ? maintenance : null;
+			UIManager.Instance.GetController<CoverFlowView>(ControllerViewID.CoverFlowView).CheckMaintenance = _maintenance != null;
+		}
+
+		/// <summary>A time of the game server (milliseconds since 1970, UTC).</summary>
+		private static DateTime _ServerDate(double milliseconds)
+		{
+			return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
+		}
 
 		/// <summary>Gives the maintenance known (null: none) and whether it is going on now.</summary>
 		public void ManageMaintenance(UnityAction<object, bool> onResult)
 		{
-			onResult(null, false);
+			DateTime now = DateTime.UtcNow;
+			if (_maintenance == null || now >= _ServerDate(_maintenance.end))
+				onResult(null, false);
+			else
+				onResult(_maintenance, now >= _ServerDate(_maintenance.start));
 		}
 
 		/// <summary>Starts (or stops) the countdown to the next maintenance.</summary>
 		public void RefreshMaintenanceNotifTimer(bool stop)
 		{
+			_maintenanceTimerOn = !stop && _maintenance != null;
+			if (_maintenanceTimerOn)
+				Debug.Log("MasterNetManager: maintenance from " + _ServerDate(_maintenance.start).ToLocalTime() + " to " + _ServerDate(_maintenance.end).ToLocalTime() + ", counting down");
 		}
 
-		/// <summary>True while a countdown to a maintenance runs, with the time left.</summary>
+		/// <summary>
+		/// True while a countdown to a maintenance runs, with the time left (hh:mm:ss). When it
+		/// reaches the start, the countdown stops and the home screen shows the maintenance.
+		/// </summary>
 		public bool IsRefreshingMaintNotifTimer(ref string timeLeft)
 		{
+			if (!_maintenanceTimerOn)
+				return false;
+			TimeSpan left = _ServerDate(_maintenance.start) - DateTime.UtcNow;
+			if (left > TimeSpan.Zero)
+			{
+				timeLeft = left.ToString(@"hh\:mm\:ss");
+				return true;
+			}
+			_maintenanceTimerOn = false;
+			Debug.Log("MasterNetManager: the maintenance begins");
+			UIManager uim = UIManager.Instance;
+			HomeView homeView = uim.GetController<HomeView>(ControllerViewID.HomeView);
+			homeView.DisplayCheckMaintenance = true;
+			uim.ShowView(homeView);
 			return false;
 		}
 
 		/// <summary>Shows the popup of the maintenance going on, if any.</summary>
 		public void ManageCurrentMaintenancePopup()
 		{
+			ManageMaintenance((maintenance, thereIsMaint) =>
+			{
+				if (!thereIsMaint)
+					return;
+				UIManager uim = UIManager.Instance;
+				MetaPopup popup = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
+				var end = new List<object> { _ServerDate(_maintenance.end).ToLocalTime().ToShortTimeString() };
+				popup.SetOneButtonPopup(LocalizationManager.Instance.GetLocalizedString(9210, end));
+				uim.ShowView(popup);
+			});
 		}
 		#endregion
 	}

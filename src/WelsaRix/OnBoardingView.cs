@@ -50,6 +50,7 @@ namespace WelsaRix
             if (!long.TryParse(code, out room))
             {
                 Debug.Log("OnBoardingView: no room number in '" + code + "'");
+                _qrCodeStep.qrController.Reset();
                 return;
             }
             UIManager.Instance.ShowView(ControllerViewID.LoadingView);
@@ -70,6 +71,8 @@ namespace WelsaRix
             UIManager uim = UIManager.Instance;
             uim.HideView(ControllerViewID.LoadingView);
             uim.ShowView(ControllerViewID.WrongRoomPopup);
+            // The decoder reports one code until reset: ready for the next scan.
+            _qrCodeStep.qrController.Reset();
         }
     }
 }

@@ -69,6 +69,7 @@ namespace GameServer
         static readonly Random Rng = new Random();
         static Room TheRoom;
         static int NextClient;
+        static object Maintenance; // GAMESERVER_MAINTENANCE "IN,FOR": a window IN seconds after the start, FOR seconds long
 
         const int RegenCap = 20, RegenAmount = 1, SongCoins = 2; // a song danced to its end gives SongCoins
         const long RegenFrequency = 3600000; // one tick an hour
@@ -86,6 +87,9 @@ namespace GameServer
             SongSeconds = Env("GAMESERVER_SONG_SECONDS", 10);
             Country = Environment.GetEnvironmentVariable("GAMESERVER_COUNTRY") ?? "FR";
             ApiBase = "http://127.0.0.1:" + HttpPort + "/";
+            var maint = (Environment.GetEnvironmentVariable("GAMESERVER_MAINTENANCE") ?? "").Split(',');
+            if (maint.Length == 2 && long.TryParse(maint[0], out var inSeconds) && long.TryParse(maint[1], out var forSeconds))
+                Maintenance = new { start = Now() + inSeconds * 1000, end = Now() + (inSeconds + forSeconds) * 1000 };
             long room = Env("GAMESERVER_ROOM", 0);
             if (room <= 0) room = Rng.Next(1000, 1000000);
             TheRoom = new Room { Number = room, ScreenId = "screen-" + Guid.NewGuid().ToString("N").Substring(0, 12) };
@@ -323,6 +327,7 @@ namespace GameServer
                 scoringParams = new { scalingEnabled = false, clampingEnabled = false, clampValue = 0, thdScaling = 0, slidingWindowsLength = 0, autoAdjust = false },
                 cdn = api, houston = api, songsToFilter = new object[0], unlockableSongsAvailable = false,
                 authToken = Guid.NewGuid().ToString("N"),
+                maintenance = Maintenance,
             }));
             Send(c, Msg("sync", new { sync = new { o = Now() } }));
         }
