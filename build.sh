@@ -34,6 +34,7 @@ case "${1:-}" in
     export WELSARIX_DATA_PATH="${WELSARIX_DATA_PATH:-$PWD/data}"
     export WELSARIX_GAME_SERVER="${WELSARIX_GAME_SERVER:-127.0.0.1:$GAMESERVER_PORT}"
     export WELSARIX_GEO_URL="${WELSARIX_GEO_URL:-http://127.0.0.1:$GAMESERVER_HTTP_PORT/geo}"
+    export WELSARIX_SECOND_SCREEN_URL="${WELSARIX_SECOND_SCREEN_URL:-http://127.0.0.1:$GAMESERVER_HTTP_PORT/tablet/?minimalUI}"
     GAMESERVER_STATE="${GAMESERVER_STATE:-$PWD/build/server-state.json}" \
       mono build/server/GameServer.exe < /dev/null > build/server.log 2>&1 &
     server=$!

@@ -73,6 +73,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LinkOfAnOpenedNotificationOpensItsViewFromTheCoverFlow()
+		{
+			Start();
+			UIManager.Instance.ShowView(ControllerViewID.CoverFlowView);
+			Assert.True(App.RunUntil(() => UIManager.Instance.GetController(ControllerViewID.CoverFlowView).State == ControllerState.Idle), "no cover flow");
+
+			Player.Handle("notification welsarix://ShopView");
+			Assert.True(App.RunUntil(() => UIManager.Instance.GetController(ControllerViewID.ShopView).IsShowed), "the linked view was not opened");
+		}
+
+		[Fact]
 		public void InGameMessagesShowHeaviestFirstAndASeenOneIsNotShownAgain()
 		{
 			Start();

@@ -89,7 +89,6 @@ namespace Tests
 		public void CoppaAgeIsStoredOnlyOnceTheServerAcceptsIt()
 		{
 			var coppa = Boot<COPPAPopup>("US");
-			Child<Slider>(coppa, "ageSlider").maxValue = 99;
 			Child<Slider>(coppa, "ageSlider").value = 15;
 			Child<Button>(coppa, "IAcceptBtn").onClick.Invoke();
 
@@ -109,7 +108,6 @@ namespace Tests
 			var coppa = Boot<COPPAPopup>("US");
 			server.Dispose();
 			server = null;
-			Child<Slider>(coppa, "ageSlider").maxValue = 99;
 			Child<Slider>(coppa, "ageSlider").value = 15;
 			Child<Button>(coppa, "IAcceptBtn").onClick.Invoke();
 

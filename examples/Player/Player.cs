@@ -6,7 +6,10 @@
 //   tap VIEW NAME     a tap on the button or toggle of the view VIEW named NAME (or labelled NAME)
 //   scan TEXT         the text the QR camera of the shown view sees
 //   type VIEW FIELD TEXT  the keyboard's text in the text field FIELD of the view VIEW, the edit ended
-//   back              the back key
+//   slide VIEW NAME VALUE a drag of the slider NAME of the view VIEW to VALUE
+//   shake / shake off the phone moved as a dancing phone moves, every frame until off
+//   notification LINK the player opening the app from a notification that carries LINK
+//   back              the back key (to the web view shown, if any, as on the device)
 //   pause / resume    the app going to the background and back
 //   quit              closing the app
 using System;
@@ -21,6 +24,7 @@ using WelsaRix;
 public static class Player
 {
     static readonly ConcurrentQueue<string> input = new ConcurrentQueue<string>();
+    static bool shaking;
 
     public static int Main(string[] args)
     {
@@ -36,6 +40,7 @@ public static class Player
         while (!stop && !EngineLoop.QuitRequested && clock.Elapsed.TotalSeconds < seconds)
         {
             double now = clock.Elapsed.TotalSeconds;
+            if (shaking) Input.acceleration = new Vector3(2f * (float)Math.Sin(now * 6 * Math.PI), 0f, -1f);
             EngineLoop.RunFrame((float)(now - last));
             last = now;
             if (Time.frameCount % 600 == 0)
@@ -73,7 +78,24 @@ public static class Player
         root.AddComponent<AppCoreDatas>();
         root.AddComponent<AppCoreManager>();
         root.SetActive(true);
+        SceneParts(canvas);
         return root;
+    }
+
+    /// <summary>
+    /// What the scene sets on the views' parts: the age gate's slider takes whole years up to 99. Started
+    /// as a tablet (WELSARIX_TABLET=1), the tablet's screen is placed over the views, its parts blank.
+    /// </summary>
+    static void SceneParts(GameObject canvas)
+    {
+        Slider age = canvas.transform.Find("COPPAPopup/ageSlider").GetComponent<Slider>();
+        age.wholeNumbers = true;
+        age.maxValue = 99;
+        if (Environment.GetEnvironmentVariable("WELSARIX_TABLET") != "1") return;
+        var tablet = EngineLoop.Blank(new GameObject("SecondScreen"));
+        tablet.transform.SetParent(canvas.transform, false);
+        tablet.AddComponent<SecondScreen>();
+        tablet.transform.Find("retryButton").SetParent(tablet.transform.Find("errorPopup"), false);
     }
 
     /// <summary>One line of input; true to stop.</summary>
@@ -106,8 +128,7 @@ public static class Player
                 UnityEngine.Debug.Log("Player: " + line);
                 return false;
             case "type":
-                GameObject shown = GameObject.Find("Canvas/" + (words.Length > 1 ? words[1] : ""));
-                InputField field = shown == null ? null : shown.GetComponentsInChildren<InputField>().FirstOrDefault(f => f.interactable && words.Length > 2 && f.name == words[2]);
+                InputField field = Shown<InputField>(words);
                 if (field != null)
                 {
                     field.text = words.Length > 3 ? string.Join(" ", words.Skip(3)) : "";
@@ -115,8 +136,29 @@ public static class Player
                 }
                 UnityEngine.Debug.Log("Player: type " + line.Substring(4).Trim() + (field == null ? " (no such field shown)" : ""));
                 return false;
+            case "slide":
+                Slider slider = Shown<Slider>(words);
+                if (slider != null)
+                    slider.value = float.Parse(words.Length > 3 ? words[3] : "0", System.Globalization.CultureInfo.InvariantCulture);
+                UnityEngine.Debug.Log("Player: slide " + line.Substring(5).Trim() + (slider == null ? " (no such slider shown)" : ""));
+                return false;
+            case "shake":
+                shaking = words.Length == 1 || words[1] != "off";
+                Input.acceleration = new Vector3(0f, 0f, -1f);
+                UnityEngine.Debug.Log("Player: " + (shaking ? "the phone shakes" : "the phone lies still"));
+                return false;
+            case "notification":
+                EngineLoop.ApplicationPause(true);
+                NotificationManager.Instance.OnNotificationOpened(words.Length > 1 ? words[1] : "");
+                EngineLoop.ApplicationPause(false);
+                return false;
             case "back":
-                UIManager.Instance.ManageBack(true);
+                UniWebView page = UnityEngine.Object.FindObjectOfType<UniWebView>();
+                if (page != null)
+                    page.PressKey(UniWebView.BackKeyCode);
+                else
+                    UIManager.Instance.ManageBack(true);
+                UnityEngine.Debug.Log("Player: back" + (page != null ? " to the web view" : ""));
                 return false;
             case "pause":
             case "resume":
@@ -125,8 +167,15 @@ public static class Player
             case "quit":
                 return true;
         }
-        UnityEngine.Debug.Log("Player: say tap VIEW BUTTON, scan TEXT, type VIEW FIELD TEXT, back, pause, resume or quit");
+        UnityEngine.Debug.Log("Player: say tap VIEW BUTTON, scan TEXT, type VIEW FIELD TEXT, slide VIEW NAME VALUE, shake, shake off, notification LINK, back, pause, resume or quit");
         return false;
+    }
+
+    /// <summary>The shown, interactable control named words[2] of the shown view words[1].</summary>
+    static T Shown<T>(string[] words) where T : Selectable
+    {
+        GameObject shown = GameObject.Find("Canvas/" + (words.Length > 1 ? words[1] : ""));
+        return shown == null ? null : shown.GetComponentsInChildren<T>().FirstOrDefault(f => f.interactable && words.Length > 2 && f.name == words[2]);
     }
 
     /// <summary>

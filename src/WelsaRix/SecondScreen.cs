@@ -42,7 +42,10 @@ namespace WelsaRix
         private GameObject webViewObj;
         UniWebView _webView;
 
-        string _secondScreenURL = "http://release-web-versionNumber.dance-web.example/?minimalUI";
+        /// <summary>The setting that points the page address at another server (this machine's).</summary>
+        public const string UrlSetting = "WELSARIX_SECOND_SCREEN_URL";
+
+        string _secondScreenURL = Environment.GetEnvironmentVariable(UrlSetting) ?? "http://release-web-versionNumber.dance-web.example/?minimalUI";
 
         public static SecondScreen Instance
         {

@@ -257,8 +257,8 @@ namespace GameServer
                 return null;
             }
             if (parts.Length == 2 && parts[0] == "images" && InGameMessages.IsImage(parts[1])) { type = "image/png"; return Catalogue.Png(255, 255, 255); }
-            // The web pages named in the hello routes.
-            if (new[] { "faq", "qualtrics", "credits", "legal", "licenses", "privacy" }.Contains(parts[0]))
+            // The web pages named in the hello routes, and the tablet's page.
+            if (new[] { "faq", "qualtrics", "credits", "legal", "licenses", "privacy", "tablet" }.Contains(parts[0]))
             {
                 type = "text/html";
                 return Ascii("<html><body><h1>" + parts[0] + "</h1><p>Stand-in game server page.</p></body></html>");

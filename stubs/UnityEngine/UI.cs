@@ -394,6 +394,8 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged = new SliderEvent();
         public RectTransform handleRect { get; set; }
+        /// <summary>Values kept to whole numbers, as the scene may set.</summary>
+        public bool wholeNumbers { get; set; }
 
         [SerializeField] float _minValue;
         [SerializeField] float _maxValue = 1f;
@@ -418,6 +420,7 @@ namespace UnityEngine.UI
             set
             {
                 float v = Mathf.Clamp(value, Mathf.Min(_minValue, _maxValue), Mathf.Max(_minValue, _maxValue));
+                if (wholeNumbers) v = Mathf.RoundToInt(v);
                 if (v == _value) return;
                 _value = v;
                 onValueChanged.Invoke(v);
