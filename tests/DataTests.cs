@@ -64,7 +64,7 @@ namespace Tests
 			Assert.Equal(songIds, songs.SortedSongInfo.Select(s => s.id));
 			Assert.Equal("FAVORITES", songs.SortedSongCategories[0].id);
 			Assert.Contains(songs.SortedSongCategories, c => c.id == "newsongs" && c.songs.Count == 2);
-			Assert.Equal(new[] { "allsongs" }, AppCoreDatas.Instance.freeCategoryList);
+			Assert.Equal(new[] { "freesongs", "allsongs" }, AppCoreDatas.Instance.freeCategoryList);
 			Assert.Equal("allsongs", AppCoreDatas.Instance.FTUE_CATEGORY_ID);
 			Assert.True(songs.IsSongFree("sunnyloop"));
 			Assert.False(songs.IsSongFree("missing"));

@@ -14,9 +14,9 @@ namespace Tests
 		const string MonthSub = "com.valdemex.justdancenow.t4.30.d.sub";
 		GameServer server;
 
-		void Start()
+		void Start(params string[] settings)
 		{
-			server = new GameServer();
+			server = new GameServer(settings);
 			App.Start();
 			Assert.True(App.RunUntil(() => ConnectionManager.Instance.HelloDone, 30), "no hello");
 		}
@@ -139,12 +139,24 @@ namespace Tests
 			Assert.True(App.RunUntil(() => SongData.Instance.Price > 0), "no song price");
 
 			int before = AppCoreDatas.Instance.Coins;
-			ShopManager.ShopItem song = ShopManager.Instance.GetShopItemFromSongID("neonstep");
+			Assert.Equal(SongData.SongType.PayCoins, SongData.Instance.GetSongType("paperwaltz"));
+			ShopManager.ShopItem song = ShopManager.Instance.GetShopItemFromSongID("paperwaltz");
 			ConnectionManager.Instance.VirtualPayPerPlayPurchase(song.id.ToString());
 
 			Assert.True(App.RunUntil(() => AppCoreDatas.Instance.Coins != before), "wallet unchanged");
 			Assert.Equal(before - (int)song.price, AppCoreDatas.Instance.Coins);
 			Assert.True(server.WaitFor("<- updateCoinRegenStatus"));
+			// The server launches the song it was paid for.
+			Assert.True(server.WaitFor("-> songStart"));
+		}
+
+		[Fact]
+		public void CancelledRenewalOffersTheWinbackItems()
+		{
+			Start("GAMESERVER_RENEWAL=CANCEL");
+			InitStore();
+			Assert.True(App.RunUntil(() => AppCoreDatas.Instance.WinbackOffer), "no winback offer");
+			Assert.Same(ShopManager.Instance.WinbackItems, ShopManager.Instance.Items);
 		}
 
 		[Fact]

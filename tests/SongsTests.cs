@@ -103,6 +103,25 @@ namespace Tests
         }
 
         [Fact]
+        public void LaunchFromTheSongCardMarksTheCoverFlowTutorialDone()
+        {
+            Start();
+            Pair();
+            ChooseOnCoverFlow("neonstep");
+            Assert.True(App.RunUntil(() => View<SongCardView>(ControllerViewID.SongCardView).IsShowed), "no song card");
+            Assert.False(UIManager.Instance.IsFTUECoverflowLimitedDone());
+
+            Tap("SongCardView", "Coach1");
+            Assert.True(App.RunUntil(() => server.Log.Any(l => l.Contains("-> coachSelected"))), "no coach");
+            Assert.True(App.RunUntil(() => UIManager.Instance.InputsLocksCount == 0), "inputs locked");
+            // The screen's tutorial before the song (tutorialStarted / tutorialEnded) ends the cover flow's.
+            Tap("SongCardView", "startButton");
+            Assert.True(App.RunUntil(() => UIManager.Instance.IsFTUECoverflowLimitedDone()), "cover flow tutorial not done");
+            Assert.Contains(server.Log, l => l.Contains("-> tutorialEnded"));
+            Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.SongLoadingView || UIManager.Instance.CurrentPage == ControllerViewID.DanceView), "no song loading");
+        }
+
+        [Fact]
         public void SongLoadingViewGoesBackToTheCoverFlowWhenNoSongStartComes()
         {
             App.Start();

@@ -101,6 +101,15 @@ namespace Tests
 			Assert.True(App.RunUntil(() => !coppa.IsShowed), "popup still shown");
 			Assert.Equal(15, AppCoreDatas.Instance.PlayerAge);
 			Assert.Equal(AppCoreDatas.DataProtectionRules.COPPA, AppCoreDatas.Instance.DataProtectionRule);
+
+			// The dancer card keeps the rule answered: the next boot reads it and asks no age again.
+			App.Stop();
+			bool booted = false;
+			App.Start(dataFolder);
+			EventManager.Instance.RegisterEvent(this, EventSignal.DataDownloadingDone, data => booted = true);
+			Assert.True(App.RunUntil(() => booted, 30), "second boot not done");
+			Assert.Equal(AppCoreDatas.DataProtectionRules.COPPA, AppCoreDatas.Instance.DataProtectionRule);
+			Assert.False(App.RunUntil(() => UI.CurrentPopup is COPPAPopup, 3), "age asked again");
 		}
 
 		[Fact]

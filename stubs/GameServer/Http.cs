@@ -27,9 +27,9 @@ namespace GameServer
 
         public static readonly Song[] Songs =
         {
-            new Song { Id = "sunnyloop", Name = "Sunny Loop", Artist = "The Stand-Ins", Duration = 180, Coaches = 1, CatIds = new[] { "allsongs" }, R = 250, G = 200, B = 40 },
+            new Song { Id = "sunnyloop", Name = "Sunny Loop", Artist = "The Stand-Ins", Duration = 180, Coaches = 1, CatIds = new[] { "freesongs", "allsongs" }, R = 250, G = 200, B = 40 },
             new Song { Id = "neonstep", Name = "Neon Step", Artist = "Loopback Crew", Duration = 200, Coaches = 2, CatIds = new[] { "allsongs", "newsongs" }, R = 220, G = 40, B = 200 },
-            new Song { Id = "paperwaltz", Name = "Paper Waltz", Artist = "Localhost Trio", Duration = 160, Coaches = 4, CatIds = new[] { "allsongs", "newsongs" }, R = 40, G = 160, B = 230 },
+            new Song { Id = "paperwaltz", Name = "Paper Waltz", Artist = "Localhost Trio", Duration = 160, Coaches = 4, CatIds = new[] { "newsongs" }, R = 40, G = 160, B = 230 },
         };
 
         public static Song Find(string id) =>
@@ -37,7 +37,8 @@ namespace GameServer
 
         public static JArray Categories()
         {
-            var cats = new[] { ("allsongs", "All songs", true, "FTUE"), ("newsongs", "New songs", false, "NEW") };
+            // The free songs outside the first dance's category (FTUE), which goes once danced, come first.
+            var cats = new[] { ("freesongs", "Free songs", true, "FREE"), ("allsongs", "All songs", true, "FTUE"), ("newsongs", "New songs", false, "NEW") };
             var list = new JArray();
             for (int i = 0; i < cats.Length; i++)
             {

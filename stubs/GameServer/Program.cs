@@ -57,6 +57,8 @@ namespace GameServer
     {
         static int Port, HttpPort, PingSeconds, SongSeconds;
         static string Country, ApiBase;
+        static int StartCoins;        // GAMESERVER_COINS: the wallet of a new dancer card
+        static string RenewalStatus;  // GAMESERVER_RENEWAL: the renewal status hello gives (e.g. CANCEL)
         static readonly object Gate = new object(); // guards all state below
         static readonly Dictionary<string, Card> Cards = new Dictionary<string, Card>();
         // GAMESERVER_STATE: a file that keeps the dancer cards from one run of the stand-in to the next.
@@ -85,6 +87,8 @@ namespace GameServer
             PingSeconds = Env("GAMESERVER_PING_SECONDS", 30);
             SongSeconds = Env("GAMESERVER_SONG_SECONDS", 10);
             Country = Environment.GetEnvironmentVariable("GAMESERVER_COUNTRY") ?? "FR";
+            StartCoins = Env("GAMESERVER_COINS", 10);
+            RenewalStatus = Environment.GetEnvironmentVariable("GAMESERVER_RENEWAL") ?? "none";
             ApiBase = "http://127.0.0.1:" + HttpPort + "/";
             long room = Env("GAMESERVER_ROOM", 0);
             if (room <= 0) room = Rng.Next(1000, 1000000);
@@ -275,11 +279,13 @@ namespace GameServer
                 case "setGDPRFields":
                     c.Card.PersoDiscount = (bool?)m["persoDiscount"] ?? false;
                     c.Card.ProcessData = (bool?)m["processData"] ?? false;
+                    c.Card.Data["currentDataProtectionPolicy"] = "gdpr"; // the rule the player answered, read at the next boot
                     Send(c, Msg("setGDPRFields", new { err = "" }));
                     break;
                 case "getGDPRFields": Send(c, Msg("getGDPRFields", new { persoDiscount = c.Card.PersoDiscount, processData = c.Card.ProcessData })); break;
                 case "setCOPPAFields":
                     c.Card.Data["age"] = (int)Long(m, "age", -1);
+                    c.Card.Data["currentDataProtectionPolicy"] = "coppa";
                     Send(c, Msg("setCOPPAFields", new { err = "" }));
                     break;
                 case "registerDeviceToHouston": Send(c, Msg("registeredDeviceToHouston")); break;
@@ -307,6 +313,7 @@ namespace GameServer
                 Cards[id] = card = NewCard(id, Str(m, "lang") ?? "en", Str(m, "platform") ?? "android");
             card.Data["session"] = Guid.NewGuid().ToString("N");
             c.Card = card;
+            card.Data["renewalData"]["status"] = RenewalStatus;
             Regen(card);
             string api = ApiBase;
             Send(c, Msg("hello", new
@@ -337,7 +344,7 @@ namespace GameServer
                 xpInfo = new { globalXP = 0, preXPlevel = 0, nextXPlevel = 1000, completed = 0.0 },
                 expiration = 0, renewalDate = 0L, isPlayerVip = false,
                 challenges = new { active = new object[0], completed = new object[0], totalRecieved = 0 },
-                payedForGame = false, wallet = new { balance = 10, offeredBalance = 10, purchasedBalance = 0 },
+                payedForGame = false, wallet = new { balance = StartCoins, offeredBalance = StartCoins, purchasedBalance = 0 },
                 ftueDatas = "", lastScreen = "", satellite = "", lang, vendor = platform, paysForRoom = 0,
                 connectedFrom = new { EU = 1 }, nextRegenInMillisecond = (int)RegenFrequency, regenCoinsGained = 0,
                 autoCompensate = false,
@@ -542,6 +549,9 @@ namespace GameServer
             room.Playing = true;
             foreach (var p in room.Players) p.Score = 0;
             long now = Now();
+            // The screen plays its tutorial before the countdown.
+            SendAll(room.Players, Msg("tutorialStarted", new { song = song.Id }));
+            SendAll(room.Players, Msg("tutorialEnded", new { song = song.Id }));
             SendAll(room.Players, Msg("countdownStarted", new { song = song.Id }));
             SendAll(room.Players, Msg("songStart", new
             {
