@@ -126,6 +126,7 @@ namespace Tests
             GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
             var ended = new List<object>();
             EventManager.Instance.RegisterEvent(this, EventSignal.SongEnd, ended.Add);
+            int coins = AppCoreDatas.Instance.Coins;
 
             ConnectionManager.Instance.SendSongLaunched("sunnyloop");
 
@@ -135,6 +136,7 @@ namespace Tests
             Assert.Equal(end.xpDetails.end.level, datas.PlayerLevel);
             Assert.Equal(end.xpDetails.end.xp, datas.XPInfoValue.globalXP);
             Assert.Equal(1, datas.PlayerRank);
+            Assert.Equal(coins + end.rewards.Where(r => r.type == "coins").Sum(r => r.value), datas.Coins);
             LastDancePlayed last = DatasManager.Instance.playerSaveJson.lastDancesPlayed[0];
             Assert.Equal("Sunny Loop", last.songTitle);
             Assert.Equal(end.scaledScore, last.score);
@@ -211,6 +213,28 @@ namespace Tests
             Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.RecapScoreView), "no recap");
             Assert.True(GameManager.Instance.ScoreFromServer > 0);
             Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.CoverFlowView, 40), "recap not over");
+        }
+
+        [Fact]
+        public void TheSecondSongsRecapShowsItsOwnLevelGauge()
+        {
+            Start("GAMESERVER_SONG_SECONDS=1");
+            Pair();
+            string moves = DownloadContentManager.Instance.GetFullPath(SongData.songDataFolderPath + "sunnyloop/sunnyloop.json");
+            Assert.True(App.RunUntil(() => File.Exists(moves), 20), "no bundle");
+            GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
+            Image gauge = View<RecapScoreView>(ControllerViewID.RecapScoreView).GetComponentsInChildren<Image>(true).First(i => i.name == "fillLevelImage");
+
+            for (int song = 0; song < 2; song++)
+            {
+                UIManager.Instance.ShowView(ControllerViewID.SongLoadingView);
+                ConnectionManager.Instance.SendSongLaunched("sunnyloop");
+                Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.RecapScoreView, 20), "no recap");
+                Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.CoverFlowView, 40), "recap not over");
+            }
+
+            // Still, each song gives 100 xp of level 1's 1000: the gauge ends at 200 xp, a fifth of a level.
+            Assert.Equal(0.2f * 0.1775f, gauge.fillAmount, 4);
         }
     }
 }

@@ -71,6 +71,7 @@ public static class Player
         store.transform.SetParent(root.transform, false);
         store.AddComponent<OnePF.OpenIABManager>();
         root.AddComponent<AppCoreDatas>();
+        root.GetComponent<AppCoreDatas>().maxLevel = 5; // the recap's five level boxes
         root.AddComponent<AppCoreManager>();
         root.SetActive(true);
         return root;

@@ -33,6 +33,12 @@ namespace WelsaRix
 
         protected override void _OnPreShow(ControllerView contrViewToHide)
         {
+            ShowCurrentSong();
+        }
+
+        /// <summary>Fills the title, artist and cover of the current song, also while shown.</summary>
+        public void ShowCurrentSong()
+        {
             string songId = GameManager.Instance.CurrentSongID;
             SongInfo song = SongData.Instance.GetSong(songId);
             _songTitle.text = song != null ? song.name : songId;

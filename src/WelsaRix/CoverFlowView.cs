@@ -713,6 +713,8 @@ namespace WelsaRix
                 songItem.SetSelected(true);
 
                 CoverExpandView coverExpand = uim.GetController<CoverExpandView>(ControllerViewID.CoverExpandView);
+                if (coverExpand.IsShowed)
+                    coverExpand.ShowCurrentSong();
                 uim.ShowView(coverExpand);
             }
         }

@@ -83,6 +83,13 @@ namespace WelsaRix
 			DatasManager.Instance.SaveTrackingInfo(trackingInfo);
 		}
 
+		/// <summary>A song danced to its end, counted in the tracking info.</summary>
+		public void CountPlayedMap()
+		{
+			trackingInfo.playerMapNb++;
+			DatasManager.Instance.SaveTrackingInfo(trackingInfo);
+		}
+
 		public void SendGameRoomJoined(bool success, JoinRoomFail fail)
 		{
 			if (!success)

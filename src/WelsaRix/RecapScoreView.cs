@@ -19,7 +19,8 @@ namespace WelsaRix
         {
             _id = ControllerViewID.RecapScoreView;
             _type = ViewType.Screen;
-            EventManager.Instance.RegisterEvent(this, EventSignal.SongEnd, (object obj) => _songEnd = obj as SongEnd);
+            // Kept by the view's object, as a hide drops the listeners the view itself holds.
+            EventManager.Instance.RegisterEvent(gameObject, EventSignal.SongEnd, (object obj) => _songEnd = obj as SongEnd);
         }
 
         protected override void _OnPreShow(ControllerView contrViewToHide)
@@ -40,8 +41,19 @@ namespace WelsaRix
             _coinsStar.ResetBaseValue(current.level);
             _scoreStars.StartStep(() =>
                 _songProgress.SetStep(() =>
-                    _coinsStar.SetStep(() => UIManager.Instance.ShowView(ControllerViewID.CoverFlowView), rewards.mapCompletionCoin),
+                    _coinsStar.SetStep(_BackToCoverFlow, rewards.mapCompletionCoin),
                     current, previous, rewards));
+        }
+
+        /// <summary>The cover flow, which then tries the not-enough-coins popup (when the wallet cannot pay a song) and the rate-us popup.</summary>
+        void _BackToCoverFlow()
+        {
+            UIManager uim = UIManager.Instance;
+            CoverFlowView coverFlow = uim.GetController<CoverFlowView>(ControllerViewID.CoverFlowView);
+            if (uim.ShouldDisplayNotEnoughtPP(false))
+                coverFlow.SetNotEnoughCoinState();
+            coverFlow.SetRateUsState();
+            uim.ShowView(coverFlow);
         }
 
         protected override bool _OnBack(bool fromKey)

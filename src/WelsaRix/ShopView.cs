@@ -199,7 +199,9 @@ namespace WelsaRix
             ti.totStoreVisitsLTD = ti.totStoreVisitsLTD + 1;
             DatasManager.Instance.SaveTrackingInfo (ti);
 
-            // Get shopItem from managers and instanciate them
+            // Get shopItem from managers and instanciate them, in place of those of a show while shown
+            _shopItemList.ForEach (shown => Destroy (shown.gameObject));
+            _shopItemList.Clear ();
             for (int i = 0; i < ShopManager.Instance.Items.Count; i++) {
                 ShopManager.ShopItem shopItem = ShopManager.Instance.Items [i];
 

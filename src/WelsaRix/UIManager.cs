@@ -687,6 +687,11 @@ namespace WelsaRix
 		private void _OnSongEnd(object data)
 		{
 			_SaveFTUEState(FTUECustomState.SongCompleteDone, "1");
+			DNAManager.Instance.CountPlayedMap();
+			AppCoreDatas datas = AppCoreDatas.Instance;
+			int oldBalance = datas.Coins;
+			datas.Coins += ((SongEnd)data).rewards.Where(r => r.type == "coins").Sum(r => r.value);
+			SendCoinChangeEvents(oldBalance, datas.Coins);
 		}
 
 		private static uint _Crc32(string text)

@@ -43,7 +43,10 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in SerializedFields(target.GetType()))
                 {
-                    if (f.GetValue(target) != null || !Serializable(f.FieldType)) continue;
+                    object current = f.GetValue(target);
+                    if (current is IList list && list.Count == 0 && !f.FieldType.IsArray && Serializable(f.FieldType))
+                        foreach (object blank in BlankArray(target, f)) list.Add(blank);
+                    if (current != null || !Serializable(f.FieldType)) continue;
                     object value = Placeholder(target, f);
                     if (value != null) f.SetValue(target, value);
                 }
@@ -63,10 +66,10 @@ namespace UnityEngine
             return Placeholder(owner, f, t, f.Name);
         }
 
-        /// <summary>An array of scene art gets ten blank placeholders (NAME0 ... NAME9); any other array is empty.</summary>
+        /// <summary>An array or empty list of scene art gets ten blank placeholders (NAME0 ... NAME9); any other array is empty.</summary>
         static Array BlankArray(object owner, FieldInfo f)
         {
-            Type e = f.FieldType.GetElementType();
+            Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
             bool art = e == typeof(Sprite) || e == typeof(GameObject) || (typeof(Component).IsAssignableFrom(e) && !e.IsAbstract);
             Array array = Array.CreateInstance(e, art && owner is Component ? 10 : 0);
             for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(owner, f, e, f.Name + i), i);
