@@ -217,6 +217,9 @@ namespace Tests
             // The server's card comes back with what it was sent: the avatar and the country ("DE").
             Assert.True(App.RunUntil(() => AppCoreDatas.Instance.FlagID == "DE"), "country not saved");
             Assert.Equal(239, AppCoreDatas.Instance.AvatarID);
+            // The dancer card shows the player's avatar (a 1x1 image of the catalogue).
+            UIManager.Instance.ShowView(ControllerViewID.DancerCardPopup);
+            Assert.True(App.RunUntil(() => UnityEngine.Object.FindObjectOfType<PlayerAvatar>()?.GetComponent<RawImage>().texture?.width == 1), "avatar not shown");
         }
 
         [Fact]
