@@ -347,7 +347,7 @@ namespace WelsaRix
 		/// <summary>A time of the game server (milliseconds since 1970, UTC).</summary>
 		private static DateTime _ServerDate(double milliseconds)
 		{
-			return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
+			return AppCoreDatas.ConvertUnixTimeStamp(milliseconds / 1000);
 		}
 
 		/// <summary>Gives the maintenance known (null: none) and whether it is going on now.</summary>
