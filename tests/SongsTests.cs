@@ -127,6 +127,43 @@ namespace Tests
         }
 
         [Fact]
+        public void OneSongStartStartsTheDanceOnce()
+        {
+            Start();
+            Pair();
+            ChooseOnCoverFlow("neonstep");
+            Assert.True(App.RunUntil(() => View<SongCardView>(ControllerViewID.SongCardView).IsShowed), "no song card");
+            Tap("SongCardView", "Coach1");
+            Assert.True(App.RunUntil(() => UIManager.Instance.InputsLocksCount == 0), "inputs locked");
+            // The screen moves the video start as soon as the song starts: a second start would undo it.
+            SongStart start = null;
+            EventManager.Instance.RegisterEvent(this, EventSignal.SongStart, s => { start = (SongStart)s; GameManager.Instance.AdjustGameStartTime(500); });
+            Tap("SongCardView", "startButton");
+
+            var loading = View<SongLoadingView>(ControllerViewID.SongLoadingView);
+            Assert.True(App.RunUntil(() => start != null && loading.IsShowed), "no song loading");
+            Assert.True(App.RunUntil(() => !loading.IsShowed && UIManager.Instance.CurrentPage == ControllerViewID.DanceView), "no dance");
+            Assert.Equal(start.songStart + 500, GameManager.Instance.GameStartTime);
+        }
+
+        [Fact]
+        public void ASearchChoiceIsSelectedOverThePendingTutorial()
+        {
+            Start();
+            Pair();
+            Assert.False(UIManager.Instance.IsFTUECoverflowLimitedDone());
+            var search = View<SearchView>(ControllerViewID.SearchView);
+            UIManager.Instance.ShowView(search);
+            App.RunUntil(() => false, 0.2);
+            search.GetComponentsInChildren<InputField>().First(f => f.name == "searchField").onEndEdit.Invoke("waltz");
+            Tap("SearchView", "paperwaltz");
+
+            Assert.True(App.RunUntil(() => View<CoverExpandView>(ControllerViewID.CoverExpandView).IsShowed), "no cover");
+            App.RunUntil(() => false, 0.5);
+            Assert.Equal("paperwaltz", GameManager.Instance.CurrentSongID);
+        }
+
+        [Fact]
         public void SongLoadingViewGoesBackToTheCoverFlowWhenNoSongStartComes()
         {
             App.Start();

@@ -209,5 +209,21 @@ namespace Tests
 			Assert.Contains(popup.GetComponentsInChildren<Text>(true), t => t.text.Contains("under maintenance"));
 			Assert.False(timer.gameObject.activeSelf);
 		}
+
+		[Fact]
+		public void DuringAMaintenanceEachShowingOfTheCoverFlowLeadsBackToTheHomeScreen()
+		{
+			server = new GameServer("GAMESERVER_MAINTENANCE=0,600");
+			App.Start(dataFolder);
+			Assert.True(App.RunUntil(() => ConnectionManager.Instance.HelloDone, 30), "no hello");
+			var popup = UI.GetController(ControllerViewID.MetaPopup);
+			for (int shown = 0; shown < 2; shown++)
+			{
+				UI.ShowView(ControllerViewID.CoverFlowView);
+				Assert.True(App.RunUntil(() => UI.CurrentPage == ControllerViewID.HomeView && popup.IsShowed, 15), "no maintenance popup");
+				UI.HideView(popup);
+				Assert.True(App.RunUntil(() => !popup.IsShowed), "popup still shown");
+			}
+		}
 	}
 }

@@ -84,14 +84,16 @@ public static class Player
     }
 
     /// <summary>
-    /// What the scene sets on the views' parts: the age gate's slider takes whole years up to 99. Started
-    /// as a tablet (WELSARIX_TABLET=1), the tablet's screen is placed over the views, its parts blank.
+    /// What the scene sets on the views' parts: the age gate's slider takes whole years up to 99, the home
+    /// screen holds its HomeLoading. Started as a tablet (WELSARIX_TABLET=1), the tablet's screen is
+    /// placed over the views, its parts blank.
     /// </summary>
     static void SceneParts(GameObject canvas)
     {
         Slider age = canvas.transform.Find("COPPAPopup/ageSlider").GetComponent<Slider>();
         age.wholeNumbers = true;
         age.maxValue = 99;
+        canvas.transform.Find("HomeView").GetComponentInChildren<HomeLoading>(true);
         if (Environment.GetEnvironmentVariable("WELSARIX_TABLET") != "1") return;
         var tablet = EngineLoop.Blank(new GameObject("SecondScreen"));
         tablet.transform.SetParent(canvas.transform, false);

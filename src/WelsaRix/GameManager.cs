@@ -134,6 +134,9 @@ namespace WelsaRix
 
 		public void GameStart(SongStart songStart)
 		{
+			// Several views listen to the same songStart; the first call starts the dance.
+			if (songStart == _songStart)
+				return;
 			_songStart = songStart;
 			_videoDelay = songStart.videoDelay;
 			ScoreFromServer = 0;

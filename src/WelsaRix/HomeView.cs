@@ -704,6 +704,8 @@ namespace WelsaRix
 
 			if (_connecGpgAtBootFailed)
 			{
+				// No reconnection follows, so the next hello must not run action again.
+				WSManager.Instance.RecoGpgProcess = null;
 				action();
 			}
 			else
@@ -794,7 +796,7 @@ namespace WelsaRix
 		public void SetAsUnconnected()
 		{
 			_connected = false;
-			HomeLoading homeLoading = GetComponentInChildren<HomeLoading>();
+			HomeLoading homeLoading = GetComponentInChildren<HomeLoading>(true);
 			homeLoading.Reset();
 		}
 

@@ -399,6 +399,8 @@ namespace WelsaRix
 				if (!thereIsMaint)
 					return;
 				UIManager uim = UIManager.Instance;
+				// While it goes on, each showing of the cover flow checks it again.
+				uim.GetController<CoverFlowView>(ControllerViewID.CoverFlowView).CheckMaintenance = true;
 				MetaPopup popup = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
 				var end = new List<object> { _ServerDate(_maintenance.end).ToLocalTime().ToShortTimeString() };
 				popup.SetOneButtonPopup(LocalizationManager.Instance.GetLocalizedString(9210, end));

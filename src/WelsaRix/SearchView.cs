@@ -60,6 +60,7 @@ namespace WelsaRix
             var link = new NameValueCollection2();
             link.Add("categoryID", row != null ? row.id : SongData.Instance.DefaultCategory);
             link.Add("songID", song.id);
+            NotificationManager.Instance.IsDeepLinkTriggered = true;
             UIManager.Instance.GetController(ControllerViewID.CoverFlowView).ShowFromDeeplink(link, null);
         }
     }

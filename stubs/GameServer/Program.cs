@@ -51,6 +51,9 @@ namespace GameServer
         public int SongNr;
         public bool Playing;
         public Timer SongTimer;
+        public long SongStartedAt;              // ms
+        public Client Payer;                    // who paid coins for the song playing (null: free)
+        public int PaidOffered, PaidPurchased;
     }
 
     static class Program
@@ -74,6 +77,7 @@ namespace GameServer
         static object Maintenance; // GAMESERVER_MAINTENANCE "IN,FOR": a window IN seconds after the start, FOR seconds long
 
         const int RegenCap = 20, RegenAmount = 1, SongCoins = 2; // a song danced to its end gives SongCoins
+        const int KcalPerMinute = 6; // what a dance burns
         const long RegenFrequency = 3600000; // one tick an hour
 
         static int Env(string name, int fallback) =>
@@ -277,6 +281,7 @@ namespace GameServer
                         room.Playing = false;
                         room.SongTimer?.Dispose();
                         SendAll(room.Players, Msg("songAborted"));
+                        if (room.Payer != null) Refund(room);
                     }
                     break;
 
@@ -539,6 +544,25 @@ namespace GameServer
                 unlockedAvatars = new int[0], token = song.Id,
             }));
             StartSong(room, song.Id);
+            room.Payer = c;
+            room.PaidOffered = fromOffered;
+            room.PaidPurchased = fromPurchased;
+        }
+
+        /// <summary>A song paid with coins and stopped: its price goes back to the payer's wallet.</summary>
+        static void Refund(Room room)
+        {
+            var c = room.Payer;
+            var w = c.Card.Data["wallet"];
+            w["balance"] = (int)w["balance"] + room.PaidOffered + room.PaidPurchased;
+            w["offeredBalance"] = (int)w["offeredBalance"] + room.PaidOffered;
+            w["purchasedBalance"] = (int)w["purchasedBalance"] + room.PaidPurchased;
+            room.Payer = null;
+            Log.Line("[" + c.Num + "] refunded " + (room.PaidOffered + room.PaidPurchased) + " coins, balance " + (int)w["balance"]);
+            Send(c, Msg("updateCoinRegenStatus", new
+            {
+                wallet = w, amount = room.PaidOffered + room.PaidPurchased, nextRegenInMillisecond = NextRegenMs(c.Card), updated = true,
+            }));
         }
 
         static void StartSong(Room room, string token)
@@ -552,6 +576,8 @@ namespace GameServer
             room.Song = song.Id;
             room.SongNr++;
             room.Playing = true;
+            room.Payer = null;
+            room.SongStartedAt = Now();
             foreach (var p in room.Players) p.Score = 0;
             long now = Now();
             // The screen plays its tutorial before the countdown.
@@ -584,6 +610,7 @@ namespace GameServer
                 int dances = (int)d["totalDances"];
                 d["averageScore"] = ((int)d["averageScore"] * dances + score) / (dances + 1);
                 d["totalDances"] = dances + 1;
+                d["kcalBurned"] = (int)d["kcalBurned"] + (int)Math.Round((Now() - room.SongStartedAt) / 1000.0 * KcalPerMinute / 60);
                 d["globalLevel"] = levelAfter;
                 float completed = (xpAfter % 1000) / 1000f;
                 d["xpInfo"] = JObject.FromObject(new { globalXP = xpAfter, preXPlevel = (levelAfter - 1) * 1000, nextXPlevel = levelAfter * 1000, completed });
@@ -604,6 +631,7 @@ namespace GameServer
                     },
                     rewards = new[] { new { reason = "songCompleted", type = "coins", value = SongCoins, songLevel = 0 } },
                 }));
+                SendDancerCard(p);
             }
         }
     }
