@@ -45,6 +45,16 @@ namespace Tests
             Assert.True(App.RunUntil(() => AppCoreDatas.Instance.IsPaired), "not paired");
         }
 
+        /// <summary>Started with songs of the seconds given and paired, sunnyloop's bundle downloaded and current.</summary>
+        void StartPairedOnSunnyloop(int songSeconds)
+        {
+            Start("GAMESERVER_SONG_SECONDS=" + songSeconds);
+            Pair();
+            string moves = DownloadContentManager.Instance.GetFullPath(SongData.songDataFolderPath + "sunnyloop/sunnyloop.json");
+            Assert.True(App.RunUntil(() => File.Exists(moves), 20), "no bundle");
+            GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
+        }
+
         /// <summary>The cover flow shown with its rows, the song tapped once (centred) and again (chosen).</summary>
         void ChooseOnCoverFlow(string songId)
         {
@@ -305,11 +315,7 @@ namespace Tests
         [Fact]
         public void TheDanceReportsItsMovesAndTheRecapGoesBackToTheCoverFlow()
         {
-            Start("GAMESERVER_SONG_SECONDS=3");
-            Pair();
-            string moves = DownloadContentManager.Instance.GetFullPath(SongData.songDataFolderPath + "sunnyloop/sunnyloop.json");
-            Assert.True(App.RunUntil(() => File.Exists(moves), 20), "no bundle");
-            GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
+            StartPairedOnSunnyloop(3);
             UIManager.Instance.ShowView(ControllerViewID.SongLoadingView);
             ConnectionManager.Instance.SendSongLaunched("sunnyloop");
 
@@ -334,11 +340,7 @@ namespace Tests
         [Fact]
         public void TheSecondSongsRecapShowsItsOwnLevelGauge()
         {
-            Start("GAMESERVER_SONG_SECONDS=1");
-            Pair();
-            string moves = DownloadContentManager.Instance.GetFullPath(SongData.songDataFolderPath + "sunnyloop/sunnyloop.json");
-            Assert.True(App.RunUntil(() => File.Exists(moves), 20), "no bundle");
-            GameManager.Instance.SetCurrentSongID("sunnyloop", "allsongs");
+            StartPairedOnSunnyloop(1);
             Image gauge = View<RecapScoreView>(ControllerViewID.RecapScoreView).GetComponentsInChildren<Image>(true).First(i => i.name == "fillLevelImage");
 
             for (int song = 0; song < 2; song++)

@@ -554,14 +554,15 @@ namespace GameServer
         {
             var c = room.Payer;
             var w = c.Card.Data["wallet"];
-            w["balance"] = (int)w["balance"] + room.PaidOffered + room.PaidPurchased;
+            int paid = room.PaidOffered + room.PaidPurchased;
+            w["balance"] = (int)w["balance"] + paid;
             w["offeredBalance"] = (int)w["offeredBalance"] + room.PaidOffered;
             w["purchasedBalance"] = (int)w["purchasedBalance"] + room.PaidPurchased;
             room.Payer = null;
-            Log.Line("[" + c.Num + "] refunded " + (room.PaidOffered + room.PaidPurchased) + " coins, balance " + (int)w["balance"]);
+            Log.Line("[" + c.Num + "] refunded " + paid + " coins, balance " + (int)w["balance"]);
             Send(c, Msg("updateCoinRegenStatus", new
             {
-                wallet = w, amount = room.PaidOffered + room.PaidPurchased, nextRegenInMillisecond = NextRegenMs(c.Card), updated = true,
+                wallet = w, amount = paid, nextRegenInMillisecond = NextRegenMs(c.Card), updated = true,
             }));
         }
 
@@ -577,9 +578,9 @@ namespace GameServer
             room.SongNr++;
             room.Playing = true;
             room.Payer = null;
-            room.SongStartedAt = Now();
             foreach (var p in room.Players) p.Score = 0;
             long now = Now();
+            room.SongStartedAt = now;
             // The screen plays its tutorial before the countdown.
             SendAll(room.Players, Msg("tutorialStarted", new { song = song.Id }));
             SendAll(room.Players, Msg("tutorialEnded", new { song = song.Id }));
