@@ -31,10 +31,12 @@ public class JDCStreamReader
 	public byte[] makeReadableMessage(string messageString)
 	{
 		byte[] strByteStr = JDCZlibWrapper.Instance.DoCompress(messageString);
-		// 131071 is 2^17-1, the largest body length the low 17 header bits can hold.
-		if(strByteStr.Length >= 131071)
+		// 131071 is 2^17-1, the largest body length the low 17 header bits can hold. A longer body
+		// gets no frame (null), since its length would run into the strategy bits.
+		if(strByteStr.Length > 131071)
 		{
 			Debug.Log("Message is too big to send: " + messageString);
+			return null;
 		}
 		int contentLength = strByteStr.Length;
 		// Example: a 100-byte body with strategy 2 gives 100 | (2 << 17) = 262244, which is four

@@ -140,6 +140,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SaveThatCannotBeReadIsNotOverwritten()
+		{
+			string save = Path.Combine(dataFolder, "GameDatas", "AvatarSave.json");
+			Directory.CreateDirectory(Path.GetDirectoryName(save));
+			// Cut short, as a write the app did not finish leaves it.
+			File.WriteAllText(save, "{\"avatarSave\":[{\"IDAvatar\":\"239\"}");
+
+			StartApp();
+			App.Stop();
+			Assert.Equal("{\"avatarSave\":[{\"IDAvatar\":\"239\"}", File.ReadAllText(save));
+		}
+
+		[Fact]
 		public void FavouriteIsListedKeptOnTheServerAndRemoved()
 		{
 			StartApp();

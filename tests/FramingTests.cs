@@ -26,6 +26,16 @@ namespace Tests
         }
 
         [Fact]
+        public void BodyTooLongForTheHeaderGetsNoFrame()
+        {
+            var bytes = new byte[150000];
+            new Random(1).NextBytes(bytes);
+            string json = "{\"func\":\"PassToDRS\",\"text\":\"" + Convert.ToBase64String(bytes) + "\"}";
+
+            Assert.Null(reader.makeReadableMessage(json));
+        }
+
+        [Fact]
         public void CutFrameGivesNothingUntilItsRestArrives()
         {
             byte[] frame = reader.makeReadableMessage("{\"func\":\"ping\"}");

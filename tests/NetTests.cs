@@ -111,6 +111,29 @@ namespace Tests
 			Assert.True(App.RunUntil(() => server.Log.Any(l => l.StartsWith("[2] connected")) && ConnectionManager.Instance.Connected), "no reconnection");
 		}
 
+		[Theory]
+		[InlineData(0)]
+		[InlineData(2)]
+		public void HelloWithFewRoutesGivesTheirLinksOnly(int routes)
+		{
+			Start("GAMESERVER_ROUTES=" + routes);
+
+			List<WebViewType> links = AppCoreDatas.Instance.webViewLinks;
+			Assert.Equal(new[] { "faq", "qualtrics" }.Take(routes), links.Select(l => l.urlLink.Split('/')[3].Split('?')[0]));
+			Assert.Equal(routes > 0, AppCoreDatas.Instance.GetFAQLink != null);
+		}
+
+		[Fact]
+		public void FavouritesTheServerSendsReplaceThePhones()
+		{
+			Start();
+			JoinTheRoom();
+
+			server.Command("favorite paperwaltz");
+			Assert.True(App.RunUntil(() => AppCoreDatas.Instance.favoriteSongIds.Contains("paperwaltz")), "favourites not updated");
+			Assert.Equal(new[] { "paperwaltz" }, AppCoreDatas.Instance.favoriteSongIds);
+		}
+
 		[Fact]
 		public void KickedPlayerForgetsTheRoom()
 		{

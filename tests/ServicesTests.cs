@@ -73,6 +73,36 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DeepLinkValueWithEscapedCharactersReachesItsPageWhole()
+		{
+			Start();
+			string page = "http://127.0.0.1:" + server.HttpPort + "/faq?lang=en&q=rock%26roll%2B%3D%25";
+			var shown = ControllerViewID.None;
+
+			DeepLinkManager.Instance.HandleDeepLink(page, () => true, id => shown = id);
+			Assert.True(App.RunUntil(() => shown == ControllerViewID.GenericWebView), "the web link was not answered");
+			Assert.Equal(page, Field<string>(UIManager.Instance.GetController(ControllerViewID.GenericWebView), "_urlLink"));
+		}
+
+		[Fact]
+		public void AdFinishedCallbackRunsOnceThoughALaterRequestFails()
+		{
+			App.Start(dataFolder);
+			AdManager ads = AdManager.Instance;
+			// A player who sees ads, as RequestInterstitialAd finds one.
+			typeof(AdManager).GetField("_displayAd", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ads, true);
+			int finished = 0;
+
+			ads.ShowAdvertisement(DNAManager.AdsPlacementFrom.PostGameLaunch, () => finished++);
+			EngineLoop.RunFrame();
+			Assert.Equal(1, finished);
+			// The next request, which the stand-in answers "no ad" too.
+			MoPub.requestInterstitialAd("YOUR_PHONE_AD_UNIT_ID", string.Empty);
+			EngineLoop.RunFrame();
+			Assert.Equal(1, finished);
+		}
+
+		[Fact]
 		public void LinkOfAnOpenedNotificationOpensItsViewFromTheCoverFlow()
 		{
 			Start();

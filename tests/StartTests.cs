@@ -68,6 +68,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TimerLeavesOutItsPausesAndStartsAgainFromZeroOnReset()
+        {
+            var timer = new CounterTimer();
+            timer.StartTimer();
+            EngineLoop.RunFrame(2f);
+            timer.PauseTimer(true);
+            EngineLoop.RunFrame(3f);
+            timer.PauseTimer(false);
+            EngineLoop.RunFrame(1f);
+
+            Assert.Equal(3, timer.GetTimer());
+            Assert.Equal(3f, timer.GetDecimalTimer(), 3);
+            timer.ResetTimer();
+            EngineLoop.RunFrame(1f);
+            Assert.Equal(1, timer.GetTimer());
+        }
+
+        [Fact]
         public void ManagersRunOnceAFrame()
         {
             var counting = new CountingManager();

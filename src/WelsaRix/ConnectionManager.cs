@@ -465,8 +465,9 @@ namespace WelsaRix
 				{
 					byte[] sendMessage = _streamReader.makeReadableMessage(rawMessageBody);
 					// Fire-and-forget write with no completion callback. Only exceptions thrown
-					// right away reach the catch below.
-					_tcp.GetStream().BeginWrite(sendMessage, 0, sendMessage.Length, null, null);
+					// right away reach the catch below. A message too big for a frame is not sent.
+					if (sendMessage != null)
+						_tcp.GetStream().BeginWrite(sendMessage, 0, sendMessage.Length, null, null);
 				}
 				else
 				{
@@ -1190,7 +1191,7 @@ namespace WelsaRix
 		/// <summary>
 		/// Each route is "key:url". Split at the first colon only keeps colons inside the URL. key
 		/// is a localisation id and must parse as an int. Known hosts go into fixed slots 0–4, and
-		/// any other host is appended.
+		/// any other host is appended. Slots no route filled are dropped at the end.
 		/// </summary>
 		private void _ComputeWebViewLinks(string id, List<string> routes, string countryCode)
 		{
@@ -1200,7 +1201,7 @@ namespace WelsaRix
 			AppCoreDatas appDatas = AppCoreDatas.Instance;
 
 
-			appDatas.webViewLinks = new List<WebViewType>(new WebViewType[max - 1]);
+			appDatas.webViewLinks = new List<WebViewType>(new WebViewType[Math.Max(max - 1, 5)]);
 
 			for(int i = 0; i < max; i++)
 			{
@@ -1255,6 +1256,7 @@ namespace WelsaRix
 
 				Debug.Log("ConnectionManager: web link urls: " + viewType.urlLink);
 			}
+			appDatas.webViewLinks.RemoveAll(link => link == null);
 		}
 
 
@@ -1629,7 +1631,11 @@ namespace WelsaRix
 
 		private void _OnFavoritesUpdates(string json)
 		{
-			var songsList = UnityEngine.JsonUtility.FromJson<string>(json);
+			// The list comes under the dancer card's key, "favorites", and replaces the local one.
+			var songsList = UnityEngine.JsonUtility.FromJson<Dancercard>(json).favorites;
+			AppCoreDatas.Instance.favoriteSongIds.Clear();
+			for (int i = 0; i < songsList.Count; i++)
+				AppCoreDatas.Instance.AddFavouriteSong(songsList[i]);
 		}
 
 		private void _OnResponseSongSelected(string json)
@@ -1888,7 +1894,7 @@ namespace WelsaRix
 				if (oldBalance < data.wallet.balance)
 				{
 					EventManager.Instance.SendEvent(EventSignal.UpdateWallet, new MonetizationView.CoinsAnimValues(oldBalance, data.wallet.balance, 0));
-					DNAManager.Instance.SendStoreCoinsChange(oldBalance - data.wallet.balance, DNAManager.StoreCoinsAction.CoinRegeneration, string.Empty);
+					DNAManager.Instance.SendStoreCoinsChange(data.wallet.balance - oldBalance, DNAManager.StoreCoinsAction.CoinRegeneration, string.Empty);
 				}
 				EventManager.Instance.SendEvent(EventSignal.CoinsRegenerated, null);
 			}

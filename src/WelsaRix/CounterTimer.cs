@@ -17,19 +17,20 @@ namespace WelsaRix
         
         public void ResetTimer()
         {
+            _finalTimePaused = 0.0f;
             _time = Time.time;
          }
         
         public int GetTimer()
         {
             // Rounds half away from zero, so 2.5 gives 3 and 2.4 gives 2.
-            float myResult = Time.time - (_time - _finalTimePaused);
+            float myResult = Time.time - (_time + _finalTimePaused);
             return (int) (Math.Round(myResult, MidpointRounding.AwayFromZero));
         }
         
         public float GetDecimalTimer()
         {
-            return Time.time - (_time - _finalTimePaused);
+            return Time.time - (_time + _finalTimePaused);
         }
         
         public float GetInvertedTimer(float maxValue, bool roundValue)

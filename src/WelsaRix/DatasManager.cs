@@ -71,8 +71,8 @@ namespace WelsaRix
 
         public void LoadSongSave()
         {
-			// Never yields null: a missing or unreadable file is replaced by a fresh default that
-			// is also written to disk.
+			// Never yields null: a missing or unreadable file gives a fresh default, written to disk
+			// only where no file was.
 			songSaveContainer = _Deserialize<SongSaveJSON>(GAME_DATAS_FOLDER, SONG_SAVE_DATAS);
 		}
 
@@ -302,8 +302,8 @@ namespace WelsaRix
 		#region Datas files MANAGEMENT
 		/// <summary>
 		/// Loads T from BASE_PATH + folderName + fileName. If the file is missing, unreadable, or
-		/// not valid JSON, a default T is created and written back. With manageStore, the result is
-		/// also queued for saving again on quit.
+		/// not valid JSON, a default T is created; only a missing file gets it written. With
+		/// manageStore, a result read or newly written is also queued for saving again on quit.
 		/// </summary>
 		T _Deserialize<T>(string folderName, string fileName, bool manageStore = true) where T : new()
 		{
@@ -330,6 +330,11 @@ namespace WelsaRix
 			if (newData == null)
 			{
 				newData = new T();
+				
+				// A save that is there but could not be read or parsed is left as it is: the
+				// default is neither written over it now nor on quit.
+				if (File.Exists(path))
+					return newData;
 				
 				// The default is persisted immediately, so the file exists on the next launch.
 				_Serialize(newData, folderName, fileName);
@@ -404,7 +409,7 @@ namespace WelsaRix
 		}
 		
 		/// <summary>
-		/// Rewrites every object loaded through _Deserialize with manageStore, in load order.
+		/// Rewrites every object that _Deserialize queued (manageStore), in load order.
 		/// </summary>
 		public override void OnAppQuit()
 		{

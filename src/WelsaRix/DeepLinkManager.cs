@@ -58,11 +58,9 @@ namespace WelsaRix
         {
             Debug.Log("DeepLinkManager: Handle deeplink URL " + urltoParse);
 
-            // The link is unescaped before its type is checked and its query parsed, so escaped
-            // keys and values match the plain names looked up later.
-            urltoParse = WWW.UnEscapeURL(urltoParse);
-
-            Debug.Log("DeepLinkManager: Unescaped URL " + urltoParse);
+            // The link is parsed as given: ParseQueryString unescapes each key and value once, so
+            // an escaped '&', '=', '+' or '%' stays inside its value.
+            Debug.Log("DeepLinkManager: Unescaped URL " + WWW.UnEscapeURL(urltoParse));
             Uri uri = null;
             NameValueCollection2 viewParameters = null;
 

@@ -116,7 +116,7 @@ namespace GameServer
                 new Thread(() => AcceptLoop(listener)) { IsBackground = true }.Start();
             }
             // The screen's part given on a redirected input (a terminal would stop a background
-            // job): "kick" (the newest player) or "close" (the room).
+            // job): "kick" (the newest player), "close" (the room) or "favorite SONG".
             string line;
             while (Console.IsInputRedirected && (line = Console.ReadLine()) != null)
                 lock (Gate) Command(line.Trim());
@@ -142,9 +142,18 @@ namespace GameServer
                 room.SongTimer?.Dispose();
                 room.Song = "";
             }
+            else if (line.StartsWith("favorite ") && room.Players.Count > 0)
+            {
+                // The screen adds a song to the newest player's favourites, and the server tells the phone.
+                var c = room.Players[room.Players.Count - 1];
+                var favs = (JArray)c.Card.Data["favorites"];
+                favs.Add(line.Substring(9));
+                SaveCards();
+                Send(c, Msg("favoritesUpdated", new { favorites = favs }));
+            }
             else if (line != "")
             {
-                Log.Line("commands: kick, close");
+                Log.Line("commands: kick, close, favorite SONG");
             }
         }
 
@@ -332,7 +341,7 @@ namespace GameServer
                 {
                     "9001:" + api + "faq", "9002:" + api + "qualtrics/", "9003:" + api + "credits",
                     "9004:" + api + "legal/", "9005:" + api + "licenses", "9006:" + api + "privacy",
-                },
+                }.Take(Env("GAMESERVER_ROUTES", 6)),
                 dancercard = card.Data,
                 imageMessagesURL = api + "images/", creditsURL = api + "credits", licensesURL = api + "licenses",
                 geoLocation = Country, ip = "127.0.0.1", lang = (string)card.Data["lang"], debug = false,
