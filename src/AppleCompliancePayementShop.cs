@@ -14,6 +14,9 @@ public class AppleCompliancePayementShop : BaseObjectCoverflowScroll
         base.SetData(data);
         // The cast throws InvalidCastException unless data is an AppleCompliancePayementData.
         _appleCompliancePayementData = (AppleCompliancePayementData)data;
+        // A reused cell drops the listeners of its earlier SetData, so one tap opens the link once.
+        privacyPolicyBtn.onClick.RemoveAllListeners();
+        termsOfUse.onClick.RemoveAllListeners();
         // The sound plays right on click, separate from the delayed link-opening action.
         privacyPolicyBtn.onClick.AddListener(() => { AudioManagerScript.Instance.Play(SoundIDEnum.Snap, 1f); });
         UIManager.Instance.AddDelayedButtonClickAction(privacyPolicyBtn, () =>

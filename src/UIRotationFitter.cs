@@ -36,11 +36,11 @@ public class UIRotationFitter : MonoBehaviour, ILayoutSelfController
   void _GetCanvasTransform()
   {
     var canvases = GetComponentsInParent<Canvas>();
-    // Only a canvas with no parent counts as the root. If none is found, the previous value is
-    // kept.
+    // Only a canvas with no canvas above it counts as the root. If none is found, the previous
+    // value is kept.
     for (int i = 0; i < canvases.Length; i++)
     {
-      if (canvases[i].transform.parent == null)
+      if (canvases[i].isRootCanvas)
       {
         _canvasTransform = canvases[i].gameObject.transform as RectTransform;
       }

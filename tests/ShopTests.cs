@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using OnePF;
 using UnityEngine;
@@ -195,6 +196,70 @@ namespace Tests
 			// Its button leads to the shop.
 			Assert.NotNull(Player.Tap("IntroductoryPricePopup", "shopButton"));
 			Assert.True(App.RunUntil(() => View<ShopView>(ControllerViewID.ShopView).IsShowed && !popup.IsShowed), "no shop");
+		}
+
+		[Fact]
+		public void CoinHudHiddenDuringItsCountStoresTheNewBalance()
+		{
+			Start();
+			UIManager.Instance.ShowView(ControllerViewID.MonetizationView);
+			var hud = View<MonetizationView>(ControllerViewID.MonetizationView);
+			Assert.True(App.RunUntil(() => hud.IsShowed));
+			int before = AppCoreDatas.Instance.Coins;
+			hud.CoinAnimation(before, before - 3);
+			EngineLoop.RunFrame(0.1f);
+			UIManager.Instance.HideView(hud);
+			Assert.Equal(before - 3, AppCoreDatas.Instance.Coins);
+		}
+
+		[Fact]
+		public void AvatarCellFreesTheAvatarLoadedWhenItsDownloadEnds()
+		{
+			Start();
+			Assert.True(App.RunUntil(() => SongData.Instance.SortedSongInfo.Count == 3, 30), "no catalogue");
+			var cell = new GameObject("cell").AddComponent<AvatarItem>();
+			cell.Initialize(new AvatarDCData { ID = AvatarPlayerData.Instance.GetAvatarFromSongID("sunnyloop") });
+			RawImage image = cell.GetComponentInChildren<RawImage>();
+			Assert.True(App.RunUntil(() => image.texture != null), "avatar not loaded");
+			Texture texture = image.texture;
+			cell.gameObject.SetActive(false);
+			EngineLoop.RunFrame(0f);
+			Assert.True(texture == null, "the avatar's texture is still held");
+		}
+
+		[Fact]
+		public void PaymentTermsCellReusedOpensItsLinkOnceATap()
+		{
+			Start();
+			var cell = new GameObject("cell").AddComponent<AppleCompliancePayementShop>();
+			cell.SetData(new AppleCompliancePayementData());
+			cell.SetData(new AppleCompliancePayementData());
+			TextWriter console = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				cell.privacyPolicyBtn.onClick.Invoke();
+				App.RunUntil(() => false, 1);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Single(log.ToString().Split('\n'), l => l.Contains("play Snap"));
+			Assert.Single(log.ToString().Split('\n'), l => l.Contains("show GenericWebView"));
+		}
+
+		[Fact]
+		public void RotationFitterFindsTheRootCanvasUnderAPlainObject()
+		{
+			var canvas = new GameObject("canvas", typeof(Canvas));
+			canvas.transform.SetParent(new GameObject("holder").transform, false);
+			((RectTransform)canvas.transform).sizeDelta = new Vector2(1080, 1920);
+			var fitter = new GameObject("rotated").AddComponent<UIRotationFitter>();
+			fitter.transform.SetParent(canvas.transform, false);
+			fitter.SetLayoutHorizontal();
+			Assert.Equal(new Vector2(1920, 1080), ((RectTransform)fitter.transform).sizeDelta);
 		}
 	}
 }

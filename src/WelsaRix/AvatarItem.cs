@@ -79,7 +79,7 @@ namespace WelsaRix
                 return;
             }
 
-            AvatarPlayerData.Instance.LoadAvatarAsync(myID, _avatarImage);
+            _avatarPath = AvatarPlayerData.Instance.LoadAvatarAsync(myID, _avatarImage);
             // Hides the loading prefab only if this cell was the one that showed it.
             if (_loading != null)
             {

@@ -41,8 +41,8 @@ namespace WelsaRix
         private List<BaseScrollerObject> _data = new List<BaseScrollerObject>();
 
         /// <summary>
-        /// Not reset between categories or reloads, so a row left partly filled carries into the
-        /// next category's items.
+        /// Reset at the start of each category, so a row left partly filled does not carry into
+        /// the next category's items.
         /// </summary>
         private bool _isFirstOfLine = true;
 
@@ -215,6 +215,7 @@ namespace WelsaRix
             SeperatorRowShopData seperatorRowShopData = new SeperatorRowShopData();
 
             currentPlaceItem = 0; //start up
+            _isFirstOfLine = true;
 
             for (int i = 0; i < shopItems.Count; i++)
             {
@@ -239,6 +240,15 @@ namespace WelsaRix
 
                 currentPlaceItem += data.size;
 
+                // An item that does not fit in what is left of the line closes it and starts the next one.
+                if (currentPlaceItem > _MAX_ELEMENT_LINE)
+                {
+                    _isFirstOfLine = true;
+                    _data.Add(seperatorRowShopData);
+                    _numberElementData++;
+                    currentPlaceItem = data.size;
+                }
+
                 if (_isFirstOfLine)
                 {
                     data.firstInRow = true;
@@ -246,8 +256,7 @@ namespace WelsaRix
                 }
                 _data.Add(data);
 
-                // A separator is only added when a line sums to exactly 3; sizes that jump past 3
-                // never close the line.
+                // A line that sums to exactly 3 is closed by a separator.
                 if (currentPlaceItem == _MAX_ELEMENT_LINE)
                 {
                     _isFirstOfLine = true;

@@ -514,7 +514,7 @@ namespace WelsaRix
 			}, ()=>
 			{
 				Debug.Log("Chromecast _OnChromecastConnected ChromecastIconAnimConnected play");
-				_chromecastBtnAnim.SetTrigger("ChromecastIconAnimConnecting");
+				_chromecastBtnAnim.SetTrigger("ChromecastIconAnimConnected");
 
 				// The counter makes auto-play happen once per cast connection; a disconnect resets
 				// it to zero.
@@ -806,7 +806,7 @@ namespace WelsaRix
 		{
 			// The stored value is seconds since 1970; zero means no day recorded yet. Example:
 			// last stamp on day D, today D+1 gives diff 1 and the count rises by one; today D+3
-			// gives diff 3 and only the date is reset, the count is left as is.
+			// gives diff 3 and the date and the count are reset, as on the first day.
 			long currentTimeStamp = DNAManager.Instance.trackingInfo.dateConsecutiveDay;
 			DateTime currentDate = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(currentTimeStamp);
 			DateTime newDate = DateTime.Now;
@@ -818,6 +818,7 @@ namespace WelsaRix
 			if (currentTimeStamp==0 || diff >1)
 			{
 				DNAManager.Instance.trackingInfo.dateConsecutiveDay=_ToUnixTimestamp(newDate);
+				DNAManager.Instance.trackingInfo.consecutiveDay = 0;
 				DatasManager.Instance.SaveTrackingInfo(DNAManager.Instance.trackingInfo);
 			} else if (diff == 1)
 			{

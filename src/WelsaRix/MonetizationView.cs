@@ -108,9 +108,9 @@ namespace WelsaRix
 
         protected override void _OnPreHide(ControllerView contrViewToHide)
         {
-            // Cancels any running tween and shows the stored balance, so a hidden HUD does not
-            // keep counting.
-            LeanTween.cancel(_currentTween);
+            // Ends any running tween at once, storing its end value, and shows the stored balance,
+            // so a hidden HUD does not keep counting.
+            LeanTween.cancel(_currentTween, true);
             UpdateCoinValue();
 
             if (_animatorTrigger != string.Empty)
@@ -147,8 +147,8 @@ namespace WelsaRix
                     _tweenDuration = _baseTweenDuration;
                     _coinValue.text = endValue.FormatCoinPrice();
 
-                    // The stored coin total is updated only when the tween completes; an
-                    // interrupted tween leaves it unchanged.
+                    // The stored coin total is updated only when the tween completes (or the view
+                    // hides); a tween cancelled by a new one leaves it unchanged.
                     AppCoreDatas.Instance.Coins = endValue;
 
                     _animator.ResetTrigger(_animatorTrigger);

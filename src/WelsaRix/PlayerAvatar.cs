@@ -44,6 +44,7 @@ namespace WelsaRix
         void OnDestroy()
         {
             EventManager.Instance.UnregisterEvent(this);
+            ResourceManager.Instance.DestroyResource(ResourceManager.avatarGroupId, _avatarPath);
         }
         
         void _OnAvatarDownloadSortOneAvatar (object arg)

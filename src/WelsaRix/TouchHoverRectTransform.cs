@@ -102,10 +102,7 @@ namespace WelsaRix
             for (int i = 0; i < inputsPosition.Count; i++)
             {
                 Vector2 inputPosition = inputsPosition[i];
-                // Screen points go through the main camera into world space and are then compared
-                // with the rect's screen corners. This only matches when the camera mapping leaves
-                // the coordinates unchanged.
-                Vector3 worldPosition = Camera.main.ScreenToWorldPoint(inputPosition);
+                // The touch's screen point is compared with the rect's screen corners.
 
                 //By default, raycasting doesn't work : mouse inputs are not detected.
                 //Below is a work-around to get mouse inputs (enters and exits of a designated area).
@@ -120,10 +117,10 @@ namespace WelsaRix
                     Vector2 pointDownLeft = new Vector2(screenCoords[0].x, screenCoords[0].y);
                     Vector2 pointTopRight = new Vector2(screenCoords[2].x, screenCoords[2].y);
 
-                    if (pointDownLeft.x < worldPosition.x &&
-                        pointTopRight.x > worldPosition.x &&
-                        pointDownLeft.y < worldPosition.y &&
-                        pointTopRight.y > worldPosition.y)
+                    if (pointDownLeft.x < inputPosition.x &&
+                        pointTopRight.x > inputPosition.x &&
+                        pointDownLeft.y < inputPosition.y &&
+                        pointTopRight.y > inputPosition.y)
                     {
                         return true;
                     }

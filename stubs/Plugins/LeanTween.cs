@@ -1,6 +1,7 @@
 // Stand-in for the LeanTween tweening plug-in, written from the app's calls: value tweens between
 // two numbers over the frames (eased), calling their update each frame and their completion once
-// at the end; a tween whose object is destroyed, or that is cancelled, stops without completing.
+// at the end; a tween whose object is destroyed, or that is cancelled, stops without completing,
+// unless cancelled with callOnComplete.
 // See the README.
 using System;
 using System.Collections.Generic;
@@ -80,6 +81,15 @@ public static class LeanTween
     public static void cancel(int uniqueId)
     {
         tweens.RemoveAll(t => t.uniqueId == uniqueId);
+    }
+
+    /// <summary>Stops the tween; with callOnComplete, a tween still running calls its completion.</summary>
+    public static void cancel(int uniqueId, bool callOnComplete)
+    {
+        LTDescr tween = tweens.Find(t => t.uniqueId == uniqueId);
+        cancel(uniqueId);
+        if (tween != null && callOnComplete && tween.onComplete != null)
+            tween.onComplete();
     }
 
     static void Step(float deltaTime)

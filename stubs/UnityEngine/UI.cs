@@ -7,6 +7,12 @@ namespace UnityEngine
     {
         public int sortingOrder;
         public float scaleFactor = 1f;
+
+        /// <summary>No canvas above it in the hierarchy.</summary>
+        public bool isRootCanvas
+        {
+            get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
+        }
     }
 
     public sealed class CanvasGroup : Behaviour
