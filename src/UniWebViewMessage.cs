@@ -42,7 +42,8 @@ public struct UniWebViewMessage {
             scheme = urlStrings[0];
             string urlString = string.Empty;
             for (int i = 1; i < urlStrings.Length; i++) {
-                urlString += urlStrings[i];
+                // A nested address keeps its "://".
+                urlString += (i > 1 ? "://" : string.Empty) + urlStrings[i];
             }
             
             // Now the left is the path and args part.

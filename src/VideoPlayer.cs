@@ -315,5 +315,6 @@ class VideoPlayer : MonoBehaviour
     void OnDestroy()
     {
         Shutdown();
+        Destroy(texture);
     }
 }

@@ -127,10 +127,12 @@ namespace Tests
 
 			go.SetActive(true);
 			Assert.True(App.RunUntil(() => errorPopup.activeSelf), "no retry popup");
+			// The web view made from the scene's one (a blank child here, listed first).
+			UniWebView first = go.GetComponentsInChildren<UniWebView>().Last();
 
 			Field<GameObject>(screen, "_retryButton").GetComponent<Button>().onClick.Invoke();
 			Assert.False(errorPopup.activeSelf);
-			Assert.True(App.RunUntil(() => go.GetComponentsInChildren<UniWebView>().Length == 2, 10), "no second try");
+			Assert.True(App.RunUntil(() => !first && go.GetComponentsInChildren<UniWebView>().Length == 2, 10), "no second try in place of the first");
 			Assert.True(App.RunUntil(() => errorPopup.activeSelf), "no retry popup after the second try");
 			string url = go.GetComponentsInChildren<UniWebView>().Last().url;
 			Assert.Single(url.Split(new[] { "&lang=" }, StringSplitOptions.None).Skip(1));
@@ -191,6 +193,33 @@ namespace Tests
 				Console.SetOut(console);
 			}
 			Assert.Contains("OpenURL: https://www.example.com/help", log.ToString());
+		}
+
+		[Fact]
+		public void PreviewPlayedToItsEndSendsOneStop()
+		{
+			Start();
+			GameManager.Instance.SetCurrentSongID("neonstep", "allsongs");
+			VideoPreviewHandler preview = AppCoreDatas.Instance.videoPreviewHandler;
+			// A preview one second long: the video stand-in ends a clip of known length.
+			preview.GetComponent<UnityEngine.Video.VideoPlayer>().clip = new UnityEngine.Video.VideoClip { length = 1.0 };
+			var cover = UIManager.Instance.GetController<CoverExpandView>(ControllerViewID.CoverExpandView);
+
+			TextWriter console = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				Field<Button>(cover, "_previewButton").onClick.Invoke();
+				Assert.True(App.RunUntil(() => !preview.gameObject.activeSelf, 10), "the preview did not end");
+				App.RunUntil(() => false, 0.5);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Single(log.ToString().Split('\n').Where(l => l.Contains("\"previewStop\"")));
+			Assert.Contains("\"stop\":\"EndOfVideo\"", log.ToString());
 		}
 	
 		[Fact]

@@ -160,6 +160,12 @@ namespace WelsaRix
 
             _loadingText.SetActive(true);
 
+            // The web view of an earlier try goes first, so retries do not pile up web views.
+            if (_webView != null)
+            {
+                Destroy(_webView.gameObject);
+            }
+
             //create web from prefab
             GameObject go = GameObject.Instantiate(webViewObj);
             // Parenting under this object ties the web view's lifetime to this screen.

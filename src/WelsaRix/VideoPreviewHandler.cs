@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
@@ -44,6 +45,7 @@ namespace WelsaRix
     bool _isLoaded = false;
     Texture _textureStoredCover = null;
     bool _trackingHasFullScreen = false;
+    Dictionary<CanvasGroup, int> _fadeTweens = new Dictionary<CanvasGroup, int>();
 
     public bool IsPlaying { get { return _isPlaying; } }
     public bool IsFullScreen { get { return _fullScreen; } }
@@ -178,12 +180,12 @@ namespace WelsaRix
 
         if (device == DeviceOrientation.LandscapeLeft)
         {
-          rot = Quaternion.Euler(rot.x, rot.y, -90);
+          rot = Quaternion.Euler(rot.eulerAngles.x, rot.eulerAngles.y, -90);
         }
 
         if (device == DeviceOrientation.LandscapeRight)
         {
-          rot = Quaternion.Euler(rot.x, rot.y, 90);
+          rot = Quaternion.Euler(rot.eulerAngles.x, rot.eulerAngles.y, 90);
         }
 
         _fullScreenRotate.transform.rotation = rot;
@@ -234,7 +236,7 @@ namespace WelsaRix
 
     /// <summary>
     /// When playback ends, this object disables itself. OnDisable then unhooks the events and calls
-    /// Stop, and Stop runs again here.
+    /// Stop, which sends the preview stop once.
     /// </summary>
     void _OnPlaybackFinished(VideoPlayer videoPlayerFinishhed)
     {
@@ -247,7 +249,6 @@ namespace WelsaRix
 
       DNAManager.Instance.previewVideoStop = DNAManager.PreviewVideoStopType.EndOfVideo;
       gameObject.SetActive(false);
-      Stop();
     }
 
     public void Stop()
@@ -281,7 +282,8 @@ namespace WelsaRix
 
     /// <summary>
     /// A target of 1 activates the object before the fade starts. A target of 0 deactivates it only
-    /// after the tween completes, so the fade out stays visible.
+    /// after the tween completes, so the fade out stays visible. A new fade of the same group cancels
+    /// the one running, so an earlier fade out does not hide it.
     /// </summary>
     void _FadeInOutAlpha(CanvasGroup canvasFade, int targetAlpha)
     {
@@ -289,7 +291,11 @@ namespace WelsaRix
         canvasFade.gameObject.SetActive(true);
 
 
-      LeanTween.value(this.gameObject, val =>
+      int fadeTween;
+      if (_fadeTweens.TryGetValue(canvasFade, out fadeTween))
+        LeanTween.cancel(fadeTween);
+
+      _fadeTweens[canvasFade] = LeanTween.value(this.gameObject, val =>
       {
         canvasFade.alpha = val;
       }, canvasFade.alpha, targetAlpha, _tweenDuration)
@@ -300,7 +306,7 @@ namespace WelsaRix
         {
           canvasFade.gameObject.SetActive(false);
         }
-      });
+      }).uniqueId;
     }
   }
 }
