@@ -137,6 +137,24 @@ namespace Tests
         }
 
         [Fact]
+        public void SongCardShownAgainReusesTheCoachesOfEachLine()
+        {
+            Start();
+            var card = View<SongCardView>(ControllerViewID.SongCardView);
+            // A layout of one coach a line: neonstep's two coaches take two lines.
+            card.maxCoachPerLine = 1;
+            GameManager.Instance.SetCurrentSongID("neonstep", "allsongs");
+            for (int shown = 0; shown < 2; shown++)
+            {
+                UIManager.Instance.ShowView(card);
+                Assert.True(App.RunUntil(() => card.State == ControllerState.Idle), "no song card");
+                Assert.Equal(2, card.GetComponentsInChildren<CoachInSelection>().Length);
+                UIManager.Instance.HideView(card);
+                Assert.True(App.RunUntil(() => card.State == ControllerState.Hidden), "song card still shown");
+            }
+        }
+
+        [Fact]
         public void OneSongStartStartsTheDanceOnce()
         {
             Start();
@@ -348,6 +366,8 @@ namespace Tests
                 UIManager.Instance.ShowView(ControllerViewID.SongLoadingView);
                 ConnectionManager.Instance.SendSongLaunched("sunnyloop");
                 Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.RecapScoreView, 20), "no recap");
+                // The header's animation event at the end of its show.
+                UnityEngine.Object.FindObjectOfType<HeaderStep>().OnComplete();
                 Assert.True(App.RunUntil(() => UIManager.Instance.CurrentPage == ControllerViewID.CoverFlowView, 40), "recap not over");
             }
 

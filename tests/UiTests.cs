@@ -86,6 +86,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PrivacyPolicyButtonOpensThePrivacyPolicy()
+		{
+			var terms = Boot<TermsAndPolicyPopUp>("JP");
+			Child<Button>(terms, "privacyPolicyBtn").onClick.Invoke();
+			var web = UI.GetController(ControllerViewID.GenericWebView);
+			Assert.True(App.RunUntil(() => web.GetComponentsInChildren<UniWebView>(true).Any(w => w.url.StartsWith("https://legal.company.example/privacypolicy/"))), "no privacy policy page");
+		}
+
+		[Fact]
+		public void ErrorPopupHasItsTextAndARecapHeaderWithoutAnimatorCompletesAtOnce()
+		{
+			App.Start(dataFolder);
+			EngineLoop.RunFrame(0.1f);
+			Assert.NotNull(UI.GetController<ErrorPopup>(ControllerViewID.ErrorPopup).ErrorTextMsg);
+
+			bool completed = false;
+			new GameObject("header").AddComponent<HeaderStep>().InitValues(() => completed = true);
+			Assert.True(completed);
+		}
+
+		[Fact]
 		public void CoppaAgeIsStoredOnlyOnceTheServerAcceptsIt()
 		{
 			var coppa = Boot<COPPAPopup>("US");

@@ -90,9 +90,8 @@ namespace WelsaRix
         {
             get
             {
-                // This getter calls _ManageCheckAllFTUE, so reading it can start a tutorial and
-                // consumes NoFTUEThisTime. It is not a plain read of _IsOneFTUEActivated.
-                return _ManageCheckAllFTUE();
+                // What the last _ManageFTUE found; reading it starts no tutorial.
+                return _IsOneFTUEActivated;
             }
         }
 
@@ -331,7 +330,7 @@ namespace WelsaRix
         {
             // While a tutorial is running, pending not-enough-coins and rate-us requests are
             // dropped rather than kept for later.
-            if(_IsOneFTUEActivated)
+            if(IsOneFTUEActivated)
             {
                 _RemoveCoverFlowState(CoverFlowState.NotEnoughtCoinPP | CoverFlowState.RateUsPP);
                 return;

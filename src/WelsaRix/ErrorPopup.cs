@@ -13,6 +13,7 @@ namespace WelsaRix
     {
         [Header("View")]
 
+        [SerializeField]
         Text _errorTextMsg;
         public Text ErrorTextMsg
         {

@@ -51,20 +51,20 @@ namespace WelsaRix
                 _text.SetLocId(locs[Random.Range(0, locs.Length)]);
             }
 
-            animator.SetTrigger("Show");
-
             if (GetComponent<Animator>() == null)
             {
-                _onComplete();
+                if (_onComplete != null) _onComplete();
                 return;
             }
+
+            animator.SetTrigger("Show");
         }
 
         public void OnComplete()
         {
             // The animator is frozen on its final frame until Reset sets the speed back to 1.
             animator.speed = 0;
-            _onComplete();
+            if (_onComplete != null) _onComplete();
         }
 
         public void Reset()

@@ -378,7 +378,8 @@ namespace WelsaRix
         /// </summary>
         IEnumerator _LaunchCountdown()
         {
-            while (IsShowed)
+            // A Set* call or a hide meanwhile clears the timer (_ResetPopup), which ends the count.
+            while (IsShowed && _coutdownTimerObj != null)
             {
                 if (_coutdownTimerObj.timeDuration > 0)
                 {

@@ -34,6 +34,7 @@ namespace WelsaRix
         /// </summary>
         public void Reset()
         {
+            if (qrController == null) return;
             qrController.StopWork();
             qrController.Reset();            
         }
