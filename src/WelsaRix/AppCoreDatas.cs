@@ -1019,7 +1019,7 @@ namespace WelsaRix
         /// Clearing first means the server list replaces local favourites. Every add calls
         /// UpdateLocalFavorite once, so it runs once per favourite.
         /// </summary>
-        private void _ManageFavorites(List<string> favorites)
+        public void _ManageFavorites(List<string> favorites)
         {
             _favoriteSongIds.Clear();
             for (int i = 0; i < favorites.Count; i++)

@@ -1633,9 +1633,7 @@ namespace WelsaRix
 		{
 			// The list comes under the dancer card's key, "favorites", and replaces the local one.
 			var songsList = UnityEngine.JsonUtility.FromJson<Dancercard>(json).favorites;
-			AppCoreDatas.Instance.favoriteSongIds.Clear();
-			for (int i = 0; i < songsList.Count; i++)
-				AppCoreDatas.Instance.AddFavouriteSong(songsList[i]);
+			AppCoreDatas.Instance._ManageFavorites(songsList);
 		}
 
 		private void _OnResponseSongSelected(string json)
