@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -208,21 +207,14 @@ namespace Tests
 			web.PressKey(UniWebView.BackKeyCode);
 			Assert.True(App.RunUntil(() => page.State == ControllerState.Hidden), "back at the first page did not close");
 
-			TextWriter console = Console.Out;
-			var log = new StringWriter();
-			Console.SetOut(log);
-			try
+			string log = App.Log(() =>
 			{
 				UIManager.Instance.ShowView(page);
 				Assert.True(App.RunUntil(loaded), "the page did not load again");
 				web.ClickLink("uniwebview://www.example.com/help");
 				Assert.True(App.RunUntil(() => page.State == ControllerState.Hidden), "the page stayed up");
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			Assert.Contains("OpenURL: https://www.example.com/help", log.ToString());
+			});
+			Assert.Contains("OpenURL: https://www.example.com/help", log);
 		}
 
 		[Fact]
@@ -235,21 +227,14 @@ namespace Tests
 			preview.GetComponent<UnityEngine.Video.VideoPlayer>().clip = new UnityEngine.Video.VideoClip { length = 1.0 };
 			var cover = UIManager.Instance.GetController<CoverExpandView>(ControllerViewID.CoverExpandView);
 
-			TextWriter console = Console.Out;
-			var log = new StringWriter();
-			Console.SetOut(log);
-			try
+			string log = App.Log(() =>
 			{
 				Field<Button>(cover, "_previewButton").onClick.Invoke();
 				Assert.True(App.RunUntil(() => !preview.gameObject.activeSelf, 10), "the preview did not end");
 				App.RunUntil(() => false, 0.5);
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			Assert.Single(log.ToString().Split('\n').Where(l => l.Contains("\"previewStop\"")));
-			Assert.Contains("\"stop\":\"EndOfVideo\"", log.ToString());
+			});
+			Assert.Single(log.Split('\n').Where(l => l.Contains("\"previewStop\"")));
+			Assert.Contains("\"stop\":\"EndOfVideo\"", log);
 		}
 	
 		[Fact]

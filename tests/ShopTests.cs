@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using OnePF;
 using UnityEngine;
@@ -234,20 +233,13 @@ namespace Tests
 			var cell = new GameObject("cell").AddComponent<AppleCompliancePayementShop>();
 			cell.SetData(new AppleCompliancePayementData());
 			cell.SetData(new AppleCompliancePayementData());
-			TextWriter console = Console.Out;
-			var log = new StringWriter();
-			Console.SetOut(log);
-			try
+			string log = App.Log(() =>
 			{
 				cell.privacyPolicyBtn.onClick.Invoke();
 				App.RunUntil(() => false, 1);
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			Assert.Single(log.ToString().Split('\n'), l => l.Contains("play Snap"));
-			Assert.Single(log.ToString().Split('\n'), l => l.Contains("show GenericWebView"));
+			});
+			Assert.Single(log.Split('\n'), l => l.Contains("play Snap"));
+			Assert.Single(log.Split('\n'), l => l.Contains("show GenericWebView"));
 		}
 
 		[Fact]

@@ -23,6 +23,23 @@ namespace Tests
             Player.BuildScene();
         }
 
+        /// <summary>What the app writes on the console while the action runs.</summary>
+        public static string Log(Action action)
+        {
+            TextWriter console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
         public static void Stop()
         {
             EngineLoop.Quit();
