@@ -30,31 +30,31 @@ public class JDCStreamReader
 
 	public byte[] makeReadableMessage(string messageString)
 	{
-		byte[] strByteStr = JDCZlibWrapper.Instance.DoCompress(messageString);
+		byte[] body = JDCZlibWrapper.Instance.DoCompress(messageString);
 		// 131071 is 2^17-1, the largest body length the low 17 header bits can hold. A longer body
 		// gets no frame (null), since its length would run into the strategy bits.
-		if(strByteStr.Length > 131071)
+		if(body.Length > 131071)
 		{
 			Debug.Log("Message is too big to send: " + messageString);
 			return null;
 		}
-		int contentLength = strByteStr.Length;
+		int contentLength = body.Length;
 		// Example: a 100-byte body with strategy 2 gives 100 | (2 << 17) = 262244, which is four
 		// base-36 digits.
 		contentLength = contentLength | (compressionStrategy << 17);
-		string hexStr = string.Empty;
-		BasicFunc.numConvertToString(contentLength, ref hexStr, 36);
+		string header = string.Empty;
+		BasicFunc.numConvertToString(contentLength, ref header, 36);
 		// Left-pads with '0' so the header is always exactly CONTENT_LENGTH_BYTES wide. The
 		// receiver reads a fixed 4 bytes.
-		hexStr = ("0000").Substring(0, 4 - hexStr.Length) + hexStr;
+		header = ("0000").Substring(0, CONTENT_LENGTH_BYTES - header.Length) + header;
 		
 		
-		var sendByte = new byte[CONTENT_LENGTH_BYTES + strByteStr.Length];
+		var sendByte = new byte[CONTENT_LENGTH_BYTES + body.Length];
 		
-		var lengthStrByteStr = Encoding.UTF8.GetBytes(hexStr);
+		var headerBytes = Encoding.UTF8.GetBytes(header);
 		
-		Array.Copy(lengthStrByteStr, 0, sendByte, 0, lengthStrByteStr.Length);
-		Array.Copy(strByteStr, 0, sendByte, lengthStrByteStr.Length, strByteStr.Length);
+		Array.Copy(headerBytes, 0, sendByte, 0, headerBytes.Length);
+		Array.Copy(body, 0, sendByte, headerBytes.Length, body.Length);
 		return sendByte;
 	}
 	
@@ -99,9 +99,8 @@ public class JDCStreamReader
 		// totalLen is set before the completeness check. A caller can learn the needed size even
 		// when the frame is still partial.
 		totalLen = allContentLength + CONTENT_LENGTH_BYTES;
-		int totalMessageLength = CONTENT_LENGTH_BYTES + allContentLength;
 		
-		if (totalMessageLength > leftLength)//message not enough
+		if (totalLen > leftLength)//message not enough
 		{
 			return string.Empty;
 		}
