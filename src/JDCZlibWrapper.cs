@@ -66,8 +66,7 @@ public class JDCZlibWrapper : WelsaRix.Manager
 			Int64 size = 0;			
 			// The native side returns a pointer and a size. The bytes are copied into a managed
 			// array before the lock is released.
-			var ret = JDCZlibCompress(source, ref address, ref size);
-			if(ret)
+			if(JDCZlibCompress(source, ref address, ref size))
 			{
 				var pt = new System.IntPtr(address);
 				var result = new byte[size];
@@ -88,9 +87,7 @@ public class JDCZlibWrapper : WelsaRix.Manager
 	{
 		lock(_lock)
 		{
-			var cc = JDCZlibDeCompress(source, source.Length);
-			var ss = Marshal.PtrToStringAnsi(cc);
-			return ss; 
+			return Marshal.PtrToStringAnsi(JDCZlibDeCompress(source, source.Length));
 		}
 	}
 	
