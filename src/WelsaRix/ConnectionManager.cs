@@ -566,9 +566,9 @@ namespace WelsaRix
 		/// Appends a received chunk after the bytes already held. Capacity doubles until it fits.
 		/// Example: capacity 4 and 1004 bytes needed gives 8, 16 … 1024.
 		/// </summary>
-		private void _MergeToCurrentBuffer(byte[] _buffer, int length)
+		private void _MergeToCurrentBuffer(byte[] chunk, int length)
 		{
-			int sizeNeeded = _currentBufferSize + _buffer.Length;
+			int sizeNeeded = _currentBufferSize + chunk.Length;
 			if (_currentBuffer.Length < sizeNeeded)
 			{
 				// Requests above one billion bytes are refused and nothing is appended.
@@ -589,7 +589,7 @@ namespace WelsaRix
 				_currentBuffer = buffer;
 			}
 
-			_buffer.CopyTo(_currentBuffer, _currentBufferSize);
+			chunk.CopyTo(_currentBuffer, _currentBufferSize);
 			_currentBufferSize += length;
 
 		}
@@ -747,10 +747,10 @@ namespace WelsaRix
 		/// </summary>
 
 		#region FunctionnalEvent
-		public void _QueueFunctionalEvent(MessageType func, string json)
+		public void _QueueFunctionalEvent(MessageType type, string json)
 		{
 			MessageData e = new MessageData();
-			e.type = func;
+			e.type = type;
 			e.json = json;
 
 			lock (_queueLock)
@@ -821,10 +821,10 @@ namespace WelsaRix
 		/// </summary>
 		/// <returns>The address family.</returns>
 		/// <param name="hostName">Host name.</param>
-		private AddressFamily _GetHostFamily(string hostName, ADDRESSFAM Addfam)
+		private AddressFamily _GetHostFamily(string hostName, ADDRESSFAM family)
 		{
 
-			if (Addfam == ADDRESSFAM.IPv6 && !Socket.OSSupportsIPv6)
+			if (family == ADDRESSFAM.IPv6 && !Socket.OSSupportsIPv6)
 			{
 				return AddressFamily.InterNetwork;
 			}
@@ -839,12 +839,12 @@ namespace WelsaRix
 			// find host matching address family
 			foreach (var address in hostEntry.AddressList)
 			{
-				if (Addfam == ADDRESSFAM.IPv4)
+				if (family == ADDRESSFAM.IPv4)
 				{
 					if (address.AddressFamily == AddressFamily.InterNetwork)
 						return AddressFamily.InterNetwork;
 				}
-				else if (Addfam == ADDRESSFAM.IPv6)
+				else if (family == ADDRESSFAM.IPv6)
 				{
 					if (address.AddressFamily == AddressFamily.InterNetworkV6)
 						return AddressFamily.InterNetworkV6;
@@ -1111,7 +1111,7 @@ namespace WelsaRix
 				appDatas.PayedForGame = dc.payedForGame;
 				// serverTime is in milliseconds. Example: 1,500,000,000,000 becomes 1,500,000,000
 				// seconds since the Unix epoch.
-				appDatas.ServerTime = (double)hello.serverTime / 1000;
+				appDatas.ServerTime = hello.serverTime / 1000;
 				appDatas.Date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(appDatas.ServerTime).ToLocalTime();
 				appDatas.SetExpirationDate(dc.expiration, dc.renewalDate);
 				appDatas.IsPlayerVIP = dc.isPlayerVip;
@@ -1680,18 +1680,18 @@ namespace WelsaRix
 		/// </summary>
 		private void _OnSongEnd(string json)
 		{
-			var SongEnd = JsonUtility.FromJson<SongEnd>(json);
+			var songEnd = JsonUtility.FromJson<SongEnd>(json);
 			var appDatas = AppCoreDatas.Instance;
 			string text = SongData.Instance.GetSong(GameManager.Instance.CurrentSongID).name;
-			var score = SongEnd.scaledScore;
-			appDatas.PlayerLevel = SongEnd.xpDetails.end.level;
-			appDatas.PlayerRank = SongEnd.rank;
-			appDatas.NbPlayerMap = SongEnd.nbPlayers;
-			_SetXPInfo(SongEnd);
+			var score = songEnd.scaledScore;
+			appDatas.PlayerLevel = songEnd.xpDetails.end.level;
+			appDatas.PlayerRank = songEnd.rank;
+			appDatas.NbPlayerMap = songEnd.nbPlayers;
+			_SetXPInfo(songEnd);
 			GameManager.Instance.ScoreFromServer = score;
-			LastDancePlayerData.Instance.SaveScoreAtEndSong(0, SongEnd.rank, text, score);
+			LastDancePlayerData.Instance.SaveScoreAtEndSong(0, songEnd.rank, text, score);
 
-			EventManager.Instance.SendEvent(EventSignal.SongEnd, SongEnd);
+			EventManager.Instance.SendEvent(EventSignal.SongEnd, songEnd);
 		}
 
 		private void _SetXPInfo(SongEnd songEnd)
@@ -2040,8 +2040,8 @@ namespace WelsaRix
 
 			object deserializePayload = Newtonsoft.Json.JsonConvert.DeserializeObject(obj.ToString());
 			string payload = Newtonsoft.Json.JsonConvert.SerializeObject(deserializePayload, Newtonsoft.Json.Formatting.None);
-			Debug.Log("Connection manager: Pass to DRS object " + payload.ToString());
-			_SendMsg(payload.ToString());
+			Debug.Log("Connection manager: Pass to DRS object " + payload);
+			_SendMsg(payload);
 		}
 
 		public void SendSyncObject(long serverTime)
