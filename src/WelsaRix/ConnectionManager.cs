@@ -339,7 +339,7 @@ namespace WelsaRix
 
 			s_instance = this;
 			_streamReader.init();
-			_RegisterReponses();
+			_RegisterResponses();
 		}
 
 		/// <summary>
@@ -968,18 +968,18 @@ namespace WelsaRix
 			_responseMap[signal] = func;
 		}
 
-		private void _RegisterReponses()
+		private void _RegisterResponses()
 		{
 			_RegisterResponse(FuncID.ping.ToString(), _OnResponsePing);
 			_RegisterResponse(FuncID.sync.ToString(), _OnResponseSync);
 			_RegisterResponse(FuncID.hello.ToString(), _OnResponseHello);
-			_RegisterResponse(FuncID.getDancerCard.ToString(), _OnResponceDancerCard);
+			_RegisterResponse(FuncID.getDancerCard.ToString(), _OnResponseDancerCard);
 			_RegisterResponse(FuncID.suggestedRoom.ToString(), _OnSuggestedRoom);
 			_RegisterResponse(FuncID.roomController.ToString(), _OnResponseRoomController);
 
 			_RegisterResponse(FuncID.updatePayedForExpiration.ToString(), _OnResponseVIP);
 			//GAME
-			_RegisterResponse(FuncID.joinRoom.ToString(), _OnReponseJoinRoom);
+			_RegisterResponse(FuncID.joinRoom.ToString(), _OnResponseJoinRoom);
 			_RegisterResponse(FuncID.playerJoined.ToString(), _OnResponsePlayerJoined);
 			_RegisterResponse(FuncID.controllerChanged.ToString(), _OnResponseControllerChanged);
 			_RegisterResponse(FuncID.otherPlayerJoined.ToString(), _OnResponseOtherPlayerJoined);
@@ -998,7 +998,7 @@ namespace WelsaRix
 
 			_RegisterResponse(FuncID.songSelected.ToString(), _OnResponseSongSelected);
 
-			_RegisterResponse(FuncID.countdownStarted.ToString(), _OnResponseCoutdownStart);
+			_RegisterResponse(FuncID.countdownStarted.ToString(), _OnResponseCountdownStart);
 			_RegisterResponse(FuncID.songStart.ToString(), _OnResponseSongStart);
 			_RegisterResponse(FuncID.tutorialStarted.ToString(), _OnResponseTutorialStarted);
 			_RegisterResponse(FuncID.songEnd.ToString(), _OnSongEnd);
@@ -1286,7 +1286,7 @@ namespace WelsaRix
 			}
 		}
 
-		private void _OnResponceDancerCard(string json)
+		private void _OnResponseDancerCard(string json)
 		{
 			MasterNetManager.Instance.StopTimer(FuncID.getDancerCard);
 
@@ -1406,7 +1406,7 @@ namespace WelsaRix
 		/// <summary>
 		/// A join error disconnects completely. Success is handled by playerJoined instead.
 		/// </summary>
-		private void _OnReponseJoinRoom(string json)
+		private void _OnResponseJoinRoom(string json)
 		{
             RoomController roomController = UnityEngine.JsonUtility.FromJson<RoomController>(json);
 
@@ -1660,7 +1660,7 @@ namespace WelsaRix
 			EventManager.Instance.SendEvent(EventSignal.MapIsLoading, null);
 		}
 
-		private void _OnResponseCoutdownStart(string json)
+		private void _OnResponseCountdownStart(string json)
 		{
 			if(AppCoreDatas.Instance.PlayerIsMaster == false)
 			{
