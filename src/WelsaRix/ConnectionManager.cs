@@ -339,7 +339,7 @@ namespace WelsaRix
 
 			s_instance = this;
 			_streamReader.init();
-			_RegisterReponses();
+			_RegisterResponses();
 		}
 
 		/// <summary>
@@ -566,9 +566,9 @@ namespace WelsaRix
 		/// Appends a received chunk after the bytes already held. Capacity doubles until it fits.
 		/// Example: capacity 4 and 1004 bytes needed gives 8, 16 … 1024.
 		/// </summary>
-		private void _MergeToCurrentBuffer(byte[] _buffer, int length)
+		private void _MergeToCurrentBuffer(byte[] chunk, int length)
 		{
-			int sizeNeeded = _currentBufferSize + _buffer.Length;
+			int sizeNeeded = _currentBufferSize + chunk.Length;
 			if (_currentBuffer.Length < sizeNeeded)
 			{
 				// Requests above one billion bytes are refused and nothing is appended.
@@ -589,7 +589,7 @@ namespace WelsaRix
 				_currentBuffer = buffer;
 			}
 
-			_buffer.CopyTo(_currentBuffer, _currentBufferSize);
+			chunk.CopyTo(_currentBuffer, _currentBufferSize);
 			_currentBufferSize += length;
 
 		}
@@ -747,10 +747,10 @@ namespace WelsaRix
 		/// </summary>
 
 		#region FunctionnalEvent
-		public void _QueueFunctionalEvent(MessageType func, string json)
+		public void _QueueFunctionalEvent(MessageType type, string json)
 		{
 			MessageData e = new MessageData();
-			e.type = func;
+			e.type = type;
 			e.json = json;
 
 			lock (_queueLock)
@@ -821,10 +821,10 @@ namespace WelsaRix
 		/// </summary>
 		/// <returns>The address family.</returns>
 		/// <param name="hostName">Host name.</param>
-		private AddressFamily _GetHostFamily(string hostName, ADDRESSFAM Addfam)
+		private AddressFamily _GetHostFamily(string hostName, ADDRESSFAM family)
 		{
 
-			if (Addfam == ADDRESSFAM.IPv6 && !Socket.OSSupportsIPv6)
+			if (family == ADDRESSFAM.IPv6 && !Socket.OSSupportsIPv6)
 			{
 				return AddressFamily.InterNetwork;
 			}
@@ -839,12 +839,12 @@ namespace WelsaRix
 			// find host matching address family
 			foreach (var address in hostEntry.AddressList)
 			{
-				if (Addfam == ADDRESSFAM.IPv4)
+				if (family == ADDRESSFAM.IPv4)
 				{
 					if (address.AddressFamily == AddressFamily.InterNetwork)
 						return AddressFamily.InterNetwork;
 				}
-				else if (Addfam == ADDRESSFAM.IPv6)
+				else if (family == ADDRESSFAM.IPv6)
 				{
 					if (address.AddressFamily == AddressFamily.InterNetworkV6)
 						return AddressFamily.InterNetworkV6;
@@ -968,18 +968,18 @@ namespace WelsaRix
 			_responseMap[signal] = func;
 		}
 
-		private void _RegisterReponses()
+		private void _RegisterResponses()
 		{
 			_RegisterResponse(FuncID.ping.ToString(), _OnResponsePing);
 			_RegisterResponse(FuncID.sync.ToString(), _OnResponseSync);
 			_RegisterResponse(FuncID.hello.ToString(), _OnResponseHello);
-			_RegisterResponse(FuncID.getDancerCard.ToString(), _OnResponceDancerCard);
+			_RegisterResponse(FuncID.getDancerCard.ToString(), _OnResponseDancerCard);
 			_RegisterResponse(FuncID.suggestedRoom.ToString(), _OnSuggestedRoom);
 			_RegisterResponse(FuncID.roomController.ToString(), _OnResponseRoomController);
 
 			_RegisterResponse(FuncID.updatePayedForExpiration.ToString(), _OnResponseVIP);
 			//GAME
-			_RegisterResponse(FuncID.joinRoom.ToString(), _OnReponseJoinRoom);
+			_RegisterResponse(FuncID.joinRoom.ToString(), _OnResponseJoinRoom);
 			_RegisterResponse(FuncID.playerJoined.ToString(), _OnResponsePlayerJoined);
 			_RegisterResponse(FuncID.controllerChanged.ToString(), _OnResponseControllerChanged);
 			_RegisterResponse(FuncID.otherPlayerJoined.ToString(), _OnResponseOtherPlayerJoined);
@@ -998,7 +998,7 @@ namespace WelsaRix
 
 			_RegisterResponse(FuncID.songSelected.ToString(), _OnResponseSongSelected);
 
-			_RegisterResponse(FuncID.countdownStarted.ToString(), _OnResponseCoutdownStart);
+			_RegisterResponse(FuncID.countdownStarted.ToString(), _OnResponseCountdownStart);
 			_RegisterResponse(FuncID.songStart.ToString(), _OnResponseSongStart);
 			_RegisterResponse(FuncID.tutorialStarted.ToString(), _OnResponseTutorialStarted);
 			_RegisterResponse(FuncID.songEnd.ToString(), _OnSongEnd);
@@ -1111,7 +1111,7 @@ namespace WelsaRix
 				appDatas.PayedForGame = dc.payedForGame;
 				// serverTime is in milliseconds. Example: 1,500,000,000,000 becomes 1,500,000,000
 				// seconds since the Unix epoch.
-				appDatas.ServerTime = (double)hello.serverTime / 1000;
+				appDatas.ServerTime = hello.serverTime / 1000;
 				appDatas.Date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(appDatas.ServerTime).ToLocalTime();
 				appDatas.SetExpirationDate(dc.expiration, dc.renewalDate);
 				appDatas.IsPlayerVIP = dc.isPlayerVip;
@@ -1286,7 +1286,7 @@ namespace WelsaRix
 			}
 		}
 
-		private void _OnResponceDancerCard(string json)
+		private void _OnResponseDancerCard(string json)
 		{
 			MasterNetManager.Instance.StopTimer(FuncID.getDancerCard);
 
@@ -1406,7 +1406,7 @@ namespace WelsaRix
 		/// <summary>
 		/// A join error disconnects completely. Success is handled by playerJoined instead.
 		/// </summary>
-		private void _OnReponseJoinRoom(string json)
+		private void _OnResponseJoinRoom(string json)
 		{
             RoomController roomController = UnityEngine.JsonUtility.FromJson<RoomController>(json);
 
@@ -1660,7 +1660,7 @@ namespace WelsaRix
 			EventManager.Instance.SendEvent(EventSignal.MapIsLoading, null);
 		}
 
-		private void _OnResponseCoutdownStart(string json)
+		private void _OnResponseCountdownStart(string json)
 		{
 			if(AppCoreDatas.Instance.PlayerIsMaster == false)
 			{
@@ -1680,18 +1680,18 @@ namespace WelsaRix
 		/// </summary>
 		private void _OnSongEnd(string json)
 		{
-			var SongEnd = JsonUtility.FromJson<SongEnd>(json);
+			var songEnd = JsonUtility.FromJson<SongEnd>(json);
 			var appDatas = AppCoreDatas.Instance;
 			string text = SongData.Instance.GetSong(GameManager.Instance.CurrentSongID).name;
-			var score = SongEnd.scaledScore;
-			appDatas.PlayerLevel = SongEnd.xpDetails.end.level;
-			appDatas.PlayerRank = SongEnd.rank;
-			appDatas.NbPlayerMap = SongEnd.nbPlayers;
-			_SetXPInfo(SongEnd);
+			var score = songEnd.scaledScore;
+			appDatas.PlayerLevel = songEnd.xpDetails.end.level;
+			appDatas.PlayerRank = songEnd.rank;
+			appDatas.NbPlayerMap = songEnd.nbPlayers;
+			_SetXPInfo(songEnd);
 			GameManager.Instance.ScoreFromServer = score;
-			LastDancePlayerData.Instance.SaveScoreAtEndSong(0, SongEnd.rank, text, score);
+			LastDancePlayerData.Instance.SaveScoreAtEndSong(0, songEnd.rank, text, score);
 
-			EventManager.Instance.SendEvent(EventSignal.SongEnd, SongEnd);
+			EventManager.Instance.SendEvent(EventSignal.SongEnd, songEnd);
 		}
 
 		private void _SetXPInfo(SongEnd songEnd)
@@ -2040,8 +2040,8 @@ namespace WelsaRix
 
 			object deserializePayload = Newtonsoft.Json.JsonConvert.DeserializeObject(obj.ToString());
 			string payload = Newtonsoft.Json.JsonConvert.SerializeObject(deserializePayload, Newtonsoft.Json.Formatting.None);
-			Debug.Log("Connection manager: Pass to DRS object " + payload.ToString());
-			_SendMsg(payload.ToString());
+			Debug.Log("Connection manager: Pass to DRS object " + payload);
+			_SendMsg(payload);
 		}
 
 		public void SendSyncObject(long serverTime)
