@@ -122,7 +122,7 @@ namespace WelsaRix
         private int _averageScore = 0;
         private int _totalDances = 0;
         private int _biggestGroupDancedIn = 0;
-        private int _totalSongsPlayer = 0;
+        private int _totalSongsPlayed = 0;
         private int _totalStars = 0;
         private int _danceStreak = 0;
         private int _kCalBurned = 0;
@@ -163,8 +163,7 @@ namespace WelsaRix
                 // stored.
                 if (_instance == null)
                 {
-                    AppCoreDatas instance = FindObjectOfType<AppCoreDatas>();
-                    return instance;
+                    return FindObjectOfType<AppCoreDatas>();
                 }
 
                 return _instance;
@@ -293,10 +292,10 @@ namespace WelsaRix
         public void ManageCoppa()
         {
             Debug.Log("AppcoreDatas: Privacy policy is COPPA age " + _playerAge);
-            _ProcessFaqUrlBelow13COPPA2();
+            _ProcessFaqUrlBelow13COPPA();
         }
 
-        void _ProcessFaqUrlBelow13COPPA2()
+        void _ProcessFaqUrlBelow13COPPA()
         {
             WebViewType faqUrl = GetFAQLink;
             if (faqUrl == null)
@@ -447,12 +446,12 @@ namespace WelsaRix
         /// <summary>
         /// SetXPInfo takes the new XpInfo as given, and a null one becomes the current value.
         /// </summary>
-        public void SetXPInfo(XpInfo xpInfoTest)
+        public void SetXPInfo(XpInfo xpInfo)
         {
             // The old value is kept so callers can compare levels before and after. Two calls in a
             // row lose the first previous value.
             _previousXPInfo = _xpInfo;
-            _xpInfo = xpInfoTest;
+            _xpInfo = xpInfo;
         }
 
         public CoinRegenParams CoinRegenValue
@@ -501,7 +500,7 @@ namespace WelsaRix
         }
 
         [HideInInspector]
-        public void SetHostonTier(string tier)
+        public void SetHoustonTier(string tier)
         {
             // A null tier throws here, and a stored tier is always lowercase.
             houstonTier = tier.ToLower();
@@ -747,8 +746,8 @@ namespace WelsaRix
 
         public int TotalSongPlayed
         {
-            get { return _totalSongsPlayer; }
-            set { _totalSongsPlayer = value; }
+            get { return _totalSongsPlayed; }
+            set { _totalSongsPlayed = value; }
         }
 
         public int TotalStars
@@ -966,9 +965,8 @@ namespace WelsaRix
             string songName = string.Empty;
             int maxHighscore = 0;
             int totalStars = 0;
-            List<Highscore> hsList = dancerCard.highscores;
             _listHighScore.Clear();
-            _listHighScore.AddRange(hsList.ToArray());
+            _listHighScore.AddRange(dancerCard.highscores.ToArray());
 
             for (int i = 0; i < _listHighScore.Count; i++)
             {
@@ -1005,8 +1003,7 @@ namespace WelsaRix
 
             for (int i = 0; i < unlockedAvatars.Count; i++)
             {
-                int unlockId = unlockedAvatars[i];
-                _unlockedAvatars.Add(unlockId);
+                _unlockedAvatars.Add(unlockedAvatars[i]);
             }
 
             // This runs after AvatarID is set in SetPlayerInfos, so it checks the avatar that was

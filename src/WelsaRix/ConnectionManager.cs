@@ -1107,7 +1107,7 @@ namespace WelsaRix
 					SendUpdateDancercardObject(DNAManager.PlayerDCAction.AfterHello);
 				}
 
-				appDatas.SetHostonTier(hello.tier);
+				appDatas.SetHoustonTier(hello.tier);
 				appDatas.PayedForGame = dc.payedForGame;
 				// serverTime is in milliseconds. Example: 1,500,000,000,000 becomes 1,500,000,000
 				// seconds since the Unix epoch.
