@@ -23,7 +23,6 @@ public class LastDancePlayerData : Manager
     /// </summary>
     private const int numberCharDelimitedDay = 3;
     private const int numberLastDanceSaved = 5;
-    private static LastDancePlayerData instance = null;
     private static LastDancePlayerData s_instance;
     public static LastDancePlayerData Instance
     {
@@ -89,7 +88,6 @@ public class LastDancePlayerData : Manager
         string monthName = currentCulture.DateTimeFormat.GetMonthName(dateTimeNow.Month);
         // Example output: "Mon 5 March 9:07". The hour is not padded and the minutes always use
         // two digits.
-        string returnNewDate = dayName.Substring(0, numberCharDelimitedDay) + " " + dayNumber + " " + monthName + " " + hourNumber + ":" + minuteNumber.ToString("00");
-        return returnNewDate;
+        return dayName.Substring(0, numberCharDelimitedDay) + " " + dayNumber + " " + monthName + " " + hourNumber + ":" + minuteNumber.ToString("00");
     }
 }

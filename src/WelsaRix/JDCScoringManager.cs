@@ -44,9 +44,7 @@ public class JDCScoringManager : Manager {
     public ScoreResult ScoreMove (string songId, string moveName, double startTime, int duration, List<BufferedMove> moveData) {
 
         JDCScoringWrapper wrapper = _scorings[songId];
-        var score = wrapper.scoreMoveWrapper(moveName, startTime, duration, moveData);
-
-        return score;
+        return wrapper.scoreMoveWrapper(moveName, startTime, duration, moveData);
     }
 
     /// <summary>
