@@ -321,7 +321,7 @@ namespace WelsaRix
             return false;
         }
 
-        private SongUpdateStatus _IsNewSong(string songID, long latestVersion)
+        private SongUpdateStatus _GetSongUpdateStatus(string songID, long latestVersion)
         {
             List<DatasManager.SongSave> songSaveList = DatasManager.Instance.songSaveContainer.songSaveList;
             for (int i = 0; i < songSaveList.Count; i++)
@@ -356,7 +356,7 @@ namespace WelsaRix
             for (int i = 0, count = _songInfos.Length; i < count; ++i)
             {
                 SongInfo songInfo = _songInfos[i];
-                SongUpdateStatus songUpdateStatus = _IsNewSong(songInfo.id, songInfo.version);
+                SongUpdateStatus songUpdateStatus = _GetSongUpdateStatus(songInfo.id, songInfo.version);
                 // New and Updated songs both get the full bundle. A song already saved at the same
                 // or a higher version is skipped.
                 if (songUpdateStatus != SongUpdateStatus.Same)
@@ -460,7 +460,7 @@ namespace WelsaRix
                 DatasManager.SongSave songSave = FindInSongSaveList(songId);
                 if (songSave != null)
                 {
-                    // A save created here has no version set. That is why _IsNewSong compares
+                    // A save created here has no version set. That is why _GetSongUpdateStatus compares
                     // against it as an old version.
                     songSave.bigCoverOnDevice = true;
                 }
