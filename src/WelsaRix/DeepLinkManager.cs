@@ -139,12 +139,12 @@ namespace WelsaRix
         /// <summary>
         /// Dispatch method that display the view from a deeplink.
         /// </summary>
-        private void _DisplayDeepLinkScreen(Uri uri, Utils.StringProcessor.URLType validURL, NameValueCollection2 viewParameters, UnityAction<ControllerViewID> onComplete)
+        private void _DisplayDeepLinkScreen(Uri uri, Utils.StringProcessor.URLType urlType, NameValueCollection2 viewParameters, UnityAction<ControllerViewID> onComplete)
         {
             UnityAction onHideViewDisplayed = _FindCallbackHideView(viewParameters);
 
             ControllerViewID displayedViewID = ControllerViewID.None;
-            if (validURL == Utils.StringProcessor.URLType.WelsaRix)
+            if (urlType == Utils.StringProcessor.URLType.WelsaRix)
             {
                 Debug.Log("DeepLinkManager: WelsaRix URL");
                 displayedViewID = _FindDeepLinkView(uri, viewParameters, onHideViewDisplayed);
@@ -152,10 +152,10 @@ namespace WelsaRix
                 onComplete(displayedViewID);
                 return;
             }
-            else if (validURL == Utils.StringProcessor.URLType.ClassicURL)
+            else if (urlType == Utils.StringProcessor.URLType.ClassicURL)
             {
                 Debug.Log("DeepLinkManager: External URL");
-                string protocol = _FindPortType(viewParameters);
+                string protocol = _FindProtocol(viewParameters);
                 if (string.IsNullOrEmpty(protocol))
                 {
                     Debug.Log("DeepLinkManager: No secure protocol passed in parameters");
@@ -229,7 +229,7 @@ namespace WelsaRix
             Debug.Log("DeepLinkManager: deep link VIEW " + viewId);
             return viewId;
         }
-        private string _FindPortType(NameValueCollection2 viewParameters)
+        private string _FindProtocol(NameValueCollection2 viewParameters)
         {
             string protocol = string.Empty;
             if (viewParameters != null)
