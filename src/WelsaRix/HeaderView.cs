@@ -89,7 +89,7 @@ namespace WelsaRix
 
 		private void _InstantiateCoin()
 		{
-			var coin = Instantiate ((GameObject)_coinPrefab);
+			var coin = Instantiate (_coinPrefab);
 
 			BasicFunc.SetParent(coin,_coinPrefabParent);
 
@@ -159,10 +159,10 @@ namespace WelsaRix
 
 				// Each choice leads to a second confirmation before _EndSong runs. false stops
 				// only the song, true leaves the room.
-				UnityAction cbOk = () => _HandleRoomQuitPopup(() => _EndSong(false), (int)LocalisationParams.IG_FORCEQUIT); 
-				UnityAction cbOk2 = () => _HandleRoomQuitPopup(() => _EndSong(true), (int)LocalisationParams.IG_FORCELEFT);    
+				UnityAction quitSong = () => _HandleRoomQuitPopup(() => _EndSong(false), (int)LocalisationParams.IG_FORCEQUIT); 
+				UnityAction quitRoom = () => _HandleRoomQuitPopup(() => _EndSong(true), (int)LocalisationParams.IG_FORCELEFT);    
 
-				_DisplaypopupQuitRoomLeaveSong(cbOk, cbOk2, (int)LocalisationParams.IG_FORCEQUIT);
+				_DisplaypopupQuitRoomLeaveSong(quitSong, quitRoom, (int)LocalisationParams.IG_FORCEQUIT);
 
 				_backAnimation.SetBool("Default", !metaPopup.IsShowed);
 
@@ -237,8 +237,8 @@ namespace WelsaRix
 			// The coin refund note is added only when the master quits a song paid with coins.
 			if(AppCoreDatas.Instance.PlayerIsMaster && songdata.GetSongType(songId) == SongData.SongType.PayCoins)
 			{
-				string refoundText = locManager.GetLocalizedString((int)LocalisationParams.FORCE_COINS_POPUP);
-				popupText += "\n \n" + refoundText;
+				string refundText = locManager.GetLocalizedString((int)LocalisationParams.FORCE_COINS_POPUP);
+				popupText += "\n \n" + refundText;
 			}
 
 			MetaPopup.CoutdownTimer timer = new MetaPopup.CoutdownTimer ();
@@ -257,16 +257,16 @@ namespace WelsaRix
 			UIManager.Instance.HideView (ControllerViewID.MetaPopup);
 		}
 
-		private void _EndSong(bool endSong)
+		private void _EndSong(bool leaveRoom)
 		{
 			AudioManagerScript.Instance.Play(SoundIDEnum.SwishSmall, 1f);
 
 			// An ad to a player who has not paid, then the end of the song.
 			AdManager.Instance.RequestInterstitialAd();
-			AdManager.Instance.ShowAdvertisement(DNAManager.AdsPlacementFrom.PostGameLaunch, () => _AdFinished(endSong));
+			AdManager.Instance.ShowAdvertisement(DNAManager.AdsPlacementFrom.PostGameLaunch, () => _AdFinished(leaveRoom));
 		}
 
-		private void _AdFinished(bool endSong)
+		private void _AdFinished(bool leaveRoom)
 		{
 			DNAManager.LevelStopReason levelStopReason = DNAManager.LevelStopReason.PlayerQuitSong;
 
@@ -274,7 +274,7 @@ namespace WelsaRix
 
 			UIManager.Instance.HideView(ControllerViewID.DynamicPopup);
 
-			if (!endSong)
+			if (!leaveRoom)
 			{
 				// Stopping the song keeps the player in the room. Leaving sends the level stop
 				// before the leave-room message and then resets the UI.
