@@ -87,10 +87,10 @@ namespace WelsaRix
             // The animator is turned off for the count so it cannot overwrite the text, and is
             // turned back on when the tween completes.
             _loadingAnimator.enabled = false;
-            int startValue = SongData.Instance.SortedSongInfo.Count;
-            int endValue = 1;
-            Debug.Log("HomeLoading: TweenSongCount song count: " + startValue);
-            _allSongText.text = endValue.ToString();
+            int songCount = SongData.Instance.SortedSongInfo.Count;
+            int startValue = 1;
+            Debug.Log("HomeLoading: TweenSongCount song count: " + songCount);
+            _allSongText.text = startValue.ToString();
 
             _canTween = false;
 
@@ -102,7 +102,7 @@ namespace WelsaRix
             {
                 int displayedValue = (int)val;
                 _allSongText.text = displayedValue.ToString();
-            }, endValue, startValue, _tweenDurationBase100 * startValue / 100.0f)
+            }, startValue, songCount, _tweenDurationBase100 * songCount / 100.0f)
             .setEase(LeanTweenType.easeInQuad).setOnComplete(() =>
             {
                 AudioManagerScript.Instance.Stop(SoundIDEnum.UI_MapCountLoop, LeanTweenType.linear);
