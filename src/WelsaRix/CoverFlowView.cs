@@ -394,13 +394,13 @@ namespace WelsaRix
                 // ends, or at once when more than 35 are held. Example: scrolling stops at
                 // t=10.0s, so with the 0.5s poll the purge runs at about t=10.5s to 12.5s. Purging
                 // at once on a larger count keeps memory bounded during long drags.
-                if ((_destroyNoRef && Time.realtimeSinceStartup - _dragTime > 2.0f) || rm.CountResourcesNoRef(ResourceManager.coversGroupId) > 35)
+                if ((_destroyNoRef && Time.realtimeSinceStartup - _dragTime > AppCoreDatas.coverDestroyDragDelayTime) || rm.CountResourcesNoRef(ResourceManager.coversGroupId) > AppCoreDatas.coverMaxCount)
                 {
                     rm.DestroyAllResourcesNoRef(ResourceManager.coversGroupId);
                     _destroyNoRef = false;
                 }
 
-                yield return new WaitForSeconds(0.5f);
+                yield return new WaitForSeconds(AppCoreDatas.coverDestroyRefreshTime);
             }
         }
 
