@@ -159,7 +159,7 @@ namespace WelsaRix
                 {
                     AudioManagerScript.Instance.Play(SoundIDEnum.UI_Tab_Right, 1f);
                 }
-                _InitizializeToggleAvatar(isOn);
+                _InitializeToggleAvatar(isOn);
             });
 
             _flagToggle.onValueChanged.AddListener(delegate (bool isOn)
@@ -191,7 +191,7 @@ namespace WelsaRix
             }, true);
         }
 
-        private void _InitizializeToggleAvatar(bool isOn)
+        private void _InitializeToggleAvatar(bool isOn)
         {
             _avatarToggle.GetComponent<Animator>().SetBool("Activation", isOn);
             _avatarGrid.SetActive(isOn);
@@ -254,11 +254,10 @@ namespace WelsaRix
             var rm = ResourceManager.Instance;
             // Unused avatar textures are purged either when they exceed 25 or 2 seconds after a
             // drag ends. The check runs every 0.5 seconds for as long as the popup is idle.
-            const int MAX_RESOURCE_LEFT = 25;
             while (true)
             {
                 if ((_destroyNoRef && Time.realtimeSinceStartup - _dragTime > 2.0f) ||
-                    rm.CountResourcesNoRef(ResourceManager.avatarGroupId) > MAX_RESOURCE_LEFT)
+                    rm.CountResourcesNoRef(ResourceManager.avatarGroupId) > AppCoreDatas.avatarMaxCount)
                 {
                     rm.DestroyAllResourcesNoRef(ResourceManager.avatarGroupId);
                     _destroyNoRef = false;
@@ -365,7 +364,7 @@ namespace WelsaRix
             }
             // The avatar tab always opens first.
             _avatarToggle.isOn = true;
-            _InitizializeToggleAvatar(true);
+            _InitializeToggleAvatar(true);
         }
 
         private void _HandleStepOneFTUE()
