@@ -61,11 +61,11 @@ public class GDPRPopup : ProtectRulePopup
         };
 
         //We send the gdpr info to the server
-        PrivacySettingsPopup _privacysettposcont = UIManager.Instance.GetController<PrivacySettingsPopup>(ControllerViewID.PrivacySettingsPopup);
+        PrivacySettingsPopup privacySettingsPopup = UIManager.Instance.GetController<PrivacySettingsPopup>(ControllerViewID.PrivacySettingsPopup);
 
         // If the privacy settings screen already sent choices, those are kept rather than
         // overwritten.
-        if (_privacysettposcont.SentSettingOnce)
+        if (privacySettingsPopup.SentSettingOnce)
         {
             close();
         }
