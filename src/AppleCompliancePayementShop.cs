@@ -35,8 +35,8 @@ public class AppleCompliancePayementShop : BaseObjectCoverflowScroll
     private void _OpenLink(string urlLink)
     {
         // The URL is set on the controller before ShowView, so the view opens on that page.
-        GenericWebViewPopUp newMessageRedirectPopup = UIManager.Instance.GetController<GenericWebViewPopUp>(ControllerViewID.GenericWebView);
-        newMessageRedirectPopup.SetupUrl(urlLink);
+        GenericWebViewPopUp webViewPopup = UIManager.Instance.GetController<GenericWebViewPopUp>(ControllerViewID.GenericWebView);
+        webViewPopup.SetupUrl(urlLink);
         UIManager.Instance.ShowView(ControllerViewID.GenericWebView, null);
     }
 }
