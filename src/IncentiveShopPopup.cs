@@ -178,17 +178,17 @@ public class IncentiveShopPopup : WelsaRix.ControllerView
   /// </summary>
   private void _SwapIncentiveWinback()
   {
-    int validateLockLoc = 3613;
-    int noThanksLockLoc = 3614;
-    int titleLockLoc = 3609;
+    int validateLocId = 3613;
+    int noThanksLocId = 3614;
+    int titleLocId = 3609;
 
     bool isWinback = incentiveOrWinbackType == IncentiveOrWinbackType.WINBACK;
     _winbackCont.gameObject.SetActive(isWinback);
     _incentiveCont.gameObject.SetActive(!isWinback);
 
     if (isWinback) {
-      titleLockLoc = 3618;
-      validateLockLoc = 3619;
+      titleLocId = 3618;
+      validateLocId = 3619;
 
       List<object> args = new List<object>();
       args.Add(WelsaRix.AppCoreDatas.Instance.PlayerName);
@@ -197,8 +197,8 @@ public class IncentiveShopPopup : WelsaRix.ControllerView
 
     // The label is looked up as a child named "Text" under the button's parent, so the prefab
     // hierarchy must keep that name and nesting.
-    _validateButton.transform.parent.gameObject.FindGameObject("Text").GetComponent<LocalizedText>().SetLocId(validateLockLoc);
-    _noThanksButton.transform.parent.gameObject.FindGameObject("Text").GetComponent<LocalizedText>().SetLocId(noThanksLockLoc);
+    _validateButton.transform.parent.gameObject.FindGameObject("Text").GetComponent<LocalizedText>().SetLocId(validateLocId);
+    _noThanksButton.transform.parent.gameObject.FindGameObject("Text").GetComponent<LocalizedText>().SetLocId(noThanksLocId);
   }
 
 }
