@@ -4,7 +4,7 @@ namespace WelsaRix
 {
     public class Background : MonoBehaviour
     {
-        private RenderTexture _rendrerTx;
+        private RenderTexture _renderTexture;
         private RenderTextureFormat _renderFmt;
         private bool _formatSupported = false;
 
@@ -24,9 +24,9 @@ namespace WelsaRix
 
             // Uses whatever RenderTexture is found first. When none is found the format stays at
             // the enum's default value, and that value is what gets checked.
-            _rendrerTx = GameObject.FindObjectOfType<RenderTexture>();
-            if (_rendrerTx)
-                _renderFmt = _rendrerTx.format;
+            _renderTexture = GameObject.FindObjectOfType<RenderTexture>();
+            if (_renderTexture)
+                _renderFmt = _renderTexture.format;
 
             bool supported = SystemInfo.supportsRenderTextures;
             if (!supported)
