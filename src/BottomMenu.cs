@@ -39,7 +39,7 @@ public class BottomMenu : MonoBehaviour
         if (!_shop.activeSelf)
         {
             _shop.SetActive(true);
-            HigthlightBtn(_shop);
+            HighlightBtn(_shop);
         }
     }
 
@@ -53,7 +53,7 @@ public class BottomMenu : MonoBehaviour
         {
             _coverFlow.SetActive(true);
             _shop.SetActive(false);
-            HigthlightBtn(_coverFlow);
+            HighlightBtn(_coverFlow);
 
         }
     }
@@ -61,7 +61,7 @@ public class BottomMenu : MonoBehaviour
 
     #region Private methods 
 
-    void HigthlightBtn(GameObject btnFocused)
+    void HighlightBtn(GameObject btnFocused)
     {
     }
     #endregion // Private methods
