@@ -12,7 +12,7 @@ public class FlagItem : EnhancedScrollerCellView
     [SerializeField]
     private RawImage _flagImage;
 
-    private Button _flagOnClick;
+    private Button _flagButton;
 
     private string _flagName;
     private UnityAction<string> _callbackClick;
@@ -21,8 +21,8 @@ public class FlagItem : EnhancedScrollerCellView
 
     void Start()
     {
-        _flagOnClick = (Button)GetComponent(typeof(Button));
-        _flagOnClick.onClick.AddListener(() =>
+        _flagButton = (Button)GetComponent(typeof(Button));
+        _flagButton.onClick.AddListener(() =>
         {
             // Throws if clicked before Initialize has set a callback.
             _callbackClick(_flagName);

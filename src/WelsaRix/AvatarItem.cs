@@ -14,7 +14,7 @@ namespace WelsaRix
         [SerializeField]
         private RawImage _avatarImage;
 
-        private Button _avatarOnClick;
+        private Button _avatarButton;
 
         private int _IDAvatar = 0;
         private UnityAction<int> _callbackClick;
@@ -34,8 +34,8 @@ namespace WelsaRix
         {
             // The Button is fetched here and not in the inspector, so the object must carry a
             // Button component.
-            _avatarOnClick = (Button)GetComponent(typeof(Button));
-            _avatarOnClick.onClick.AddListener(() =>
+            _avatarButton = (Button)GetComponent(typeof(Button));
+            _avatarButton.onClick.AddListener(() =>
             {
                 // Throws if clicked before Initialize has set a callback.
                 _callbackClick(_IDAvatar);
