@@ -5,12 +5,12 @@ using UnityEngine.UI;
 
 public class AllAvatarBroughtShop : BaseObjectCoverflowScroll
 {
-    private AllAvatarBroughtShopData _allAvatarBroughtShop;
+    private AllAvatarBroughtShopData _allAvatarBroughtShopData;
 
     public override void SetData(BaseScrollerObject data)
     {
         base.SetData(data);
         // The cast throws InvalidCastException unless data is an AllAvatarBroughtShopData.
-        _allAvatarBroughtShop = (AllAvatarBroughtShopData)data;
+        _allAvatarBroughtShopData = (AllAvatarBroughtShopData)data;
     }
 }
