@@ -8,7 +8,7 @@ using Utils;
 
 public class RewardedVideoShop : BaseObjectCoverflowScroll
 {
-    private RewardedVideoData _expirationDateData;
+    private RewardedVideoData _rewardedVideoData;
 
     [Header("UI")]
     [SerializeField] private LocalizedText _secondSubHeader=null;
@@ -61,7 +61,7 @@ public class RewardedVideoShop : BaseObjectCoverflowScroll
     public override void SetData(BaseScrollerObject data)
     {
         base.SetData(data);
-        _expirationDateData = (RewardedVideoData)data;
+        _rewardedVideoData = (RewardedVideoData)data;
     }
 
     public void OnEnable()
