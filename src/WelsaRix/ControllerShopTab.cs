@@ -346,7 +346,7 @@ namespace WelsaRix
                     // The grid cell gets the whole list and the start index so it can draw the
                     // items that follow in its row.
                     cellView = scroller.GetCellView(gridContainerPrefab) as GridContainerShop;
-                    ((GridContainerShop)cellView).SetData(ref _data, dataIndex);
+                    cellView.SetData(ref _data, dataIndex);
                     return cellView;
                 }
             }
