@@ -283,7 +283,6 @@ namespace WelsaRix
             }
 
             UIManager uiManager = UIManager.Instance;
-            Localization.LocalizationManager locManager = Localization.LocalizationManager.Instance;
 
             List<GenericButton> listButtonTemplate = new List<GenericButton>();
             listButtonTemplate.Add(uiManager.CreateTemplateButton(callbackOk, buttonName, GenericButton.ButtonPopupType.Ok));
@@ -350,8 +349,6 @@ namespace WelsaRix
             _ResetPopup();
 
             _metaPopupType = MetaPopupType.Countdown;
-
-            Localization.LocalizationManager locManager = Localization.LocalizationManager.Instance;
 
             List<GenericButton> listButtonTemplate = new List<GenericButton>();
             if (buttonTemplateNo != null)

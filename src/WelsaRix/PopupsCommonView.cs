@@ -16,7 +16,6 @@ namespace WelsaRix
         }
         protected override void _OnPreShow(ControllerView contrViewToHide)
         {
-            var uim = UIManager.Instance;
             ForceFullScreen();
         }
 
