@@ -9,7 +9,7 @@ namespace WelsaRix
 	/// </summary>
 	public class SeparatorRowShop : BaseObjectCoverflowScroll
 	{
-		private SeperatorRowShopData _adsRemovedShopData;
+		private SeperatorRowShopData _separatorRowShopData;
 		private LayoutElement _layoutElement;
 		void Start()
 		{
