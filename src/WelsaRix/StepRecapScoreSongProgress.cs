@@ -144,10 +144,10 @@ namespace WelsaRix
             }
 
             string currentSongID = GameManager.Instance.CurrentSongID;
-            string artistName = AvatarPlayerData.Instance.GetAvatarFromSongID(currentSongID).ToString();
-            if (!string.IsNullOrEmpty(artistName))
+            string avatarId = AvatarPlayerData.Instance.GetAvatarFromSongID(currentSongID).ToString();
+            if (!string.IsNullOrEmpty(avatarId))
             {
-                _avatarPath = AvatarPlayerData.Instance.LoadAvatarAsync(artistName, _avatarReward);
+                _avatarPath = AvatarPlayerData.Instance.LoadAvatarAsync(avatarId, _avatarReward);
             }
             else
             {
@@ -213,12 +213,9 @@ namespace WelsaRix
             float mathLvlMultiply = _CAP_VALUE * playerLevel;
 
             //it will transform the lvl compéted % into "floating value" to eventually meath any lvl up 
-            float m_completedPercentageConvertTo = percentageCompletion * _CAP_VALUE;
+            float completedFill = percentageCompletion * _CAP_VALUE;
 
-            float result = 0f;
-            result = mathLvlMultiply + m_completedPercentageConvertTo;
-
-            return result;
+            return mathLvlMultiply + completedFill;
         }
 
         private void _ManageTweenLevelUp(float startValue, float endValue)
@@ -328,7 +325,6 @@ namespace WelsaRix
             AudioManagerScript.Instance.Play(SoundIDEnum.RecapCoinsShow);
             // levelUpCoinList needs one entry per level gained; each level-up adds its reward to
             // the running total shown.
-            int lastRewardCoin = _rewardSongEnd.levelUpCoinList[_indexCoinsArray];
             int tempStampOldCoinWon = lastCoinWon;
             lastCoinWon += _rewardSongEnd.levelUpCoinList[_indexCoinsArray];
             _indexCoinsArray++;
