@@ -355,8 +355,8 @@ public class SongCardView : ControllerView
     void _ParticlesAndCoinTween(double itemPrice, UnityAction callbackFinishedParticleCoin)
     {
         _animationContButton.SetTrigger("OnlyBumpBtnBumping");
-        ControllerView HeaderView = UIManager.Instance.GetController(ControllerViewID.HeaderView);
-        Transform coinGainObjectTransform = HeaderView.gameObject.FindGameObject("CoinGainContainer").transform;
+        ControllerView headerView = UIManager.Instance.GetController(ControllerViewID.HeaderView);
+        Transform coinGainObjectTransform = headerView.gameObject.FindGameObject("CoinGainContainer").transform;
 
         Transform coinLooseObjectTransform = _startButton.gameObject.FindGameObject("BtnCont").gameObject.FindGameObject("Background").transform;
 
@@ -366,10 +366,10 @@ public class SongCardView : ControllerView
 
         // The header coin counter tweens over the same duration as the first particle effect so
         // both end together.
-        float DEFAULT_ANIM_TIME = currentParticles.values[0].duration;
+        float particlesDuration = currentParticles.values[0].duration;
 
         MonetizationView monetizationView = UIManager.Instance.GetController(ControllerViewID.MonetizationView).GetComponent<MonetizationView>();
-        monetizationView.TweenDuration = DEFAULT_ANIM_TIME;
+        monetizationView.TweenDuration = particlesDuration;
         // Counts down from the current balance to balance minus price, e.g. 500 coins and a 120
         // price tween 500 to 380; the price is truncated to int.
         monetizationView.CoinAnimation(AppCoreDatas.Instance.Coins, AppCoreDatas.Instance.Coins - (int)itemPrice);
@@ -386,13 +386,13 @@ public class SongCardView : ControllerView
         MetaPopup meta = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
         string textContent = LocalizationManager.Instance.GetLocalizedString(localizedTextContent);
         string textAfterRemovingMarkers = StringProcessor.RemoveMarkers(textContent);
-        string textAftesrAddingNewLine = StringProcessor.RemplaceNewLine(textAfterRemovingMarkers);
+        string textAfterAddingNewLine = StringProcessor.RemplaceNewLine(textAfterRemovingMarkers);
         List<int> buttonText = new List<int>()
         {
             (int)LocalizedTextID.PopupClose,
             (int)LocalizedTextID.PopupSongNotPPPTextBtn
         };
-        meta.SetTwoButtonsPopup(textAftesrAddingNewLine,
+        meta.SetTwoButtonsPopup(textAfterAddingNewLine,
                                 delegate {
                                     AudioManagerScript.Instance.Play(SoundIDEnum.Snap);
                                     uim.HideView(meta);
@@ -506,7 +506,6 @@ public class SongCardView : ControllerView
     {
         int coachAmount = SongData.Instance.GetCoachCount(GameManager.Instance.CurrentSongID);
         int instantiateCoachAmount = CountChildLineCoach();
-        int maxCoachPerLine = this.maxCoachPerLine;
         // Example: 5 coaches at 4 per line give 2 lines. maxCoachPerLine must not be 0, and _lines
         // needs at least this many entries.
         int numberOfLines = Mathf.CeilToInt(1.0f * coachAmount / maxCoachPerLine);
