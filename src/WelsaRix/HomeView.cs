@@ -349,7 +349,7 @@ namespace WelsaRix
 		{
 			var defered = new Deferred();
 			popup.SetPromise(defered);
-			UIManager.Instance.ShowView((ControllerView)popup);
+			UIManager.Instance.ShowView(popup);
 
 			return defered.Promise;
 		}
@@ -621,22 +621,22 @@ namespace WelsaRix
 		/// </summary>
 		private bool _ManageGPGConnectionConsistency(UnityAction action)
 		{
-			bool gppSignedin = FirstPartyManager.Instance.HasSignIn;
+			bool gpgSignedIn = FirstPartyManager.Instance.HasSignIn;
 
 			// Signed-in state equal to the under-13 flag means a mismatch (signed while under 13,
 			// or not signed while allowed); unequal values are already consistent.
-			if (gppSignedin != AppCoreDatas.Instance.IsPlayerBelow13COPPA)
+			if (gpgSignedIn != AppCoreDatas.Instance.IsPlayerBelow13COPPA)
 			{
 				return false;
 			}
 
-			if (gppSignedin == false && AppCoreDatas.Instance.IsGPGAllowed == false)
+			if (gpgSignedIn == false && AppCoreDatas.Instance.IsGPGAllowed == false)
 			{
 				Debug.Log("HomeView: Not Signed, cohenrent since toogle is OFF");
 				return false;
 			}
 
-			if (gppSignedin == true)
+			if (gpgSignedIn == true)
 			{
 				Debug.Log("HomeView: signed and COPPA < 13");
 			}
@@ -712,7 +712,7 @@ namespace WelsaRix
 			{
 				// Toggles GPG to the opposite state; on success the RecoGpgProcess callback above
 				// calls action, on failure the callback is cleared and action runs here.
-				FirstPartyManager.Instance.OnGPGToggle(!gppSignedin, false, (bool connected) =>
+				FirstPartyManager.Instance.OnGPGToggle(!gpgSignedIn, false, (bool connected) =>
 				{
 					if (connected == false)
 					{
@@ -835,8 +835,7 @@ namespace WelsaRix
 			// local/UTC mismatch; with DateTime.Now this stores local wall-clock seconds, which
 			// matches how the stamp is read back above.
 			var date = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
-			var unixTimestamp = (long)(target - date).TotalSeconds;
-			return unixTimestamp;
+			return (long)(target - date).TotalSeconds;
 		}
 
 		public void ShowNotEnoughtSpacePopup()
@@ -871,7 +870,6 @@ namespace WelsaRix
 
 		private void _ClearLocksInputs()
 		{
-			int n = UIManager.Instance.InputsLocksCount;
 		}
 
 		protected override void _OnShowHideNotif(ControllerViewID id, bool show)
