@@ -211,11 +211,11 @@ namespace WelsaRix
 
                 // Any tag other than None, either BestOffer or Promo, gets the best offer
                 // animation and gradient.
-                bool bo = shopItem.tag != ShopManager.Tag.None;
-                string trig = bo ? "BestOffer" : "Normal";
+                bool isBestOffer = shopItem.tag != ShopManager.Tag.None;
+                string trigger = isBestOffer ? "BestOffer" : "Normal";
 
-                item.GetComponent<Animator> ().SetTrigger (trig);
-                item.verticalGradiantText.SetGradiantType (bo ? GradiantColorType.Shop_Card_Best_Deal : GradiantColorType.Shop_Card_Normal_Deal);
+                item.GetComponent<Animator> ().SetTrigger (trigger);
+                item.verticalGradiantText.SetGradiantType (isBestOffer ? GradiantColorType.Shop_Card_Best_Deal : GradiantColorType.Shop_Card_Normal_Deal);
 
                 _shopItemList.Add (item);
                 item.gameObject.SetActive (true);
