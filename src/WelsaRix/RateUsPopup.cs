@@ -87,13 +87,13 @@ namespace WelsaRix
 
         private void _NeverDisplayAgainRateUSPP()
         {
-            DatasManager.PlayerSaveJSON _save = DatasManager.Instance.playerSaveJson;
-            if (_save == null)
+            DatasManager.PlayerSaveJSON save = DatasManager.Instance.playerSaveJson;
+            if (save == null)
                 return;
 
             // -1 marks the prompt as disabled for good. With no save data loaded, nothing is
             // written.
-            _save.sessionCountRateUsPP = -1;
+            save.sessionCountRateUsPP = -1;
             DatasManager.Instance.SavePlayerInfo();
         }
     }
