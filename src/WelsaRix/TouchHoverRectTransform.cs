@@ -58,13 +58,13 @@ namespace WelsaRix
             }
 
             // Touches that land on any Button go to the button, not to this area.
-            if (!_RaycastSpecificTags(inputsPosition) && (_MouseInRect(inputsPosition)))
+            if (!_RaycastHitsButton(inputsPosition) && (_MouseInRect(inputsPosition)))
             {
                 _callbackClicked();
             }
         }
 
-        bool _RaycastSpecificTags(List<Vector2> inputsPosition)
+        bool _RaycastHitsButton(List<Vector2> inputsPosition)
         {
             List<RaycastResult> results = new List<RaycastResult>();
 
