@@ -84,7 +84,7 @@ namespace WelsaRix
         {
             // First star threshold; each star raises it by GetScoreTransformStar so every band
             // spawns exactly one star.
-            _capStarsAnim = 2000;
+            _capStarsAnim = GameRule.GetScoreTransformStar();
             _scoreToReach = GameManager.Instance.ScoreFromServer;
 
             // A score of zero or less skips the whole animation and completes at once.
