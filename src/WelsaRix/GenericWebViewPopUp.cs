@@ -29,8 +29,8 @@ namespace WelsaRix
 
 		private string								_urlLink = string.Empty;
 
-		private int 								_topGradient;
-		private int 								_leftGradient;
+		private int 								_topInset;
+		private int 								_leftInset;
 		private int 								_power;
 		private bool								_atRoot = true;
 		#endregion
@@ -79,8 +79,8 @@ namespace WelsaRix
 
 			// The margins are the leftover screen pixels scaled down by 1.4 and 1.6 and divided by
 			// 2^(scaleFactor-1), giving the web view's edge insets.
-			_topGradient = (int) (( height - ph) / 1.4 / _power);
-			_leftGradient = (int) ((width - pw) / 1.6 / _power);
+			_topInset = (int) (( height - ph) / 1.4 / _power);
+			_leftInset = (int) ((width - pw) / 1.6 / _power);
 
 			_OpenLink();
 		}
@@ -109,8 +109,8 @@ namespace WelsaRix
 
 			//refresh component on each call
 			var webv = _tempWebviewObject.GetComponent<UniWebView>();
-			// The top inset gets an extra 10% of _topGradient for each step of _power above 1.
-			webv.insets = new UniWebViewEdgeInsets(_topGradient+(int)((_topGradient * 0.1)*(_power-1)),_leftGradient,_topGradient,_leftGradient);
+			// The top inset gets an extra 10% of _topInset for each step of _power above 1.
+			webv.insets = new UniWebViewEdgeInsets(_topInset+(int)((_topInset * 0.1)*(_power-1)),_leftInset,_topInset,_leftInset);
 
 			webv.OnReceivedMessage += OnReceivedMessage;
 			webv.OnReceivedKeyCode += OnReceivedKeyCode;
