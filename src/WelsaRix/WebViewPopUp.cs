@@ -130,10 +130,10 @@ namespace WelsaRix
                 BasicFunc.SetParent(gPgButton.gameObject, _webViewButtonParent);
                 // The lookup uses the child name as spelled in the prefab; renaming that child
                 // makes this return nothing, and the GetComponent calls below then fail.
-                GameObject togglePrefabObj = GameObjectExtensions.FindGameObject(gPgButton.gameObject, "TogggleButton");
+                GameObject toggleObj = GameObjectExtensions.FindGameObject(gPgButton.gameObject, "TogggleButton");
 
-                _googlePlayToggle = togglePrefabObj.GetComponent<Toggle>();
-                _googlePlayToggleAnimator = togglePrefabObj.GetComponent<Animator>();
+                _googlePlayToggle = toggleObj.GetComponent<Toggle>();
+                _googlePlayToggleAnimator = toggleObj.GetComponent<Animator>();
                 bool connected = FirstPartyManager.Instance.HasSignIn;
                 // Both the toggle and its animator start from the current sign-in state, so the
                 // control matches reality before any click.
@@ -142,8 +142,8 @@ namespace WelsaRix
                 // Tracked so _OnPreHide destroys it; without this, each opening would add another
                 // toggle.
                 _objectList.Add(gPgButton.gameObject);
-                LocalizedText _gpgText = gPgButton.GetComponentInChildren<LocalizedText>();
-                _gpgText.SetLocId(LocType.G_txt_Choose_GPG_Options);
+                LocalizedText gpgText = gPgButton.GetComponentInChildren<LocalizedText>();
+                gpgText.SetLocId(LocType.G_txt_Choose_GPG_Options);
                 gPgButton.onClick.AddListener(() => {
                     // The new value comes from the manager's sign-in state, not from the toggle's
                     // own isOn, so a stale toggle cannot flip it the wrong way.
@@ -236,12 +236,12 @@ namespace WelsaRix
                 Text urlText = webViewButton.GetComponentInChildren<Text>();
                 urlText.text = webViewData.urlName;
                 // Copied to a local inside the loop so each click handler keeps its own link.
-                string urlLinks = webViewData.urlLink;
+                string urlLink = webViewData.urlLink;
                 webViewButton.onClick.AddListener(() =>
                 {
                     //open sound
                     AudioManagerScript.Instance.Play(SoundIDEnum.Snap, 1f);
-                    _OpenLink(urlLinks);
+                    _OpenLink(urlLink);
                 });
                 _objectList.Add(webViewButton.gameObject);
             }
@@ -272,16 +272,16 @@ namespace WelsaRix
             _restorePurchaseButton.transform.SetAsLastSibling();
         }
 
-        void _OnGooglePlayValueChanged(bool isValueChanged)
+        void _OnGooglePlayValueChanged(bool isOn)
         {
             // The animation and the stored permission change at once, before the sign-in result is
             // known.
-            OnSetToggleAnimation(isValueChanged);
-            AppCoreDatas.Instance.IsGPGAllowed = isValueChanged;
+            OnSetToggleAnimation(isOn);
+            AppCoreDatas.Instance.IsGPGAllowed = isOn;
             UIManager.Instance.ShowView(ControllerViewID.LoadingView);
             // The loading view stays up until the callback, which then resets the animator to the
             // actual result and closes the popup only when connected.
-            FirstPartyManager.Instance.OnGPGToggle(isValueChanged, true, (bool connected) => {
+            FirstPartyManager.Instance.OnGPGToggle(isOn, true, (bool connected) => {
                 UIManager.Instance.HideView(ControllerViewID.LoadingView);
                 _googlePlayToggleAnimator.SetBool("isOn", connected);
                 if (connected == true)
