@@ -113,7 +113,7 @@ namespace WelsaRix
             }
         }
 
-        void _ShowWebview2()
+        void _CheckConnectionAndShowWebview()
         {
             StartCoroutine(_CheckInternetConnection((bool isConnected) =>
             {
