@@ -198,8 +198,7 @@ namespace WelsaRix
     private void _LoadVideo(object obj)
     {
       var videoObj = (PreviewVideo)obj;
-      string urlVideo = videoObj.url;
-      _FillURLVideoPlay(urlVideo);
+      _FillURLVideoPlay(videoObj.url);
 
     }
 
@@ -218,7 +217,7 @@ namespace WelsaRix
     /// <summary>
     /// This runs on VideoPlayer.started. Fades happen only once the player reports prepared.
     /// </summary>
-    public void Play(VideoPlayer r)
+    public void Play(VideoPlayer source)
     {
       if (_videoPlayer == null)
       {
@@ -238,7 +237,7 @@ namespace WelsaRix
     /// When playback ends, this object disables itself. OnDisable then unhooks the events and calls
     /// Stop, which sends the preview stop once.
     /// </summary>
-    void _OnPlaybackFinished(VideoPlayer videoPlayerFinishhed)
+    void _OnPlaybackFinished(VideoPlayer source)
     {
       _isLoaded = false;
       if (_fullScreen)
